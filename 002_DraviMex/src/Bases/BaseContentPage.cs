@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace DraviMex.Bases
+{
+    public abstract class BaseContentPage : ContentPage
+    {
+        public abstract void Init();
+    }
+}

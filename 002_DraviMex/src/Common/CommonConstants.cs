@@ -1,0 +1,7 @@
+namespace DraviMex.Common
+{
+    public static class CommonConstants
+    {
+        public const string BASE_URL = "http://api.example/mobilenew";
+    }
+}

@@ -1,0 +1,8 @@
+namespace DraviMex.Common
+{
+    public class FormData
+    {
+        public string Key { get; set; }
+        public object Value { get; set; }
+    }
+}

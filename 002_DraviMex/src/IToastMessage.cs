@@ -1,0 +1,7 @@
+namespace DraviMex
+{
+    public interface IToastMessage
+    {
+        void DisplayMessage(string message);
+    }
+}

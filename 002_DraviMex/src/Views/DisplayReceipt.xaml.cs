@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Syncfusion.SfImageEditor.XForms;
+using System.Net.Http;
+using System.Net.Http.Headers;
+
+namespace DraviMex.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DisplayReceipt : ContentPage
+    {
+        WebClient webClient = new WebClient();
+        public DisplayReceipt(string imagePath)
+        {
+            InitializeComponent();
+            // Hide the editor's own toolbar so the only control on this page is the rotate button.
+            imgReceipt.ToolbarSettings.IsVisible = false;
+            // Keep the downloaded bytes so the stream factory below can build each stream from
+            // them.
+            byte[] imageBytes = webClient.DownloadData(imagePath);
+            // The factory creates a new MemoryStream on every call, so the source can be read more
+            // than once.
+            imgReceipt.Source = ImageSource.FromStream(() => new MemoryStream(imageBytes));
+        }
+
+        /// <summary>
+        /// Wired to the rotate image's tap in the XAML. Each tap adds 90 degrees, and the value
+        /// keeps growing: 90, 180, 270, 360, and so on.
+        /// </summary>
+        async Task RotateImage(object sender, EventArgs e)
+        {
+            imgReceipt.Rotation += 90;
+        }
+    }
+}
