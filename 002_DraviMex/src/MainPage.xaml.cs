@@ -1,9 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
 using Xamarin.Forms;
-using XLabs.Ioc;
 using DraviMex.Repositories;
-using DraviMex.DataService;
 using DraviMex.Common;
 using System.Collections.Generic;
 using DraviMex.Model;

@@ -22,4 +22,15 @@ namespace DraviMex.Model
         [JsonProperty("IsDeleted")]
         public bool IsDeleted { get; set; }
     }
+
+    /// <summary>
+    /// The same budget record as Field, read under its own JSON name "BudgetName".
+    /// </summary>
+    public class BudgetList
+    {
+        [JsonProperty("id")]
+        public int Id { get; set; }
+        public string BudgetName { get; set; }
+        public string MonthlySpent { get; set; }
+    }
 }

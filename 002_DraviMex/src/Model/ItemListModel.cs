@@ -44,4 +44,16 @@ namespace DraviMex.Model
         public string StoreName { get; set; }
         public bool IsAdmin { get; set; }
     }
+
+    public class SearchedItemInput
+    {
+        public int UserId { get; set; }
+        public string ItemName { get; set; }
+        public string VendorName { get; set; }
+        public bool All { get; set; }
+        public int Offset { get; set; }
+        public int Limit { get; set; }
+        public string OrderByColumn { get; set; }
+        public string Order { get; set; }
+    }
 }

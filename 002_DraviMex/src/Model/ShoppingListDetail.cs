@@ -51,4 +51,11 @@ namespace DraviMex.Model
         public int Qty { get; set; }
         public string VendorName { get; set; }
     }
+
+    public class ShoppingListDetailsResponse
+    {
+        public decimal EstimatedTotal { get; set; }
+        public decimal SelectedTotal { get; set; }
+        public System.Collections.Generic.List<ShoppingListDetail> Details { get; set; }
+    }
 }

@@ -55,4 +55,12 @@ namespace DraviMex.Model
         public System.Collections.Generic.List<CreateNewShoppingList> Details { get; set; }
     }
 
+    public class ShoppingListInputModel
+    {
+        public int UserId { get; set; }
+        public int Offset { get; set; }
+        public int Limit { get; set; }
+        public string OrderByColumn { get; set; }
+        public string Order { get; set; }
+    }
 }

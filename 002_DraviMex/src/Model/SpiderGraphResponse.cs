@@ -50,4 +50,16 @@ namespace DraviMex.Model
         public System.Collections.Generic.List<SpendByStore> Vendors { get; set; }
     }
 
+    public class SpendByStoreInput
+    {
+        public int UserId { get; set; }
+        public bool All { get; set; }
+        public int Offset { get; set; }
+        public int Limit { get; set; }
+        public string OrderByColumn { get; set; }
+        public string Order { get; set; }
+        public string Keyword { get; set; }
+        public string FromDate { get; set; }
+        public string ToDate { get; set; }
+    }
 }

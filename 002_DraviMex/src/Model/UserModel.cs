@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace DraviMex.Model
@@ -43,5 +44,47 @@ namespace DraviMex.Model
         /// Held as text, not a number.
         /// </summary>
         public string UnmarkedMoney { get; set; }
+    }
+
+    /// <summary>
+    /// The signed-in user as the server answers it and as it is saved under "loggedInUser".
+    /// </summary>
+    public class User
+    {
+        public int UserId { get; set; }
+        public string Username { get; set; }
+        public string Email { get; set; }
+        public string Password { get; set; }
+        public string ZipCode { get; set; }
+        public bool NewsLetter { get; set; }
+        public string AccessToken { get; set; }
+        public bool IsAdmin { get; set; }
+        public bool IsFirstTimeLoggedIn { get; set; }
+        public string ErrorMessage { get; set; }
+    }
+
+    public class UserReg
+    {
+        public string Email { get; set; }
+        public string Password { get; set; }
+        public string ZipCode { get; set; }
+        public bool NewsLetter { get; set; }
+        public string ErrorMessage { get; set; }
+    }
+
+    public class ForgotPass
+    {
+        public string Email { get; set; }
+        public bool Success { get; set; }
+    }
+
+    public class Expense
+    {
+        public int Id { get; set; }
+        public int UserId { get; set; }
+        public string StoreName { get; set; }
+        public int BudgetId { get; set; }
+        public float ExpenseAmount { get; set; }
+        public DateTime ExpenseDate { get; set; }
     }
 }

@@ -1,9 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraviMex.Helpers;
-using Syncfusion.SfListView.XForms;
-using DraviMex.Interfaces;
-using static DraviMex.Views.Settings;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using Newtonsoft.Json;

@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DraviMex.Helpers;
-using Syncfusion.SfListView.XForms;
 using Syncfusion.ListView.XForms.Control.Helpers;
 using System.Net.Http;
 using Newtonsoft.Json;

@@ -84,7 +84,7 @@ namespace DraviMex.Views
                     // the login page.
                     if (loggedInUser.UserId > 0)
                     {
-                        var addBudget = await _userRepo.AddBudget(loggedInUser, budgetName, budgetAmount);
+                        await _userRepo.AddBudget(loggedInUser, budgetName, budgetAmount);
 
                         aiLoading.IsRunning = false;
 

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraviMex.Common;
 using DraviMex.Model;
-using Syncfusion.SfListView.XForms;
 using Newtonsoft.Json;
 using Xamarin.Forms.Internals;
 using DraviMex.Repositories;

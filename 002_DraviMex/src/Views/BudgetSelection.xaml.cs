@@ -49,7 +49,7 @@ namespace DraviMex.Views
                     {
                         foreach (var item in JsonConvert.DeserializeObject<List<Field>>(JsonConvert.SerializeObject(defaultCategories)))
                         {
-                            RadioButtonView radioButtonView = new RadioButtonView
+                            CheckboxView radioButtonView = new CheckboxView
                             {
                                 Text = item.FieldName,
                                 Checked = false,
@@ -81,7 +81,7 @@ namespace DraviMex.Views
             }
             this.budgetId = budgetId;
             budgetName = sourceFieldName;
-            foreach (RadioButtonView item in radioStack.Children)
+            foreach (CheckboxView item in radioStack.Children)
             {
                 if (item.Text.ToUpper() != sourceFieldName.ToUpper())
                     item.Checked = false;

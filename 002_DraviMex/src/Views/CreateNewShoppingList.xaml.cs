@@ -12,7 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XLabs.Forms.Mvvm;
 
 namespace DraviMex.Views
 {
@@ -343,7 +342,7 @@ namespace DraviMex.Views
             var cb = new CheckboxView();
         }
 
-        private async Task GesturesContentView_GestureRecognized(object sender, XLabs.Forms.Behaviors.GestureResult e)
+        private async void GesturesContentView_GestureRecognized(object sender, XLabs.Forms.Behaviors.GestureResult e)
         {
             switch (e.GestureType)
             {
@@ -535,7 +534,7 @@ namespace DraviMex.Views
             }
         }
 
-        public async Task CreateShoppingListEvent(object sender, EventArgs e)
+        public async void CreateShoppingListEvent(object sender, EventArgs e)
         {
             try
             {
@@ -735,7 +734,7 @@ namespace DraviMex.Views
             }
         }
 
-        private async Task cbShoppingLIstView_Clicked(object sender, EventArgs e)
+        private async void cbShoppingLIstView_Clicked(object sender, EventArgs e)
         {
             var checkBoxItem = sender as CheckboxView;
 
@@ -855,7 +854,7 @@ namespace DraviMex.Views
             GetItemSearch();
         }
 
-        private async Task ClearItems(object sender, EventArgs e)
+        private async void ClearItems(object sender, EventArgs e)
         {
             // The short delay lets the tap finish before the entry is cleared. Clearing the text
             // raises TextChanged, which also schedules a search.
@@ -906,7 +905,7 @@ namespace DraviMex.Views
 
         private CancellationTokenSource throttleCts = new CancellationTokenSource();
 
-        private async Task TxtItemListName_TextChanged(object sender, TextChangedEventArgs e)
+        private async void TxtItemListName_TextChanged(object sender, TextChangedEventArgs e)
         {
             try
             {

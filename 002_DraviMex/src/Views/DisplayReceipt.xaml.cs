@@ -32,7 +32,7 @@ namespace DraviMex.Views
         /// Wired to the rotate image's tap in the XAML. Each tap adds 90 degrees, and the value
         /// keeps growing: 90, 180, 270, 360, and so on.
         /// </summary>
-        async Task RotateImage(object sender, EventArgs e)
+        async void RotateImage(object sender, EventArgs e)
         {
             imgReceipt.Rotation += 90;
         }

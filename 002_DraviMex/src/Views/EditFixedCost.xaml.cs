@@ -1,4 +1,3 @@
-using Syncfusion.ListView.XForms.Control;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -140,7 +140,7 @@ namespace DraviMex.Views
             budgetDates = Convert.ToDateTime(txtBudgetDate.Text);
         }
 
-        private async Task BudgetDate_Tapped(object sender, EventArgs e)
+        private async void BudgetDate_Tapped(object sender, EventArgs e)
         {
             // Yields once before focusing the hidden DatePicker, so the Focus call runs after the
             // Entry's focus handling has returned.
@@ -148,7 +148,7 @@ namespace DraviMex.Views
             dtBudgetDate.Focus();
         }
 
-        private async Task txtBudgetDate_TextChanged(object sender, TextChangedEventArgs e)
+        private async void txtBudgetDate_TextChanged(object sender, TextChangedEventArgs e)
         {
             try
             {

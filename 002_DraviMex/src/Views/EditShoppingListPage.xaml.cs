@@ -259,7 +259,7 @@ namespace DraviMex.Views
             ascQty = !ascQty;
         }
 
-        private async Task AddNewItem_Tapped(object sender, EventArgs e)
+        private async void AddNewItem_Tapped(object sender, EventArgs e)
         {
             int userId = 0;
             DataStorageService _dataStorageService = new DataStorageService();
@@ -304,7 +304,7 @@ namespace DraviMex.Views
         /// stored "Credentials" list, which must parse to a positive number. An empty or missing
         /// list does nothing, and a non-positive value sends the user to login.
         /// </summary>
-        private async Task ItemRow_Tapped(object sender, EventArgs e)
+        private async void ItemRow_Tapped(object sender, EventArgs e)
         {
             DataStorageService _dataStorageService = new DataStorageService();
             List<string> credentials = await _dataStorageService.GetValue<List<string>>("Credentials");
@@ -370,7 +370,7 @@ namespace DraviMex.Views
             }
         }
 
-        private async Task DeleteAllItem_Tapped(object sender, EventArgs e)
+        private async void DeleteAllItem_Tapped(object sender, EventArgs e)
         {
             DataStorageService _dataStorageService = new DataStorageService();
             User loggedInUser = await _dataStorageService.GetValue<User>("loggedInUser");

@@ -67,9 +67,9 @@ namespace DraviMex.Views
                 string strFieldNames = await _userRepo.GetFieldNames(userId);
                 List<ExpenseField> fields = JsonConvert.DeserializeObject<List<ExpenseField>>(strFieldNames);
                 var strfixedCosts = await _userRepo.GetBudgets(userId);
-                FixedCosts fixedCosts = JsonConvert.DeserializeObject<FixedCosts>(strfixedCosts);
+                Model.FixedCosts fixedCosts = JsonConvert.DeserializeObject<Model.FixedCosts>(strfixedCosts);
                 double savingPercentage = Convert.ToDouble(fixedCosts.FixedCostValue) / Convert.ToDouble(fixedCosts.FixedCostValue) * 100;
-                PropertyInfo[] properties = typeof(FixedCosts).GetProperties();
+                PropertyInfo[] properties = typeof(Model.FixedCosts).GetProperties();
                 slbudgets.Children.Add(GetCostLayout("Monthly Take Home Pay", fixedCosts.FixedCostName));
                 _totalTakeHome = Convert.ToInt32(fixedCosts.FixedCostName);
                 slbudgets.Children.Add(GetCostLayout("Total fixed expense (Calculates automatically from figues entred below)", fixedCosts.FixedCostName.ToString(), string.Format(" ({0}%)", Math.Round(savingPercentage, 2))));

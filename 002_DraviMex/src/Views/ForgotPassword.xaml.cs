@@ -21,7 +21,7 @@ namespace DraviMex.Views
         /// <summary>
         /// Buttons stay off from start to end so a second tap cannot send another reset request.
         /// </summary>
-        private async Task btnResetPass_Clicked(object sender, EventArgs e)
+        private async void btnResetPass_Clicked(object sender, EventArgs e)
         {
             try
             {

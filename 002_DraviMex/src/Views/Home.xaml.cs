@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XLabs.Forms.Mvvm;
 using DraviMex.Common;
 using DraviMex.Model;
 using Xamarin;
@@ -187,7 +186,7 @@ namespace DraviMex.Views
             // finishes.
             aiLoading.IsRunning = false;
         }
-        public async Task AddExpenseManully(object sender, EventArgs e)
+        public async void AddExpenseManully(object sender, EventArgs e)
         {
             try
             {

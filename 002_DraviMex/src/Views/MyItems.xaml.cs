@@ -20,7 +20,7 @@ namespace DraviMex.Views
         /// handler, so renaming or changing the signature here breaks the binding. Exceptions are
         /// caught inside so none escape the tap.
         /// </summary>
-        public async System.Threading.Tasks.Task ItemSearchpage(object sender, EventArgs e)
+        public async void ItemSearchpage(object sender, EventArgs e)
         {
             try
             {
@@ -41,7 +41,7 @@ namespace DraviMex.Views
             }
         }
 
-        public async System.Threading.Tasks.Task ShoppingListpage(object sender, EventArgs e)
+        public async void ShoppingListpage(object sender, EventArgs e)
         {
             try
             {
@@ -53,7 +53,7 @@ namespace DraviMex.Views
             }
         }
 
-        public async System.Threading.Tasks.Task SpendByProductPage(object sender, EventArgs e)
+        public async void SpendByProductPage(object sender, EventArgs e)
         {
             try
             {
@@ -65,7 +65,7 @@ namespace DraviMex.Views
             }
         }
 
-        public async System.Threading.Tasks.Task SpendByStorePage(object sender, EventArgs e)
+        public async void SpendByStorePage(object sender, EventArgs e)
         {
             try
             {

@@ -133,7 +133,7 @@ namespace DraviMex.Views
 
         public delegate Task OnSaveClickedDelegate(string storeName, string date, string amount);
 
-        async Task BudgetDate_Tapped(object sender, EventArgs e)
+        async void BudgetDate_Tapped(object sender, EventArgs e)
         {
             // The one-millisecond delay defers focusing the hidden picker until after the entry's
             // own Focused event has returned.
@@ -141,7 +141,7 @@ namespace DraviMex.Views
             dtBudgetDate.Focus();
         }
 
-        async Task txtBudgetDate_TextChanged(object sender, TextChangedEventArgs e)
+        async void txtBudgetDate_TextChanged(object sender, TextChangedEventArgs e)
         {
             try
             {

@@ -188,7 +188,7 @@ namespace DraviMex.Views
         /// <summary>
         /// Fills the edit overlay from the tapped row and shows it over the list.
         /// </summary>
-        private async Task EditReceipt(object sender, EventArgs e)
+        private async void EditReceipt(object sender, EventArgs e)
         {
             try
             {
@@ -421,13 +421,13 @@ namespace DraviMex.Views
             switch (e.GestureType)
             {
                 case XLabs.Forms.Controls.GestureType.DoubleTap:
-                    await EditReceipt(sender, null);
+                    EditReceipt(sender, null);
                     break;
             }
         }
 
         //Show receipt
-        private async Task ReceiptTapped(object sender, EventArgs e)
+        private async void ReceiptTapped(object sender, EventArgs e)
         {
             try
             {

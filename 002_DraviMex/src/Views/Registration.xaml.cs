@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraviMex.Common;
-using DraviMex.Common.Interface;
 
 namespace DraviMex.Views
 {
@@ -55,7 +54,7 @@ namespace DraviMex.Views
 
         }
 
-        async Task Reg_Button_Clicked(object sender, EventArgs e)
+        async void Reg_Button_Clicked(object sender, EventArgs e)
         {
             try
             {

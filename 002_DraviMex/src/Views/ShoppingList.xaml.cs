@@ -11,7 +11,6 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.Media;
 using Syncfusion.SfImageEditor.XForms;
-using Syncfusion.SfListView.XForms;
 using Syncfusion.DataSource;
 using DraviMex.Repositories;
 
@@ -229,7 +228,7 @@ namespace DraviMex.Views
 
 
 
-		async Task ListTapped(object sender, EventArgs e)
+		async void ListTapped(object sender, EventArgs e)
 		{
 			try
 			{
@@ -269,7 +268,7 @@ namespace DraviMex.Views
 			}
 		}
 
-		public async Task AddQuickList(object sender, EventArgs e)
+		public async void AddQuickList(object sender, EventArgs e)
 		{
 			try
 			{
@@ -298,7 +297,7 @@ namespace DraviMex.Views
 			}
 		}
 
-		async Task IndividualShoppingListPage(object sender, EventArgs e)
+		async void IndividualShoppingListPage(object sender, EventArgs e)
 		{
 			try
 			{
@@ -361,7 +360,7 @@ namespace DraviMex.Views
 			}
 		}
 
-		async Task SortEstimatedTotal(object sender, EventArgs e)
+		async void SortEstimatedTotal(object sender, EventArgs e)
 		{
 			shoppings = new ObservableCollection<ShoppingListResultResponse>();
 			offset = 1;

@@ -37,13 +37,13 @@ namespace DraviMex.Views
         /// The Entry only opens the hidden DatePicker on focus. The chosen date is written back in
         /// the DateSelected handler.
         /// </summary>
-        private async Task FromDate_Tapped(object sender, EventArgs e)
+        private async void FromDate_Tapped(object sender, EventArgs e)
         {
             await Task.Delay(1);
             dtFromDate.Focus();
         }
 
-        private async Task dtFromDate_DateSelected(object sender, DateChangedEventArgs e)
+        private async void dtFromDate_DateSelected(object sender, DateChangedEventArgs e)
         {
             // Kept as text in yyyy-MM-dd form. It is stored only when a date is picked, so it is
             // sent to the repo as this string, not as a DateTime.
@@ -52,13 +52,13 @@ namespace DraviMex.Views
             await Task.Delay(1);
         }
 
-        private async Task ToDate_Tapped(object sender, EventArgs e)
+        private async void ToDate_Tapped(object sender, EventArgs e)
         {
             await Task.Delay(1);
             dtToDate.Focus();
         }
 
-        private async Task dtToDate_DateSelected(object sender, DateChangedEventArgs e)
+        private async void dtToDate_DateSelected(object sender, DateChangedEventArgs e)
         {
             txtToDate.Text = dtToDate.Date.ToString("yyyy-MM-dd");
             this.toDates = txtToDate.Text;
@@ -81,7 +81,7 @@ namespace DraviMex.Views
             }
         }
 
-        private async Task TotalAmount_Tapped(object sender, EventArgs e)
+        private async void TotalAmount_Tapped(object sender, EventArgs e)
         {
             aiLoading.IsRunning = true;
             this.offSet = 1;
@@ -105,7 +105,7 @@ namespace DraviMex.Views
             aiLoading.IsRunning = false;
         }
 
-        private async Task ItemName_Tapped(object sender, EventArgs e)
+        private async void ItemName_Tapped(object sender, EventArgs e)
         {
             aiLoading.IsRunning = true;
             this.offSet = 1;
@@ -127,7 +127,7 @@ namespace DraviMex.Views
             aiLoading.IsRunning = false;
         }
 
-        private async Task Qty_Tapped(object sender, EventArgs e)
+        private async void Qty_Tapped(object sender, EventArgs e)
         {
             // Unlike the other headers, this one does not start aiLoading itself. GetProducts
             // starts it, and the line after the scroll stops it.
@@ -238,7 +238,7 @@ namespace DraviMex.Views
             return totalSpend.Items;
         }
 
-        private async Task GesturesContentView_GestureRecognized(object sender, XLabs.Forms.Behaviors.GestureResult e)
+        private async void GesturesContentView_GestureRecognized(object sender, XLabs.Forms.Behaviors.GestureResult e)
         {
             switch (e.GestureType)
             {

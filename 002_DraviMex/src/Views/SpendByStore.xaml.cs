@@ -147,7 +147,7 @@ namespace DraviMex.Views
             return _stores;
         }
 
-        async Task FromDate_Tapped(object sender, System.EventArgs e)
+        async void FromDate_Tapped(object sender, System.EventArgs e)
         {
             // The short delay yields before focusing the hidden DatePicker so it opens after the
             // Entry focus event finishes.
@@ -161,7 +161,7 @@ namespace DraviMex.Views
             txtFromDate.Text = dtFromDate.Date.ToString("yyyy-MM-dd");
             fromDates = txtFromDate.Text;
         }
-        async Task ToDate_Tapped(object sender, System.EventArgs e)
+        async void ToDate_Tapped(object sender, System.EventArgs e)
         {
             await Task.Delay(1);
             dtToDate.Focus();

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using DraviMex.Common;
+using DraviMex.Model;
+using Xunit;
+
+namespace DraviMex.Tests
+{
+    public class StorageTests
+    {
+        public StorageTests()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "dravimex-tests-" + Guid.NewGuid().ToString("N")));
+        }
+
+        [Fact]
+        public async Task SavedUserIsReadBackAndAMissingKeyGivesNull()
+        {
+            var storage = new DataStorageService();
+            await storage.SaveValue("loggedInUser", new User { UserId = 7, Email = "ann@mail.com", AccessToken = "token" });
+
+            var user = await new DataStorageService().GetValue<User>("loggedInUser");
+
+            Assert.Equal(7, user.UserId);
+            Assert.Equal("ann@mail.com", user.Email);
+            Assert.Equal("token", user.AccessToken);
+            Assert.Null(await storage.GetValue<User>("nothingSavedHere"));
+        }
+
+        [Theory]
+        [InlineData("ann@mail.com", true)]
+        [InlineData("ann.mail.com", false)]
+        [InlineData(null, false)]
+        public void EmailValidationTellsGoodFromBad(string email, bool valid)
+        {
+            Assert.Equal(valid, EmailValidation.IsValidEmail(email));
+        }
+    }
+}
