@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(DraviMex.Droid.FirebaseAnalyticsService))]
+
 namespace DraviMex.Droid
 {
     public class FirebaseAnalyticsService : IFirebaseAnalyticsService

@@ -1,0 +1,31 @@
+// Stand-in for the phone: launches the app, prints each page as it comes on screen, and runs
+// until its input ends.
+using System;
+using System.Threading;
+using Xamarin.Forms;
+
+namespace AndroidHost
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            Launcher.Launch();
+            Page shown = null;
+            using (new Timer(_ => Launcher.OnMainThread(() =>
+            {
+                var page = Launcher.ShownPage();
+                if (page != shown)
+                {
+                    shown = page;
+                    Console.WriteLine("PAGE: " + page?.GetType().Name + (string.IsNullOrEmpty(page?.Title) ? "" : " (" + page.Title + ")"));
+                }
+            }), null, 0, 100))
+            {
+                while (Console.In.ReadLine() != null)
+                {
+                }
+            }
+        }
+    }
+}
