@@ -102,6 +102,7 @@ namespace DraviMex
                         // The credentials are saved before the root page changes, so the stored
                         // user id and email are already written when the main area opens.
                         await storageService.SaveValue<List<string>>("Credentials", savedCredential);
+                        await storageService.SaveValue<string>("isFirstTimeLogin", userData.IsFirstTimeLoggedIn ? "true" : "false");
                         Application.Current.MainPage = new MellezaMaster(userId, userData.IsFirstTimeLoggedIn);
                     }
                     else if (!string.IsNullOrEmpty(errorMessage))

@@ -32,6 +32,10 @@ namespace AndroidHost
         /// <summary>Runs work on the main thread and waits for it, as a person's touch is handled there.</summary>
         public static T OnMainThread<T>(Func<T> work)
         {
+            if (Thread.CurrentThread == Looper.MainLooper.Thread)
+            {
+                return work();
+            }
             T result = default(T);
             Exception error = null;
             using (var done = new ManualResetEventSlim())
@@ -84,6 +88,75 @@ namespace AndroidHost
                     return page;
             }
         }
+
+        /// <summary>
+        /// A person's touch on the page shown, on the main thread:
+        ///   type NAME TEXT   types into the entry (or other text view) NAME
+        ///   click NAME       clicks the button NAME
+        ///   tap NAME         taps the view NAME, or the nearest view around it that takes taps
+        ///   menu             opens the side menu;  back: goes back a page
+        /// NAME is an x:Name, or else the text the view shows.
+        /// </summary>
+        public static void Touch(string line)
+        {
+            var words = line.Trim().Split(new[] { ' ' }, line.StartsWith("type") ? 3 : 2);
+            var page = ShownPage();
+            switch (words[0])
+            {
+                case "menu":
+                    ((MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).IsPresented = true;
+                    return;
+                case "back":
+                    page.Navigation.PopAsync();
+                    return;
+            }
+            var element = Find(page, words[1]) ?? throw new ArgumentException("no view " + words[1] + " on " + page.GetType().Name);
+            switch (words[0])
+            {
+                case "type":
+                    element.GetType().GetProperty("Text").SetValue(element, words.Length > 2 ? words[2] : "");
+                    break;
+                case "click":
+                    ((Button)element).SendClicked();
+                    break;
+                case "tap":
+                    while (!((View)element).GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    {
+                        element = element.Parent;
+                    }
+                    foreach (var tap in ((View)element).GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                    {
+                        tap.SendTapped((View)element);
+                    }
+                    break;
+                default:
+                    throw new ArgumentException("unknown touch " + words[0]);
+            }
+        }
+
+        /// <summary>The visible element of that x:Name on the page or in the views it holds (which keep names of their own), else the one showing that text.</summary>
+        public static Element Find(Element root, string name) => FindByName(root, name) ?? FindByText(root, name);
+
+        static Element FindByName(Element root, string name)
+        {
+            if (root.FindByName(name) is Element found)
+            {
+                return found;
+            }
+            return Children(root).Select(child => FindByName(child, name)).FirstOrDefault(e => e != null);
+        }
+
+        static Element FindByText(Element root, string text)
+        {
+            if (root.GetType().GetProperty("Text")?.GetValue(root) as string == text)
+            {
+                return root;
+            }
+            return Children(root).Select(child => FindByText(child, text)).FirstOrDefault(e => e != null);
+        }
+
+        static System.Collections.Generic.IEnumerable<Element> Children(Element element) =>
+            ((IElementController)element).LogicalChildren.Where(e => !(e is VisualElement v) || v.IsVisible);
 
         static Type[] TypesOf(string path)
         {

@@ -1,5 +1,5 @@
-// Stand-in for the phone: launches the app, prints each page as it comes on screen, and runs
-// until its input ends.
+// Stand-in for the phone: launches the app, prints each page as it comes on screen, and takes a
+// person's touches from its input, one a line (Launcher.Touch says which), until its input ends.
 using System;
 using System.Threading;
 using Xamarin.Forms;
@@ -22,8 +22,17 @@ namespace AndroidHost
                 }
             }), null, 0, 100))
             {
-                while (Console.In.ReadLine() != null)
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
                 {
+                    try
+                    {
+                        Launcher.OnMainThread(() => Launcher.Touch(line));
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("?? " + (ex.InnerException ?? ex).Message);
+                    }
                 }
             }
         }

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Hosting;
 using AndroidHost;
 using Xamarin.Forms;
 using Xunit;
@@ -11,8 +13,9 @@ using Xunit;
 namespace DraviMex.Tests
 {
     /// <summary>
-    /// Starts the app as the launcher does, with its own empty storage, and reads the screen (the
-    /// console) from the moment of the start.
+    /// Starts the app as the launcher does, with its own empty storage, against the backend
+    /// stand-in on a free loopback port (reached through http_proxy, as README's start does), and
+    /// reads the screen (the console) from the moment of the start.
     /// </summary>
     static class Phone
     {
@@ -22,6 +25,9 @@ namespace DraviMex.Tests
         static Phone()
         {
             Console.SetOut(TextWriter.Synchronized(Screen));
+            var backend = Backend.Program.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            backend.Start();
+            Environment.SetEnvironmentVariable("http_proxy", backend.Urls.First());
         }
 
         public static void NewStorage()
@@ -64,7 +70,7 @@ namespace DraviMex.Tests
         public static TPage WaitForPage<TPage>() where TPage : Page
         {
             TPage page = null;
-            Until(() => (page = On(() => Launcher.ShownPage() as TPage)) != null, "the page " + typeof(TPage).Name);
+            Until(() => (page = On(() => Launcher.ShownPage() as TPage ?? Xamarin.Forms.Application.Current.MainPage as TPage)) != null, "the page " + typeof(TPage).Name);
             return page;
         }
 
@@ -81,17 +87,29 @@ namespace DraviMex.Tests
             }
         }
 
-        public static void Type(Page page, string entryName, string text) => On(() => page.FindByName<Entry>(entryName).Text = text);
-
-        public static void Click(Page page, string buttonName) => On(() => page.FindByName<Button>(buttonName).SendClicked());
-
-        public static void Tap(Page page, string viewName) => On(() =>
+        /// <summary>Touches as a person does, one a line, each as the launcher takes them (Launcher.Touch).</summary>
+        public static void Do(params string[] touches)
         {
-            var view = page.FindByName<View>(viewName);
-            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+            foreach (var touch in touches)
             {
-                tap.SendTapped(view);
+                On(() => Launcher.Touch(touch));
             }
-        });
+        }
+
+        public static TView Find<TView>(string name) where TView : Element => (TView)On(() => Launcher.Find(Launcher.ShownPage(), name));
+
+        /// <summary>Creates an account and signs in with it through the app's pages; gives the email.</summary>
+        public static string SignIn(string password = "secret1")
+        {
+            var email = "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@mail.com";
+            WaitForPage<MainPage>();
+            Do("click CREATE ACCOUNT");
+            WaitForPage<DraviMex.Views.Registration>();
+            Do("type txtRegEmail " + email, "type txtRegPassword " + password, "type txtRegcPassword " + password, "type txtRegZip 10001", "click btnregister");
+            WaitFor("TOAST: You have been successfully registered");
+            Do("click btnLogin");
+            WaitForPage<DraviMex.Views.MellezaMaster>();
+            return email;
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace DraviMex.Tests
         {
             var login = Phone.WaitForPage<MainPage>();
 
-            Phone.Click(login, "btnLogin");
+            Phone.Do("click btnLogin");
 
             Phone.WaitFor("TOAST: Please enter email address");
         }

@@ -53,7 +53,7 @@ namespace DraviMex.Views
             BindingContext = autoComplete;
         }
 
-        async Task lblLastSevenDays_tapped(object sender, System.EventArgs e)
+        async void lblLastSevenDays_tapped(object sender, System.EventArgs e)
         {
             try
             {
@@ -67,7 +67,7 @@ namespace DraviMex.Views
             }
 
         }
-        async Task lblLastThirtyDays_tapped(object sender, System.EventArgs e)
+        async void lblLastThirtyDays_tapped(object sender, System.EventArgs e)
         {
             try
             {
@@ -80,7 +80,7 @@ namespace DraviMex.Views
 
         }
 
-        async Task SearchReceipt_Clicked(object sender, System.EventArgs e)
+        async void SearchReceipt_Clicked(object sender, System.EventArgs e)
         {
             try
             {
@@ -111,7 +111,7 @@ namespace DraviMex.Views
         }
 
 
-        async Task FromDate_Tapped(object sender, System.EventArgs e)
+        async void FromDate_Tapped(object sender, System.EventArgs e)
         {
             // Yielding once lets the Entry's focus event finish before the hidden DatePicker takes
             // focus and opens.
@@ -125,7 +125,7 @@ namespace DraviMex.Views
             fromDates = txtFromDate.Text;
         }
 
-        async Task ToDate_Tapped(object sender, System.EventArgs e)
+        async void ToDate_Tapped(object sender, System.EventArgs e)
         {
             await Task.Delay(1);
             dtToDate.Focus();
