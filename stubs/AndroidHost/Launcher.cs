@@ -91,7 +91,8 @@ namespace AndroidHost
 
         /// <summary>
         /// A person's touch on the page shown, on the main thread:
-        ///   type NAME TEXT   types into the entry (or other text view) NAME
+        ///   type NAME TEXT   types into the entry (or other text view) NAME; picks the date or item TEXT in a picker
+        ///   pick NAME TEXT   picks the row TEXT in the list NAME (or the list it shows, such as suggestions)
         ///   click NAME       clicks the button NAME
         ///   tap NAME         taps the view NAME, or the nearest view around it that takes taps
         ///   menu             opens the side menu;  back: goes back a page
@@ -99,7 +100,7 @@ namespace AndroidHost
         /// </summary>
         public static void Touch(string line)
         {
-            var words = line.Trim().Split(new[] { ' ' }, line.StartsWith("type") ? 3 : 2);
+            var words = line.Trim().Split(new[] { ' ' }, line.StartsWith("type") || line.StartsWith("pick") ? 3 : 2);
             var page = ShownPage();
             switch (words[0])
             {
@@ -113,26 +114,46 @@ namespace AndroidHost
             var element = Find(page, words[1]) ?? throw new ArgumentException("no view " + words[1] + " on " + page.GetType().Name);
             switch (words[0])
             {
+                case "type" when element is DatePicker datePicker:
+                    datePicker.Date = DateTime.Parse(words[2]);
+                    break;
+                case "type" when element is Picker picker:
+                    picker.SelectedIndex = picker.Items.IndexOf(words[2]);
+                    break;
                 case "type":
                     element.GetType().GetProperty("Text").SetValue(element, words.Length > 2 ? words[2] : "");
+                    break;
+                case "pick":
+                    var list = element as ListView ?? Descendants(element).OfType<ListView>().First();
+                    list.SelectedItem = list.ItemsSource.Cast<object>().First(item => item.ToString() == words[2]);
                     break;
                 case "click":
                     ((Button)element).SendClicked();
                     break;
                 case "tap":
-                    while (!((View)element).GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                    {
-                        element = element.Parent;
-                    }
-                    foreach (var tap in ((View)element).GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
-                    {
-                        tap.SendTapped((View)element);
-                    }
+                    Tap(element);
                     break;
                 default:
                     throw new ArgumentException("unknown touch " + words[0]);
             }
         }
+
+        /// <summary>Taps the element, or the nearest element around it that takes taps.</summary>
+        public static void Tap(Element element)
+        {
+            while (!((View)element).GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            {
+                element = element.Parent;
+            }
+            foreach (var tap in ((View)element).GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+            {
+                tap.SendTapped((View)element);
+            }
+        }
+
+        /// <summary>The visible elements below this one.</summary>
+        public static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
+            Children(element).SelectMany(child => new[] { child }.Concat(Descendants(child)));
 
         /// <summary>The visible element of that x:Name on the page or in the views it holds (which keep names of their own), else the one showing that text.</summary>
         public static Element Find(Element root, string name) => FindByName(root, name) ?? FindByText(root, name);

@@ -98,6 +98,17 @@ namespace DraviMex.Tests
 
         public static TView Find<TView>(string name) where TView : Element => (TView)On(() => Launcher.Find(Launcher.ShownPage(), name));
 
+        /// <summary>Opens the tab at that index (0 Home, 1 Snap Receipt, 2 Fixed Costs, 3 My Items, 4 Search Receipts) and gives its first page.</summary>
+        public static TPage OpenTab<TPage>(int index) where TPage : Page
+        {
+            On(() =>
+            {
+                var tabs = (DraviMex.Views.TabPage)((DraviMex.Views.MellezaMaster)Xamarin.Forms.Application.Current.MainPage).Detail;
+                tabs.CurrentPage = tabs.Children[index];
+            });
+            return WaitForPage<TPage>();
+        }
+
         /// <summary>Creates an account and signs in with it through the app's pages; gives the email.</summary>
         public static string SignIn(string password = "secret1")
         {

@@ -16,7 +16,7 @@ namespace DraviMex.ViewModel
     /// Supplies autocomplete suggestions; each Bind method replaces Items with a new collection so
     /// bindings see one change notification.
     /// </summary>
-    public class AutoComplete
+    public class AutoComplete : INotifyPropertyChanged
     {
         private ObservableCollection<string> _items;
         public event PropertyChangedEventHandler PropertyChanged;
