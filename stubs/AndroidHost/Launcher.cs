@@ -138,12 +138,16 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>Taps the element, or the nearest element around it that takes taps.</summary>
+        /// <summary>Taps the element, or the nearest element around it that takes taps; nothing happens where none does.</summary>
         public static void Tap(Element element)
         {
-            while (!((View)element).GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            while (element is View view && !view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
             {
                 element = element.Parent;
+            }
+            if (!(element is View))
+            {
+                return;
             }
             foreach (var tap in ((View)element).GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
             {
