@@ -180,8 +180,10 @@ namespace AndroidHost
             return Children(root).Select(child => FindByText(child, text)).FirstOrDefault(e => e != null);
         }
 
+        /// <summary>The visible elements an element holds; a list holds its rows, made as a list makes them when they come on screen.</summary>
         static System.Collections.Generic.IEnumerable<Element> Children(Element element) =>
-            ((IElementController)element).LogicalChildren.Where(e => !(e is VisualElement v) || v.IsVisible);
+            (element is ListView list ? ((ITemplatedItemsView<Cell>)list).TemplatedItems.OfType<ViewCell>().Select(cell => (Element)cell.View) : ((IElementController)element).LogicalChildren)
+                .Where(e => !(e is VisualElement v) || v.IsVisible);
 
         static Type[] TypesOf(string path)
         {

@@ -1,0 +1,154 @@
+using System;
+using System.Linq;
+using System.Text;
+using AndroidHost;
+using DraviMex.Common;
+using DraviMex.Model;
+using DraviMex.Repositories;
+using DraviMex.Views;
+using Xamarin.Forms;
+using Xunit;
+
+namespace DraviMex.Tests
+{
+    public class ReceiptSearchTests
+    {
+        readonly User _user;
+        readonly int _budgetId;
+
+        public ReceiptSearchTests()
+        {
+            Phone.NewStorage();
+            Phone.Start();
+            Phone.SignIn();
+            Phone.OpenTab<Home>(0);
+            Phone.Do("tap imgAddBudget", "type txtBudgetName Food", "type txtBudgetAmount 300", "click btnSave");
+            Phone.WaitFor("TOAST: Saved!");
+            _user = new DataStorageService().GetValue<User>("loggedInUser").Result;
+            _budgetId = (int)new UserRepo().GetBudgetFields(_user).Result.Single().Id;
+        }
+
+        /// <summary>Uploads a receipt as the Snap Receipt page does.</summary>
+        void Upload(string store, int daysAgo, string total)
+        {
+            var text = SnapReceiptTests.Receipt(store, DateTime.Today.AddDays(-daysAgo), total);
+            new UserRepo().AddReceipt(_user.UserId, Encoding.UTF8.GetBytes(text), "receipt.jpg", _budgetId, "receipt.jpg").Wait();
+        }
+
+        static ReceiptSearchResultResponse[] Shown(ReceiptSearchResult page) =>
+            Phone.On(() => page.FindByName<ListView>("lstReceipt").ItemsSource?.Cast<ReceiptSearchResultResponse>().ToArray() ?? new ReceiptSearchResultResponse[0]);
+
+        static ReceiptSearchResult Results(int count)
+        {
+            var page = Phone.WaitForPage<ReceiptSearchResult>();
+            Phone.Until(() => Shown(page).Length == count, count + " receipts");
+            return page;
+        }
+
+        [Fact]
+        public void LastSevenAndThirtyDaysListTheirReceipts()
+        {
+            Upload("Walmart", 2, "10");
+            Upload("Target", 20, "20");
+            Upload("Costco", 60, "30");
+            Phone.OpenTab<ReceiptSearch>(4);
+
+            Phone.Do("tap Last 7 Days");
+            Assert.Equal(new[] { "Walmart" }, Shown(Results(1)).Select(r => r.VendorName));
+            Phone.Do("back", "tap Last 30 Days");
+            Assert.Equal(new[] { "Walmart", "Target" }, Shown(Results(2)).Select(r => r.VendorName));
+        }
+
+        [Fact]
+        public void DatesAndStoreFindTheirReceiptsSortedByEachColumn()
+        {
+            Upload("Walmart", 2, "10");
+            Upload("Walmart", 4, "30");
+            Upload("Walmart", 6, "20");
+            Upload("Target", 3, "5");
+            Phone.OpenTab<ReceiptSearch>(4);
+
+            Phone.Do("type dtFromDate " + DateTime.Today.AddDays(-5).ToString("yyyy-MM-dd"), "type dtToDate " + DateTime.Today.ToString("yyyy-MM-dd"), "type txtStoreName Walmart", "click btnSearchReceipt");
+            var page = Results(2);
+            Assert.Equal(new decimal?[] { 10m, 30m }, Shown(page).Select(r => r.Total));
+
+            Phone.Do("tap slAmount");
+            var first = Shown(page).First().Total;
+            Phone.Do("tap slAmount");
+            Assert.NotEqual(first, Shown(page).First().Total);
+            Phone.Do("tap slDate");
+            Assert.Equal(new[] { "2", "4" }, Shown(page).Select(r => (DateTime.Today - DateTime.Parse(r.DateTimeStr)).Days.ToString()).OrderBy(d => d));
+            Phone.Do("tap slStoreName");
+            Assert.Equal(2, Shown(page).Length);
+        }
+
+        [Fact]
+        public void SearchRefusesDatesInTheWrongOrderAndShowsNothingForAnUnknownStore()
+        {
+            Upload("Walmart", 2, "10");
+            Phone.OpenTab<ReceiptSearch>(4);
+
+            Phone.Do("type dtFromDate " + DateTime.Today.ToString("yyyy-MM-dd"), "type dtToDate " + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd"), "click btnSearchReceipt");
+            Phone.WaitFor("TOAST: End date should not be less than start date.");
+
+            Phone.Do("type dtToDate " + DateTime.Today.ToString("yyyy-MM-dd"), "type dtFromDate " + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd"), "type txtStoreName Nowhere", "click btnSearchReceipt");
+            var page = Phone.WaitForPage<ReceiptSearchResult>();
+            System.Threading.Thread.Sleep(300);
+            Assert.Empty(Shown(page));
+        }
+
+        [Fact]
+        public void LoadMoreBringsThePageAfterTheFirstHundred()
+        {
+            for (int i = 0; i < 101; i++)
+            {
+                Upload("Store" + i, 1, "1");
+            }
+            Phone.OpenTab<ReceiptSearch>(4);
+            Phone.Do("click btnSearchReceipt");
+            Results(100);
+
+            Phone.Do("tap lblLoadMoreReceipt");
+
+            Results(101);
+        }
+
+        [Fact]
+        public void TappedReceiptShowsItsPictureAndTurnsIt()
+        {
+            Upload("Walmart", 2, "10");
+            Phone.OpenTab<ReceiptSearch>(4);
+            Phone.Do("tap Last 7 Days");
+            var page = Results(1);
+
+            Phone.On(() => Launcher.Tap(Launcher.Descendants(page.FindByName<ListView>("lstReceipt")).OfType<Image>().Single()));
+
+            var display = Phone.WaitForPage<DisplayReceipt>();
+            var editor = Phone.On(() => display.FindByName<Syncfusion.SfImageEditor.XForms.SfImageEditor>("imgReceipt"));
+            var picture = Phone.On(() => new System.IO.StreamReader(((StreamImageSource)editor.Source).Stream(default).Result).ReadToEnd());
+            Assert.StartsWith("Walmart\n", picture);
+            Phone.Do("tap imgAddBudget");
+            Assert.Equal(90, Phone.On(() => editor.Rotation));
+        }
+
+        [Fact]
+        public void ReceiptIsEditedAndDeleted()
+        {
+            Upload("Walmart", 2, "10");
+            Upload("Target", 3, "20");
+            Phone.OpenTab<ReceiptSearch>(4);
+            Phone.Do("tap Last 7 Days");
+            var page = Results(2);
+
+            Phone.Do("tap Walmart");
+            Phone.Until(() => Phone.Find<Picker>("prBudget")?.SelectedItem as string == "Food", "the receipt editor");
+            Phone.Do("type txtStoreName Aldi", "type txtAmount 12.5", "click btnSave");
+            Phone.Until(() => Shown(page).Any(r => r.VendorName == "Aldi" && r.Total == 12.5m), "the edited receipt");
+
+            Phone.Do("tap Aldi");
+            Phone.Until(() => Phone.Find<Picker>("prBudget")?.SelectedItem as string == "Food", "the receipt editor");
+            Phone.Do("click btnDelete");
+            Phone.Until(() => Shown(page).Select(r => r.VendorName).SequenceEqual(new[] { "Target" }), "the receipt gone");
+        }
+    }
+}
