@@ -93,9 +93,10 @@ namespace AndroidHost
         /// A person's touch on the page shown, on the main thread:
         ///   type NAME TEXT   types into the entry (or other text view) NAME; picks the date or item TEXT in a picker
         ///   pick NAME TEXT   picks the row TEXT in the list NAME (or the list it shows, such as suggestions)
+        ///   scroll NAME      scrolls the list NAME to its end, so each of its rows comes on screen
         ///   click NAME       clicks the button NAME
         ///   tap NAME         taps the view NAME, or the nearest view around it that takes taps
-        ///   menu             opens the side menu;  back: goes back a page
+        ///   tab TITLE        opens the tab TITLE;  menu: opens the side menu;  back: goes back a page
         /// NAME is an x:Name, or else the text the view shows.
         /// </summary>
         public static void Touch(string line)
@@ -104,6 +105,10 @@ namespace AndroidHost
             var page = ShownPage();
             switch (words[0])
             {
+                case "tab":
+                    var tabs = (TabbedPage)((MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Detail;
+                    tabs.CurrentPage = tabs.Children.First(tab => tab.Title == words[1]);
+                    return;
                 case "menu":
                     ((MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).IsPresented = true;
                     return;
@@ -126,6 +131,13 @@ namespace AndroidHost
                 case "pick":
                     var list = element as ListView ?? Descendants(element).OfType<ListView>().First();
                     list.SelectedItem = list.ItemsSource.Cast<object>().First(item => item.ToString() == words[2]);
+                    break;
+                case "scroll":
+                    var rows = (ListView)element;
+                    foreach (var cell in ((ITemplatedItemsView<Cell>)rows).TemplatedItems.ToList())
+                    {
+                        rows.SendCellAppearing(cell);
+                    }
                     break;
                 case "click":
                     ((Button)element).SendClicked();

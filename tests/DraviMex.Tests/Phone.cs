@@ -25,6 +25,7 @@ namespace DraviMex.Tests
         static Phone()
         {
             Console.SetOut(TextWriter.Synchronized(Screen));
+            Console.SetError(Console.Out);
             var backend = Backend.Program.Create(new[] { "--urls", "http://127.0.0.1:0" });
             backend.Start();
             Environment.SetEnvironmentVariable("http_proxy", backend.Urls.First());
@@ -118,7 +119,8 @@ namespace DraviMex.Tests
             WaitForPage<DraviMex.Views.Registration>();
             Do("type txtRegEmail " + email, "type txtRegPassword " + password, "type txtRegcPassword " + password, "type txtRegZip 10001", "click btnregister");
             WaitFor("TOAST: You have been successfully registered");
-            Do("click btnLogin");
+            WaitForPage<MainPage>();
+            Do("type txtEmailAddress " + email, "type txtPassword " + password, "click btnLogin");
             WaitForPage<DraviMex.Views.MellezaMaster>();
             return email;
         }
