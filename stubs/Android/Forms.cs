@@ -30,6 +30,9 @@ namespace Xamarin.Forms
 
     public static class Forms
     {
+        // MessagingCenter holds its subscribers weakly; this one lives as long as the process.
+        static readonly object Platform = new object();
+
         [Obsolete("Context is obsolete as of version 2.5. Please use a local context instead.")]
         public static Android.Content.Context Context { get; private set; }
 
@@ -49,12 +52,12 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-            MessagingCenter.Subscribe<Page, AlertArguments>(activity, Page.AlertSignalName, (page, args) =>
+            MessagingCenter.Subscribe<Page, AlertArguments>(Platform, Page.AlertSignalName, (page, args) =>
             {
                 Console.WriteLine("ALERT: " + args.Title + ": " + args.Message + " [" + (args.Accept ?? args.Cancel) + "]");
                 args.SetResult(args.Accept != null);
             });
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(activity, Page.ActionSheetSignalName, (page, args) =>
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(Platform, Page.ActionSheetSignalName, (page, args) =>
             {
                 var choice = args.Buttons.FirstOrDefault() ?? args.Cancel;
                 Console.WriteLine("ACTION SHEET: " + args.Title + ": " + string.Join(" | ", args.Buttons) + " [" + choice + "]");
@@ -164,6 +167,11 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Makes the renderer that [ExportRenderer] names for an element that joins the tree, and for its descendants.</summary>
         internal static void ElementAdded(Element element)
         {
+            // As the platform does when a page comes on screen: what the page held back till then (alerts) goes out.
+            if (element is Page page)
+            {
+                typeof(VisualElement).GetProperty("IsPlatformEnabled").SetValue(page, true);
+            }
             if (element is VisualElement visual && GetRenderer(visual) == null && Registrar.Registered.GetHandlerTypeForObject(visual) != null)
             {
                 var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual);

@@ -151,7 +151,7 @@ namespace Backend
                     var item = Find(id, listId).Items.First(i => i.Id == (int)body["Id"]);
                     var changed = Item(store, body, item.OrderNumber);
                     item.ItemName = changed.ItemName;
-                    item.VendorName = changed.VendorName;
+                    item.VendorName = string.IsNullOrEmpty(changed.VendorName) ? item.VendorName : changed.VendorName;
                     item.Amount = changed.Amount;
                     item.Qty = changed.Qty;
                     return Success();

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using AndroidHost;
+using DraviMex.Common;
+using DraviMex.Model;
+using DraviMex.Repositories;
+using DraviMex.Views;
+using Xamarin.Forms;
+using Xunit;
+
+namespace DraviMex.Tests
+{
+    public class ShoppingListTests
+    {
+        readonly User _user;
+
+        public ShoppingListTests()
+        {
+            Phone.NewStorage();
+            Phone.Start();
+            Phone.SignIn();
+            _user = new DataStorageService().GetValue<User>("loggedInUser").Result;
+            new UserRepo().AddBudget(_user, "Food", "300").Wait();
+            var budgetId = (int)new UserRepo().GetBudgetFields(_user).Result.Single().Id;
+            var text = "Walmart\n" + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + "\nMilk 3.50\nBread 2.25\nTOTAL 5.75\n";
+            new UserRepo().AddReceipt(_user.UserId, Encoding.UTF8.GetBytes(text), "receipt.jpg", budgetId, "receipt.jpg").Wait();
+        }
+
+        /// <summary>A list saved as the Create Shopping List page saves one; gives its id.</summary>
+        int SaveList(string name, params (string Item, decimal Amount)[] items) =>
+            new UserRepo().SaveShoppingList(_user.UserId, name, items.Select(i => new Model.CreateNewShoppingList { ItemName = i.Item, VendorName = "Walmart", Amount = i.Amount, Qty = 1 }).ToList(), false, _user.AccessToken).Result;
+
+        static ShoppingList Lists()
+        {
+            Phone.OpenTab<MyItems>(3);
+            Phone.Do("tap Shopping Lists");
+            return Phone.WaitForPage<ShoppingList>();
+        }
+
+        static string[] Names(ShoppingList page) => Phone.On(() => page.FindByName<ListView>("lstShopping").ItemsSource?.Cast<ShoppingListResultResponse>().Select(l => l.ListName).ToArray() ?? new string[0]);
+
+        static ShoppingListDetail[] Items(Page page) => Phone.On(() => page.FindByName<Syncfusion.ListView.XForms.SfListView>("lstShoppingList").DataSource.Items.Cast<ShoppingListDetail>().ToArray());
+
+        static IndividualShoppingList Open(string list)
+        {
+            var page = Lists();
+            Phone.Until(() => Names(page).Contains(list), "the list " + list);
+            Phone.Do("tap " + list);
+            return Phone.WaitForPage<IndividualShoppingList>();
+        }
+
+        [Fact]
+        public void QuickListIsMadeOfTheCheckedItemsAndOpened()
+        {
+            Lists();
+            Phone.Do("tap Universal Item List");
+            var page = Phone.WaitForPage<DraviMex.Views.CreateNewShoppingList>();
+            Phone.Do("tap Create Shopping List");
+            Phone.WaitFor("TOAST: Please select at least one item.");
+            Phone.Until(() => Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().Count()) == 2, "the items to check");
+
+            Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().ToList().ForEach(box => box.SendClicked()));
+            Phone.Do("tap Create Shopping List");
+
+            Phone.WaitFor("TOAST: Shopping list has been successfully saved.");
+            var list = Phone.WaitForPage<IndividualShoppingList>();
+            Assert.Equal("Multi-Store List", Phone.On(() => list.FindByName<Label>("lblListName").Text));
+            Phone.Until(() => Items(list).Select(i => i.ItemName).OrderBy(n => n).SequenceEqual(new[] { "Bread", "Milk" }), "the list's items");
+        }
+
+        [Fact]
+        public void ListsAreSortedByNameAndByEstimatedTotal()
+        {
+            SaveList("Beta", ("Milk", 30m));
+            SaveList("Alpha", ("Milk", 10m));
+            SaveList("Gamma", ("Milk", 20m));
+            var page = Lists();
+            Phone.Until(() => Names(page).Length == 3, "the lists");
+
+            Phone.Do("tap List Name");
+            Phone.Until(() => Names(page).SequenceEqual(new[] { "Alpha", "Beta", "Gamma" }) || Names(page).SequenceEqual(new[] { "Gamma", "Beta", "Alpha" }), "lists by name");
+            var byName = Names(page);
+            Phone.Do("tap List Name");
+            Phone.Until(() => Names(page).SequenceEqual(byName.Reverse()), "lists by name the other way");
+            Phone.Do("tap Estimated Total");
+            Phone.Until(() => Names(page).SequenceEqual(new[] { "Alpha", "Gamma", "Beta" }) || Names(page).SequenceEqual(new[] { "Beta", "Gamma", "Alpha" }), "lists by total");
+        }
+
+        static void Take(IndividualShoppingList list, string item)
+        {
+            Phone.Until(() => Phone.On(() => Phone.Find<View>("lstShoppingList")?.IsVisible) == true, "the list shown");
+            Phone.On(() => list.FindByName<Syncfusion.ListView.XForms.SfListView>("lstShoppingList").SelectedItem = Items(list).Single(i => i.ItemName == item));
+        }
+
+        static void Drop(IndividualShoppingList list, string item, int index) =>
+            Phone.On(() => list.FindByName<Syncfusion.ListView.XForms.SfListView>("lstShoppingList").Drop(Items(list).Single(i => i.ItemName == item), index));
+
+        [Fact]
+        public void ItemsAreTakenReorderedAndTheBudgetChecked()
+        {
+            SaveList("Weekly", ("Milk", 3m), ("Bread", 2m), ("Eggs", 4m));
+            var list = Open("Weekly");
+            Phone.Until(() => Items(list).Length == 3, "the items");
+
+            Take(list, "Bread");
+            Phone.Until(() => Phone.On(() => list.FindByName<Label>("lblSelectedTotal").Text) == "2.0", "the taken item's total");
+            Take(list, "Eggs");
+            Phone.Until(() => Items(list).Select(i => i.ItemName).SequenceEqual(new[] { "Bread", "Eggs", "Milk" }), "the taken items first");
+
+            Drop(list, "Eggs", 2);
+            Phone.WaitFor("TOAST: You can't drop item at this position!");
+            Drop(list, "Eggs", 0);
+            Phone.Until(() => new UserRepo().GetShoppingListDetails(_user.UserId, Items(list)[0].ShoppingListId, _user.AccessToken).Result.Details.Select(i => i.ItemName).SequenceEqual(new[] { "Eggs", "Bread", "Milk" }), "the item moved");
+
+            Phone.Do("tap Check Budget");
+            var home = Phone.WaitForPage<Home>();
+            Phone.Until(() => Phone.On(() => home.FindByName<Label>("lblBackToShopList").IsVisible), "the way back to the list");
+            Phone.Do("tap lblBackToShopList");
+            Assert.Same(list, Phone.WaitForPage<IndividualShoppingList>());
+        }
+
+        [Fact]
+        public void ListItemsAreAddedEditedAndDeletedThenTheListFinished()
+        {
+            SaveList("Weekly", ("Milk", 3m), ("Bread", 2m));
+            Open("Weekly");
+            Phone.Do("tap Edit List");
+            var edit = Phone.WaitForPage<EditShoppingListPage>();
+            Phone.Until(() => Items(edit).Length == 2, "the items");
+
+            Phone.Do("tap Add New Item");
+            Phone.Until(() => Phone.Find<View>("cvEditShoppingItem")?.IsVisible == true, "the item form");
+            Phone.Do("click btnSave");
+            Phone.WaitFor("TOAST: Please enter item name.");
+            Phone.Until(() => Phone.On(() => Phone.Find<Picker>("prStores").Items.Contains("Walmart")), "the stores");
+            Phone.Do("type txtItemName Eggs", "type prStores Walmart", "type txtAmount 4", "type txtQty 2", "click btnSave");
+            Phone.WaitFor("TOAST: Shopping list has been successfully saved.");
+            Phone.Until(() => Items(edit).Any(i => i.ItemName == "Eggs" && i.Qty == 2 && i.VendorName == "Walmart"), "the new item");
+
+            Phone.Do("tap Milk");
+            Phone.Until(() => Phone.Find<Entry>("txtItemName")?.Text == "Milk", "the item form");
+            Phone.Do("type txtAmount a lot", "click btnSave");
+            Phone.WaitFor("TOAST: Please enter valid value amount and quantity.");
+            Phone.Do("type txtItemName Oat Milk", "type txtAmount 3.5", "click btnSave");
+            Phone.Until(() => Items(edit).Any(i => i.ItemName == "Oat Milk" && i.Amount == 3.5f && i.VendorName == "Walmart"), "the edited item");
+
+            Phone.Do("tap Bread");
+            Phone.Until(() => Phone.Find<Entry>("txtItemName")?.Text == "Bread", "the item form");
+            Phone.Do("click btnDelete");
+            Phone.WaitFor("TOAST: Item has been successfully deleted.");
+            Phone.Until(() => Items(edit).All(i => i.ItemName != "Bread"), "the item gone");
+
+            Phone.Do("tap Delete All Items");
+            Phone.WaitFor("ALERT: Delete: Do you really want to delete? [Yes]");
+            Phone.WaitFor("TOAST: All items are removed from shopping list.");
+            Phone.Until(() => Items(edit).Length == 0, "no items left");
+
+            Phone.Do("tap Finish");
+            Assert.Equal("Weekly", Phone.On(() => Phone.WaitForPage<IndividualShoppingList>().FindByName<Label>("lblListName").Text));
+        }
+
+        [Fact]
+        public void ListIsRenamedAndDeleted()
+        {
+            SaveList("Weekly", ("Milk", 3m));
+            var page = Lists();
+            Phone.Until(() => Names(page).Contains("Weekly"), "the list");
+            Phone.On(() => Launcher.Tap(Launcher.Descendants(page.FindByName<ListView>("lstShopping")).OfType<Image>().Single()));
+
+            Phone.Do("type txtListName ", "click btnSave");
+            Phone.WaitFor("TOAST: Please enter list name.");
+            Phone.Do("type txtListName Monthly", "click btnSave");
+            Phone.WaitFor("TOAST: Shopping List has been updated successfully.");
+            Phone.Until(() => Names(page).SequenceEqual(new[] { "Monthly" }), "the new name");
+
+            Phone.On(() => Launcher.Tap(Launcher.Descendants(page.FindByName<ListView>("lstShopping")).OfType<Image>().Single()));
+            Phone.Do("click btnDelete");
+            Phone.WaitFor("TOAST: Shopping List has been deleted successfully.");
+            Assert.Empty(new UserRepo().GetShoppingList<object>(_user.UserId, "ASC").Result.Items);
+        }
+    }
+}
