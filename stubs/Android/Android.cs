@@ -62,8 +62,6 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1
     }
 
@@ -90,10 +88,6 @@ namespace Android.OS
         }
 
         public void PutString(string key, string value) => _values[key] = value;
-
-        public string GetString(string key) => _values.TryGetValue(key, out var value) ? value : null;
-
-        public ICollection<string> KeySet() => _values.Keys;
 
         public override string ToString() => "Bundle[{" + string.Join(", ", _values.Select(v => v.Key + "=" + v.Value)) + "}]";
     }
@@ -280,8 +274,6 @@ namespace Android.Graphics
         public byte G { get; }
         public byte B { get; }
         public byte A { get; }
-
-        public int ToArgb() => (A << 24) | (R << 16) | (G << 8) | B;
     }
 
     public static class PorterDuff

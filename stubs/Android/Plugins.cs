@@ -44,11 +44,8 @@ namespace Com.Appsflyer
     {
         public static AppsFlyerLib Instance { get; } = new AppsFlyerLib();
 
-        public IAppsFlyerConversionListener ConversionListener { get; private set; }
-
         public AppsFlyerLib Init(string devKey, IAppsFlyerConversionListener conversionListener, Context context)
         {
-            ConversionListener = conversionListener;
             Console.WriteLine("APPSFLYER: init " + devKey);
             return this;
         }
@@ -87,8 +84,7 @@ namespace Plugin.Permissions
         static readonly Dictionary<Permission, string> AndroidNames = new Dictionary<Permission, string>
         {
             { Permission.Camera, "android.permission.CAMERA" },
-            { Permission.Photos, "android.permission.READ_EXTERNAL_STORAGE" },
-            { Permission.Storage, "android.permission.WRITE_EXTERNAL_STORAGE" }
+            { Permission.Photos, "android.permission.READ_EXTERNAL_STORAGE" }
         };
         readonly Dictionary<string, PermissionStatus> _answers = new Dictionary<string, PermissionStatus>();
         TaskCompletionSource<Dictionary<Permission, PermissionStatus>> _pending;

@@ -47,7 +47,7 @@ namespace Backend
             FixedCosts.Map(user, store);
             Receipts.Map(api, user, app, store);
             Items.Map(user, store);
-            ShoppingLists.Map(user, legacy, store);
+            ShoppingLists.Map(user, store);
             return app;
         }
 

@@ -32,7 +32,7 @@ namespace Backend
             OrderNumber = orderNumber
         };
 
-        public static void Map(RouteGroupBuilder user, RouteGroupBuilder legacy, Store store)
+        public static void Map(RouteGroupBuilder user, Store store)
         {
             ShoppingList Find(int userId, int listId) => store.ShoppingLists.First(l => l.UserId == userId && l.Id == listId);
             IResult Success() => Program.Json(new { Success = true });
@@ -181,20 +181,6 @@ namespace Backend
                 lock (store)
                 {
                     return Program.Json(store.ShoppingLists.Where(l => l.UserId == id).SelectMany(l => l.Items).Select(i => i.ItemName).Distinct().OrderBy(n => n).ToList());
-                }
-            });
-
-            legacy.MapGet("/GetSingleShoppingList", (int userId, int shoppingListId) =>
-            {
-                lock (store)
-                {
-                    var list = Find(userId, shoppingListId);
-                    return Program.Json(new[]
-                    {
-                        new KeyValuePair<string, string>("ListName", list.ListName),
-                        new KeyValuePair<string, string>("EstimatedTotal", Program.Money(list.EstimatedTotal)),
-                        new KeyValuePair<string, string>("SelectedTotal", Program.Money(list.SelectedTotal))
-                    });
                 }
             });
         }

@@ -14,8 +14,7 @@ namespace Plugin.Permissions.Abstractions
     {
         Unknown,
         Camera,
-        Photos,
-        Storage
+        Photos
     }
 
     public enum PermissionStatus

@@ -7,8 +7,7 @@ namespace Syncfusion.SfImageEditor.XForms
 {
     public enum PanningMode
     {
-        SingleFinger,
-        TwoFinger
+        SingleFinger
     }
 
     public class ToolbarSettings

@@ -16,7 +16,6 @@ namespace XLabs.Forms.Controls
         SingleTap,
         DoubleTap,
         LongPress,
-        Swipe,
         Pan,
         Pinch
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text;
 using AndroidHost;
 using DraviMex.Common;
 using DraviMex.Model;
@@ -13,27 +12,9 @@ namespace DraviMex.Tests
 {
     public class MyItemsTests
     {
-        readonly User _user;
-        readonly int _budgetId;
+        readonly Shopper _shopper = new Shopper();
 
-        public MyItemsTests()
-        {
-            Phone.NewStorage();
-            Phone.Start();
-            Phone.SignIn();
-            Phone.OpenTab<Home>(0);
-            Phone.Do("tap imgAddBudget", "type txtBudgetName Food", "type txtBudgetAmount 300", "click btnSave");
-            Phone.WaitFor("TOAST: Saved!");
-            _user = new DataStorageService().GetValue<User>("loggedInUser").Result;
-            _budgetId = (int)new UserRepo().GetBudgetFields(_user).Result.Single().Id;
-        }
-
-        /// <summary>Uploads a receipt of these lines as the Snap Receipt page does.</summary>
-        void Upload(string store, int daysAgo, params string[] items)
-        {
-            var text = store + "\n" + DateTime.Today.AddDays(-daysAgo).ToString("yyyy-MM-dd") + "\n" + string.Join("\n", items) + "\nTOTAL 1\n";
-            new UserRepo().AddReceipt(_user.UserId, Encoding.UTF8.GetBytes(text), "receipt.jpg", _budgetId, "receipt.jpg").Wait();
-        }
+        void Upload(string store, int daysAgo, params string[] items) => _shopper.Upload(store, daysAgo, items);
 
         static T[] Rows<T>(string list) => Phone.On(() => Phone.Find<ListView>(list)?.ItemsSource?.Cast<T>().ToArray() ?? new T[0]);
 
@@ -94,7 +75,7 @@ namespace DraviMex.Tests
             Phone.Until(() => Phone.Find<View>("cvEditItem")?.IsVisible == true, "the item editor");
             Phone.Do("type txtItemName Whole Milk", "type txtAmount 3.75", "click btnSave");
             Phone.WaitFor("TOAST: Item has been updated successfully.");
-            var items = new UserRepo().GetSearchedItems(_user.UserId, "Walmart", "", false, false, false, false, "", false, 1, _user.AccessToken).Result.Items;
+            var items = new UserRepo().GetSearchedItems(_shopper.User.UserId, "Walmart", "", false, false, false, false, "", false, 1, _shopper.User.AccessToken).Result.Items;
             Assert.Contains(items, i => i.ItemName == "Whole Milk" && i.Total == 3.75m);
 
             Phone.Do("back", "type txtFilterItemByProductName Whole", "click btnSearch");
@@ -102,7 +83,7 @@ namespace DraviMex.Tests
             Phone.On(() => Launcher.Descendants(Phone.Find<ListView>("lstCreateNewShoppingList")).OfType<XLabs.Forms.Controls.GesturesContentView>().Single().SendGesture(XLabs.Forms.Controls.GestureType.LongPress));
             Phone.Do("click btnDelete");
             Phone.WaitFor("TOAST: Item has been deleted successfully.");
-            items = new UserRepo().GetSearchedItems(_user.UserId, "Walmart", "", false, false, false, false, "", false, 1, _user.AccessToken).Result.Items;
+            items = new UserRepo().GetSearchedItems(_shopper.User.UserId, "Walmart", "", false, false, false, false, "", false, 1, _shopper.User.AccessToken).Result.Items;
             Assert.Equal(new[] { "Bread" }, items.Select(i => i.ItemName));
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text;
 using AndroidHost;
 using DraviMex.Common;
 using DraviMex.Model;
@@ -13,27 +12,9 @@ namespace DraviMex.Tests
 {
     public class ReceiptSearchTests
     {
-        readonly User _user;
-        readonly int _budgetId;
+        readonly Shopper _shopper = new Shopper();
 
-        public ReceiptSearchTests()
-        {
-            Phone.NewStorage();
-            Phone.Start();
-            Phone.SignIn();
-            Phone.OpenTab<Home>(0);
-            Phone.Do("tap imgAddBudget", "type txtBudgetName Food", "type txtBudgetAmount 300", "click btnSave");
-            Phone.WaitFor("TOAST: Saved!");
-            _user = new DataStorageService().GetValue<User>("loggedInUser").Result;
-            _budgetId = (int)new UserRepo().GetBudgetFields(_user).Result.Single().Id;
-        }
-
-        /// <summary>Uploads a receipt as the Snap Receipt page does.</summary>
-        void Upload(string store, int daysAgo, string total)
-        {
-            var text = SnapReceiptTests.Receipt(store, DateTime.Today.AddDays(-daysAgo), total);
-            new UserRepo().AddReceipt(_user.UserId, Encoding.UTF8.GetBytes(text), "receipt.jpg", _budgetId, "receipt.jpg").Wait();
-        }
+        void Upload(string store, int daysAgo, string total) => _shopper.Upload(store, daysAgo, "Milk 3.50", "Bread 2.25", "TOTAL " + total);
 
         static ReceiptSearchResultResponse[] Shown(ReceiptSearchResult page) =>
             Phone.On(() => page.FindByName<ListView>("lstReceipt").ItemsSource?.Cast<ReceiptSearchResultResponse>().ToArray() ?? new ReceiptSearchResultResponse[0]);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using AndroidHost;
 using DraviMex.Common;
 using DraviMex.Model;
@@ -14,23 +13,16 @@ namespace DraviMex.Tests
 {
     public class ShoppingListTests
     {
-        readonly User _user;
+        readonly Shopper _shopper = new Shopper();
 
         public ShoppingListTests()
         {
-            Phone.NewStorage();
-            Phone.Start();
-            Phone.SignIn();
-            _user = new DataStorageService().GetValue<User>("loggedInUser").Result;
-            new UserRepo().AddBudget(_user, "Food", "300").Wait();
-            var budgetId = (int)new UserRepo().GetBudgetFields(_user).Result.Single().Id;
-            var text = "Walmart\n" + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + "\nMilk 3.50\nBread 2.25\nTOTAL 5.75\n";
-            new UserRepo().AddReceipt(_user.UserId, Encoding.UTF8.GetBytes(text), "receipt.jpg", budgetId, "receipt.jpg").Wait();
+            _shopper.Upload("Walmart", 1, "Milk 3.50", "Bread 2.25", "TOTAL 5.75");
         }
 
         /// <summary>A list saved as the Create Shopping List page saves one; gives its id.</summary>
         int SaveList(string name, params (string Item, decimal Amount)[] items) =>
-            new UserRepo().SaveShoppingList(_user.UserId, name, items.Select(i => new Model.CreateNewShoppingList { ItemName = i.Item, VendorName = "Walmart", Amount = i.Amount, Qty = 1 }).ToList(), false, _user.AccessToken).Result;
+            new UserRepo().SaveShoppingList(_shopper.User.UserId, name, items.Select(i => new Model.CreateNewShoppingList { ItemName = i.Item, VendorName = "Walmart", Amount = i.Amount, Qty = 1 }).ToList(), false, _shopper.User.AccessToken).Result;
 
         static ShoppingList Lists()
         {
@@ -112,7 +104,7 @@ namespace DraviMex.Tests
             Drop(list, "Eggs", 2);
             Phone.WaitFor("TOAST: You can't drop item at this position!");
             Drop(list, "Eggs", 0);
-            Phone.Until(() => new UserRepo().GetShoppingListDetails(_user.UserId, Items(list)[0].ShoppingListId, _user.AccessToken).Result.Details.Select(i => i.ItemName).SequenceEqual(new[] { "Eggs", "Bread", "Milk" }), "the item moved");
+            Phone.Until(() => new UserRepo().GetShoppingListDetails(_shopper.User.UserId, Items(list)[0].ShoppingListId, _shopper.User.AccessToken).Result.Details.Select(i => i.ItemName).SequenceEqual(new[] { "Eggs", "Bread", "Milk" }), "the item moved");
 
             Phone.Do("tap Check Budget");
             var home = Phone.WaitForPage<Home>();
@@ -178,7 +170,7 @@ namespace DraviMex.Tests
             Phone.On(() => Launcher.Tap(Launcher.Descendants(page.FindByName<ListView>("lstShopping")).OfType<Image>().Single()));
             Phone.Do("click btnDelete");
             Phone.WaitFor("TOAST: Shopping List has been deleted successfully.");
-            Assert.Empty(new UserRepo().GetShoppingList<object>(_user.UserId, "ASC").Result.Items);
+            Assert.Empty(new UserRepo().GetShoppingList<object>(_shopper.User.UserId, "ASC").Result.Items);
         }
     }
 }

@@ -18,13 +18,13 @@ namespace DraviMex.Tests
         }
 
         /// <summary>A picture in the Pictures folder, as the camera or gallery would give it.</summary>
-        public static void Picture(string text)
+        static void Picture(string text)
         {
             var folder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.Create);
             File.WriteAllText(Path.Combine(folder, "receipt" + Guid.NewGuid().ToString("N") + ".jpg"), text);
         }
 
-        public static string Receipt(string store, DateTime date, string total) =>
+        static string Receipt(string store, DateTime date, string total) =>
             store + "\n" + date.ToString("yyyy-MM-dd") + "\nMilk 3.50\nBread 2.25\nTOTAL " + total + "\n";
 
         static void AddBudget(string name)
@@ -35,7 +35,7 @@ namespace DraviMex.Tests
         }
 
         /// <summary>Snaps a receipt from the source and sends it against the budget; gives the scan results.</summary>
-        public static ReceiptScanResults Snap(string source, string budget)
+        static ReceiptScanResults Snap(string source, string budget)
         {
             Phone.OpenTab<SnapReceipt>(1);
             Phone.Do("tap " + source);
