@@ -31,6 +31,5 @@ namespace DraviMex.Model
         [JsonProperty("id")]
         public int Id { get; set; }
         public string BudgetName { get; set; }
-        public string MonthlySpent { get; set; }
     }
 }
