@@ -33,7 +33,7 @@ namespace Backend
                     var receipt = new StoredReceipt { Id = store.NextId(), UserId = id, BudgetId = int.Parse(form["BudgetId"]), File = bytes, DateTime = DateTime.Today };
                     receipt.ReceiptPath = "Content/pictures/receipt_" + receipt.Id + Path.GetExtension(file.FileName);
                     Read(store, receipt, Encoding.UTF8.GetString(bytes));
-                    var expense = new Spending { Id = store.NextId(), UserId = id, BudgetId = receipt.BudgetId, StoreName = receipt.VendorName, Amount = receipt.Total, Date = receipt.DateTime, ReceiptId = receipt.Id };
+                    var expense = new Spending { Id = store.NextId(), UserId = id, BudgetId = receipt.BudgetId, StoreName = receipt.VendorName, Amount = receipt.Total, Date = receipt.DateTime };
                     receipt.ExpenseId = expense.Id;
                     store.Receipts.Add(receipt);
                     store.Spendings.Add(expense);

@@ -33,7 +33,6 @@ namespace Backend
         public string StoreName { get; set; }
         public decimal Amount { get; set; }
         public DateTime Date { get; set; }
-        public int ReceiptId { get; set; }
     }
 
     public class FixedCost

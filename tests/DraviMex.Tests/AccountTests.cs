@@ -49,7 +49,6 @@ namespace DraviMex.Tests
         }
 
         [Theory]
-        [InlineData("", "secret1", "Please enter email address")]
         [InlineData("ann.mail.com", "secret1", "Please enter valid email address")]
         [InlineData("ann@mail.com", "", "Please enter password")]
         [InlineData("nobody@mail.com", "secret1", "Invalid email address or password.")]

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using AndroidHost;
-using DraviMex.Common;
 using DraviMex.Model;
 using DraviMex.Repositories;
 using DraviMex.Views;

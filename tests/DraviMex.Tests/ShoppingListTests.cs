@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using AndroidHost;
-using DraviMex.Common;
 using DraviMex.Model;
 using DraviMex.Repositories;
 using DraviMex.Views;

@@ -25,7 +25,7 @@ namespace DraviMex.Tests
         [Fact]
         public void LoginWithNoEmailToastsThroughTheAndroidToast()
         {
-            var login = Phone.WaitForPage<MainPage>();
+            Phone.WaitForPage<MainPage>();
 
             Phone.Do("click btnLogin");
 
