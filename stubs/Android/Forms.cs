@@ -1,8 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android (its Android build can't run here). Forms.Init does
 // the platform's part: Device.PlatformServices on the main Looper (RuntimePlatform "Android"),
 // what Application needs from DependencyService, alerts and action sheets printed and answered
-// (the accept button, the first choice), and the [ExportRenderer] renderer made for each element
-// as it joins the app's tree.
+// (the accept button, the first choice), the [ExportRenderer] renderer made for each element
+// as it joins the app's tree, and scroll requests finished.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -171,6 +171,11 @@ namespace Xamarin.Forms.Platform.Android
             if (element is Page page)
             {
                 typeof(VisualElement).GetProperty("IsPlatformEnabled").SetValue(page, true);
+            }
+            // As the platform's scroll view does: it scrolls where it is asked and says when it has finished.
+            if (element is IScrollViewController scroll)
+            {
+                scroll.ScrollToRequested += (sender, e) => scroll.SendScrollFinished();
             }
             if (element is VisualElement visual && GetRenderer(visual) == null && Registrar.Registered.GetHandlerTypeForObject(visual) != null)
             {

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Hosting;
@@ -20,6 +23,7 @@ namespace DraviMex.Tests
     static class Phone
     {
         static readonly StringWriter Screen = new StringWriter();
+        static readonly AppWork Work = new AppWork();
         static int _start;
 
         static Phone()
@@ -33,6 +37,7 @@ namespace DraviMex.Tests
 
         public static void NewStorage()
         {
+            Settle();
             var home = Path.Combine(Path.GetTempPath(), "dravimex-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("HOME", home);
@@ -41,11 +46,22 @@ namespace DraviMex.Tests
 
         public static void Start()
         {
+            Settle();
             lock (Screen)
             {
                 _start = Screen.GetStringBuilder().Length;
             }
             Launcher.Launch();
+        }
+
+        /// <summary>
+        /// Waits until what the app set going has ended: none of its async methods is still
+        /// waiting, on two passes of the main thread one behind the other (what the first pass
+        /// found queued after it has run by the second).
+        /// </summary>
+        static void Settle()
+        {
+            Until(() => On(() => Work.Idle) && On(() => Work.Idle), "the app's earlier work to end");
         }
 
         public static string Printed
@@ -123,6 +139,57 @@ namespace DraviMex.Tests
             Do("type txtEmailAddress " + email, "type txtPassword " + password, "click btnLogin");
             WaitForPage<DraviMex.Views.MellezaMaster>();
             return email;
+        }
+    }
+
+    /// <summary>
+    /// The app's async methods that have begun to wait and not yet ended, from the runtime's
+    /// async causality events (TplEventSource), kept by the name of their state machine.
+    /// </summary>
+    sealed class AppWork : EventListener
+    {
+        static readonly HashSet<string> AppMethods = new HashSet<string>(
+            new[] { typeof(App).Assembly, typeof(DraviMex.Droid.MainActivity).Assembly }
+                .SelectMany(assembly => assembly.GetTypes())
+                .Where(type => typeof(IAsyncStateMachine).IsAssignableFrom(type))
+                .Select(type => "Async: " + type.Name));
+
+        // Static: events can come in while the base constructor runs, before instance fields are set.
+        static readonly HashSet<int> Waiting = new HashSet<int>();
+
+        public bool Idle
+        {
+            get
+            {
+                lock (Waiting)
+                {
+                    return Waiting.Count == 0;
+                }
+            }
+        }
+
+        protected override void OnEventSourceCreated(EventSource source)
+        {
+            if (source.Name == "System.Threading.Tasks.TplEventSource")
+            {
+                const EventKeywords AsyncCausalityOperation = (EventKeywords)8;
+                EnableEvents(source, EventLevel.Informational, AsyncCausalityOperation);
+            }
+        }
+
+        protected override void OnEventWritten(EventWrittenEventArgs e)
+        {
+            lock (Waiting)
+            {
+                if (e.EventName == "TraceOperationBegin" && AppMethods.Contains((string)e.Payload[1]))
+                {
+                    Waiting.Add((int)e.Payload[0]);
+                }
+                else if (e.EventName == "TraceOperationEnd")
+                {
+                    Waiting.Remove((int)e.Payload[0]);
+                }
+            }
         }
     }
 }

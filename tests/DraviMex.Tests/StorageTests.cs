@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Threading.Tasks;
 using DraviMex.Common;
 using DraviMex.Model;
@@ -11,7 +9,7 @@ namespace DraviMex.Tests
     {
         public StorageTests()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "dravimex-tests-" + Guid.NewGuid().ToString("N")));
+            Phone.NewStorage();
         }
 
         [Fact]
