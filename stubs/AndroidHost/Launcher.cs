@@ -9,7 +9,9 @@ using System.Reflection;
 using System.Threading;
 using Android.App;
 using Android.OS;
+using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
+using XLabs.Forms.Controls;
 
 namespace AndroidHost
 {
@@ -91,17 +93,21 @@ namespace AndroidHost
 
         /// <summary>
         /// A person's touch on the page shown, on the main thread:
-        ///   type NAME TEXT   types into the entry (or other text view) NAME; picks the date or item TEXT in a picker
+        ///   type NAME TEXT   touches the entry (or other text view) NAME, so it has the focus, and types into it;
+        ///                    picks the date or item TEXT in a picker
         ///   pick NAME TEXT   picks the row TEXT in the list NAME (or the list it shows, such as suggestions)
+        ///   drag NAME TEXT INDEX  drags the row TEXT of the list NAME to position INDEX and drops it there
         ///   scroll NAME      scrolls the list NAME to its end, so each of its rows comes on screen
         ///   click NAME       clicks the button NAME
         ///   tap NAME         taps the view NAME, or the nearest view around it that takes taps
+        ///   press NAME       presses the view NAME long: the gesture view around it gets a long press
         ///   tab TITLE        opens the tab TITLE;  menu: opens the side menu;  back: goes back a page
-        /// NAME is an x:Name, or else the text the view shows.
+        /// NAME is an x:Name, or else the text the view shows, an image's file or the view's type;
+        /// TEXT/NAME is the NAME in the same row as the text TEXT.
         /// </summary>
         public static void Touch(string line)
         {
-            var words = line.Trim().Split(new[] { ' ' }, line.StartsWith("type") || line.StartsWith("pick") ? 3 : 2);
+            var words = line.Trim().Split(new[] { ' ' }, line.StartsWith("type") || line.StartsWith("pick") || line.StartsWith("drag") ? 3 : 2);
             var page = ShownPage();
             switch (words[0])
             {
@@ -126,7 +132,11 @@ namespace AndroidHost
                     picker.SelectedIndex = picker.Items.IndexOf(words[2]);
                     break;
                 case "type":
+                    Focus((VisualElement)element);
                     element.GetType().GetProperty("Text").SetValue(element, words.Length > 2 ? words[2] : "");
+                    break;
+                case "pick" when element is SfListView listRows:
+                    listRows.SelectedItem = Row(listRows, words[2]).BindingContext;
                     break;
                 case "pick":
                     var list = element as ListView ?? Descendants(element).OfType<ListView>().First();
@@ -144,6 +154,18 @@ namespace AndroidHost
                     break;
                 case "tap":
                     Tap(element);
+                    break;
+                case "press":
+                    while (element != null && !(element is GesturesContentView))
+                    {
+                        element = element.Parent;
+                    }
+                    (element as GesturesContentView)?.SendGesture(GestureType.LongPress);
+                    break;
+                case "drag":
+                    var dragged = (SfListView)element;
+                    var at = words[2].LastIndexOf(' ');
+                    dragged.Drop(Row(dragged, words[2].Substring(0, at)).BindingContext, int.Parse(words[2].Substring(at + 1)));
                     break;
                 default:
                     throw new ArgumentException("unknown touch " + words[0]);
@@ -167,12 +189,37 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>What a touch on a field does: the field that had the focus loses it and this one gets it (its Focused handlers run).</summary>
+        static void Focus(VisualElement view)
+        {
+            foreach (var other in Descendants(ShownPage()).OfType<VisualElement>().Where(v => v.IsFocused && v != view))
+            {
+                other.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            }
+            view.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+        }
+
+        /// <summary>The row of the list that shows the text.</summary>
+        static View Row(SfListView rows, string text) => rows.Children.First(row => FindShowing(row, text) != null);
+
         /// <summary>The visible elements below this one.</summary>
         public static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
             Children(element).SelectMany(child => new[] { child }.Concat(Descendants(child)));
 
-        /// <summary>The visible element of that x:Name on the page or in the views it holds (which keep names of their own), else the one showing that text.</summary>
-        public static Element Find(Element root, string name) => FindByName(root, name) ?? FindByText(root, name);
+        /// <summary>
+        /// The visible element of that x:Name on the page or in the views it holds (which keep names of their own), else the one
+        /// showing that text or image file or of that type; for TEXT/NAME, the NAME in the nearest layout around TEXT that holds one.
+        /// </summary>
+        public static Element Find(Element root, string name)
+        {
+            var found = FindByName(root, name) ?? FindShowing(root, name);
+            var slash = name.LastIndexOf('/');
+            for (var around = found == null && slash > 0 ? FindShowing(root, name.Substring(0, slash))?.Parent : null; around != null && found == null; around = around.Parent)
+            {
+                found = Find(around, name.Substring(slash + 1));
+            }
+            return found;
+        }
 
         static Element FindByName(Element root, string name)
         {
@@ -183,13 +230,13 @@ namespace AndroidHost
             return Children(root).Select(child => FindByName(child, name)).FirstOrDefault(e => e != null);
         }
 
-        static Element FindByText(Element root, string text)
+        static Element FindShowing(Element root, string text)
         {
-            if (root.GetType().GetProperty("Text")?.GetValue(root) as string == text)
+            if (root.GetType().GetProperty("Text")?.GetValue(root) as string == text || (root as Image)?.Source is FileImageSource image && image.File == text || root.GetType().Name == text)
             {
                 return root;
             }
-            return Children(root).Select(child => FindByText(child, text)).FirstOrDefault(e => e != null);
+            return Children(root).Select(child => FindShowing(child, text)).FirstOrDefault(e => e != null);
         }
 
         /// <summary>The visible elements an element holds; a list holds its rows, made as a list makes them when they come on screen.</summary>

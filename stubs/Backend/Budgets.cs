@@ -90,7 +90,7 @@ namespace Backend
                 {
                     var rows = store.Budgets.Where(b => b.UserId == id).Select(b => new { Budget = b, Spent = store.SpentInMonth(b, day) }).ToList();
                     var spent = rows.Sum(r => r.Spent);
-                    var amount = rows.Sum(r => r.Budget.Amount);
+                    var amount = AfterFixedCosts(store, id);
                     return Program.Json(new
                     {
                         PercentExpense = Percent(spent, amount),
@@ -109,12 +109,18 @@ namespace Backend
             {
                 lock (store)
                 {
-                    var costs = store.FixedCosts.Where(f => f.UserId == id).ToList();
-                    var takeHome = costs.First(f => f.Name == "Monthly Take Home Pay").Value;
-                    var unmarked = takeHome - FixedCosts.Total(costs) - store.Budgets.Where(b => b.UserId == id).Sum(b => b.Amount);
+                    var takeHome = store.FixedCosts.First(f => f.UserId == id && f.Name == "Monthly Take Home Pay").Value;
+                    var unmarked = AfterFixedCosts(store, id) - store.Budgets.Where(b => b.UserId == id).Sum(b => b.Amount);
                     return Program.Json(new { UnmarkedMoney = Program.Money(unmarked) + "(" + Program.Money(Percent(unmarked, takeHome)) + "%)" });
                 }
             });
+        }
+
+        /// <summary>The month's amount: take-home pay less fixed costs (Home takes the unmarked money off it to get the budgets' total).</summary>
+        static decimal AfterFixedCosts(Store store, int id)
+        {
+            var costs = store.FixedCosts.Where(f => f.UserId == id).ToList();
+            return costs.First(f => f.Name == "Monthly Take Home Pay").Value - FixedCosts.Total(costs);
         }
 
         static decimal Percent(decimal part, decimal whole) => whole == 0 ? 0 : Math.Round(part / whole * 100, 2);

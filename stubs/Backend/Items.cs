@@ -1,6 +1,7 @@
 // Backend stand-in: the items bought on the stored receipts, the stores spent at, and spend
 // grouped by item and by store between two dates.
 using System;
+using System.Globalization;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -36,7 +37,8 @@ namespace Backend
                 var body = await Program.Body(request);
                 lock (store)
                 {
-                    var items = store.Items.Where(i => i.UserId == id && i.ItemName == (string)body["OldItemName"] && (string.IsNullOrEmpty((string)body["StoreName"]) || i.VendorName == (string)body["StoreName"])).ToList();
+                    var oldAmount = decimal.Parse((string)body["OldAmount"], CultureInfo.InvariantCulture);
+                    var items = store.Items.Where(i => i.UserId == id && i.ItemName == (string)body["OldItemName"] && i.Amount == oldAmount && (string.IsNullOrEmpty((string)body["StoreName"]) || i.VendorName == (string)body["StoreName"])).ToList();
                     foreach (var item in items)
                     {
                         item.ItemName = (string)body["ItemName"];

@@ -38,6 +38,7 @@ namespace DraviMex.Tests
             Phone.Until(() => Phone.Find<View>("cvFixedCostInfo").IsVisible, "the first-time info");
             Phone.Do("click btnNext");
             Phone.Until(() => !Phone.Find<View>("cvFixedCostInfo").IsVisible, "the first-time info to close");
+            Phone.Until(() => new DataStorageService().GetValue<string>("isFirstTimeLogin").Result == "false", "the first-time info to stay away");
             Phone.Do("menu", "tap Logout");
             var login = Phone.WaitForPage<MainPage>();
             Phone.Until(() => Phone.On(() => login.FindByName<Entry>("txtEmailAddress").Text) == email, "the saved email");

@@ -39,18 +39,20 @@ namespace DraviMex.Tests
             Phone.WaitFor("TOAST: Saved!");
             Phone.WaitFor("ANALYTICS: event insert_fixed_cost Bundle[{Email=" + email + ", Date=" + System.DateTime.Now.ToString("yyyy-MM-dd") + ", FixedCostName=Rent}]");
 
-            var rent = Cost("Rent");
-            Phone.On(() => Cost("Monthly Take Home Pay").Text = "3000");
-            Phone.On(() => rent.Text = "1000");
-            Assert.Equal("1000 (33.33%)", Cost("Total Fixed Expense").Text);
+            AddCost("Water");
+            Cost("Water");
+            // The take-home pay is the first amount showing 0.0, then the amount typed; the total
+            // keeps up with each cost typed and with the take-home pay corrected after them.
+            Phone.Do("type 0.0 1000", "type Rent/Entry 1200", "type Water/Entry 450", "type 1000 3000");
+            Assert.Equal("1650 (55%)", Cost("Total Fixed Expense").Text);
             Phone.Do("click DONE WITH FIXED COSTS");
 
             Phone.Until(() => Phone.Find<View>("cvDoneCost")?.IsVisible == true, "the done popup");
-            Assert.StartsWith("The difference between your take home pay and fixed expenses is 2,000.00 (this is 66.67% of your take home pay).", Phone.Find<Label>("DoneInfoMessage").Text);
+            Assert.StartsWith("The difference between your take home pay and fixed expenses is 1,350.00 (this is 45% of your take home pay).", Phone.Find<Label>("DoneInfoMessage").Text);
             Phone.Do("tap Click here to set up your variable spending budget(s).");
             Phone.WaitForPage<Home>();
             Phone.OpenTab<FixedCosts>(2);
-            Phone.Until(() => decimal.Parse(Cost("Monthly Take Home Pay").Text) == 3000 && decimal.Parse(Cost("Rent").Text) == 1000, "the saved amounts");
+            Phone.Until(() => decimal.Parse(Cost("Monthly Take Home Pay").Text) == 3000 && decimal.Parse(Cost("Rent").Text) == 1200 && decimal.Parse(Cost("Water").Text) == 450, "the saved amounts");
         }
 
         [Fact]
@@ -60,12 +62,8 @@ namespace DraviMex.Tests
             Phone.WaitForPage<FixedCosts>();
             AddCost("Rent");
             Cost("Rent");
-            AddCost("Water");
-            Cost("Water");
-            // The page gives the tap that opens the editor to the names of the costs after the
-            // first one added.
 
-            Phone.Do("tap Water", "type txtBudgetName Housing", "click btnSave");
+            Phone.Do("tap Rent", "type txtBudgetName Housing", "click btnSave");
             Phone.WaitFor("TOAST: Saved!.");
             Phone.WaitFor("ANALYTICS: event update_fixed_cost Bundle[{Email=" + email + ", Date=" + System.DateTime.Now.ToString("yyyy-MM-dd") + ", FixedCostName=Housing}]");
             Cost("Housing");
@@ -80,18 +78,21 @@ namespace DraviMex.Tests
         {
             Phone.SignIn();
             Phone.WaitForPage<FixedCosts>();
-            AddCost("");
+            Cost("Total Fixed Expense");
+            Phone.Do("tap imgAddBudget", "click btnSave");
             Phone.WaitFor("TOAST: Please add value in budget name.");
             AddCost("Rent");
             Phone.WaitFor("TOAST: Saved!");
             AddCost("rent");
             Phone.WaitFor("TOAST: Name is already exists, please select other name.");
 
-            Phone.On(() => Cost("Rent").Text = "lots");
+            Phone.Do("type Rent/Entry lots");
             Phone.WaitFor("TOAST: Please enter valid amount");
-            Phone.On(() => Cost("Rent").Text = "100");
-            Phone.Do("click DONE WITH FIXED COSTS");
+            Phone.Do("type Rent/Entry 100", "click DONE WITH FIXED COSTS");
             Phone.WaitFor("TOAST: Monthly take home amount must be greater than 0.");
+            // A blank cost counts as 0; a blank take-home pay is no valid amount.
+            Phone.Do("type Rent/Entry", "type 0.0", "click DONE WITH FIXED COSTS");
+            Phone.WaitFor("TOAST: Please enter valid monthly take home amount.");
         }
 
         [Fact]

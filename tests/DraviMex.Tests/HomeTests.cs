@@ -1,6 +1,7 @@
 using System.Linq;
 using AndroidHost;
 using DraviMex.Common;
+using DraviMex.Repositories;
 using DraviMex.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -52,13 +53,22 @@ namespace DraviMex.Tests
         [Fact]
         public void AddedBudgetShowsWithItsBarTheSummaryAndTheUnmarkedMoney()
         {
+            // Take-home pay 3000 and rent 1000, saved as the Fixed Costs page saves them.
+            var user = new DataStorageService().GetValue<DraviMex.Model.User>("loggedInUser").Result;
+            new UserRepo().AddFixedCostField("Rent", user.UserId).Wait();
+            var costs = new UserRepo().GetFixedCost(user.UserId).Result;
+            costs.Single(c => c.FixedCostName == "Monthly Take Home Pay").FixedCostValue = 3000;
+            costs.Single(c => c.FixedCostName == "Rent").FixedCostValue = 1000;
+            new UserRepo().EditFixedCostField(costs).Wait();
+
             var home = AddBudget("Food", "200");
 
             Phone.WaitFor("TOAST: Saved!");
             Row(home, "Food", "0/200");
-            Row(home, System.DateTime.Now.ToString("MMM") + " MTD", "0/200");
-            Phone.Until(() => Phone.Find<Label>("lblUnmarked").Text.EndsWith("-200(0%)"), "the unmarked money");
-            Assert.Equal("Unmarked money (Potential Savings): -200(0%)", Phone.Find<Label>("lblUnmarked").Text);
+            Row(home, System.DateTime.Now.ToString("MMM") + " MTD", "0/2000");
+            Phone.Until(() => Phone.Find<Label>("lblUnmarked").Text.EndsWith("1800(60%)"), "the unmarked money");
+            Assert.Equal("Unmarked money (Potential Savings): 1800(60%)", Phone.Find<Label>("lblUnmarked").Text);
+            Assert.False(Phone.Find<View>("cvBudgetWarning").IsVisible);
         }
 
         [Theory]
@@ -117,25 +127,18 @@ namespace DraviMex.Tests
             Phone.Until(() => Phone.Find<View>("cvBudgetWarning")?.IsVisible == true, "the budget warning");
         }
 
-        static void TapPencil(Home home)
-        {
-            Image pencil = null;
-            Phone.Until(() => (pencil = Phone.On(() => Launcher.Descendants(home.FindByName<StackLayout>("slMonthTotalContainer")).OfType<Image>().LastOrDefault())) != null, "the pencil");
-            Phone.On(() => Launcher.Tap(pencil));
-        }
-
         [Fact]
         public void BudgetIsEditedAndDeleted()
         {
             var home = AddBudget("Food", "200");
             Row(home, "Food", "0/200");
-            TapPencil(home);
+            Phone.Do("tap Food/Pencil.png");
             Assert.Equal("200", Phone.Find<Entry>("txtBudgetAmount").Text);
 
             Phone.Do("type txtBudgetName Groceries", "type txtBudgetAmount 300", "click btnSave");
             Row(home, "Groceries", "0/300");
 
-            TapPencil(home);
+            Phone.Do("tap Groceries/Pencil.png");
             Phone.Do("click btnDelete");
             Phone.Until(() => Rows(home).All(r => r.Name != "Groceries") && Rows(home).Any(r => r.Ratio == "0/0"), "the budget gone");
         }
@@ -145,9 +148,9 @@ namespace DraviMex.Tests
         {
             var home = AddBudget("Food", "200");
 
-            var bar = Row(home, "Food", "0/200").Bar;
+            Row(home, "Food", "0/200");
 
-            Phone.On(() => Launcher.Tap(bar));
+            Phone.Do("tap Food/CustomProgressBar");
 
             var history = Phone.WaitForPage<BudgetHistory>();
             var user = new DataStorageService().GetValue<DraviMex.Model.User>("loggedInUser").Result;

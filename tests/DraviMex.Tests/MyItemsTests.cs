@@ -64,26 +64,26 @@ namespace DraviMex.Tests
         public void ItemIsRenamedAndRepricedThenDeleted()
         {
             Upload("Walmart", 1, "Milk 3.50", "Bread 2.25");
+            Upload("Walmart", 2, "Milk 4.00");
             Open("Item Search");
             Phone.WaitForPage<ItemSearch>();
             Phone.Do("type txtFilterItemByProductName Milk", "click btnSearch");
             Phone.WaitForPage<DraviMex.Views.CreateNewShoppingList>();
-            Phone.Until(() => Rows<SearchedItems>("lstCreateNewShoppingList").Length == 1, "the item");
+            Phone.Until(() => Rows<SearchedItems>("lstCreateNewShoppingList").Length == 2, "the item at both prices");
 
-            Phone.On(() => Launcher.Descendants(Phone.Find<ListView>("lstCreateNewShoppingList")).OfType<XLabs.Forms.Controls.GesturesContentView>().Single().SendGesture(XLabs.Forms.Controls.GestureType.LongPress));
+            Phone.Do("press 3.50");
             Phone.Until(() => Phone.Find<View>("cvEditItem")?.IsVisible == true, "the item editor");
             Phone.Do("type txtItemName Whole Milk", "type txtAmount 3.75", "click btnSave");
             Phone.WaitFor("TOAST: Item has been updated successfully.");
             var items = new UserRepo().GetSearchedItems(_shopper.User.UserId, "Walmart", "", false, false, false, false, "", false, 1, _shopper.User.AccessToken).Result.Items;
-            Assert.Contains(items, i => i.ItemName == "Whole Milk" && i.Total == 3.75m);
+            Assert.Equal(new[] { "Bread 2.25", "Milk 4.00", "Whole Milk 3.75" }, items.Select(i => i.ItemName + " " + i.Total.ToString("F2")).OrderBy(i => i));
 
             Phone.Do("back", "type txtFilterItemByProductName Whole", "click btnSearch");
             Phone.Until(() => Rows<SearchedItems>("lstCreateNewShoppingList").Length == 1, "the renamed item");
-            Phone.On(() => Launcher.Descendants(Phone.Find<ListView>("lstCreateNewShoppingList")).OfType<XLabs.Forms.Controls.GesturesContentView>().Single().SendGesture(XLabs.Forms.Controls.GestureType.LongPress));
-            Phone.Do("click btnDelete");
+            Phone.Do("press Whole Milk", "click btnDelete");
             Phone.WaitFor("TOAST: Item has been deleted successfully.");
             items = new UserRepo().GetSearchedItems(_shopper.User.UserId, "Walmart", "", false, false, false, false, "", false, 1, _shopper.User.AccessToken).Result.Items;
-            Assert.Equal(new[] { "Bread" }, items.Select(i => i.ItemName));
+            Assert.Equal(new[] { "Bread", "Milk" }, items.Select(i => i.ItemName).OrderBy(i => i));
         }
 
         [Fact]

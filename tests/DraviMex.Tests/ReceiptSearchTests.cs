@@ -99,9 +99,9 @@ namespace DraviMex.Tests
             Upload("Walmart", 2, "10");
             Phone.OpenTab<ReceiptSearch>(4);
             Phone.Do("tap Last 7 Days");
-            var page = Results(1);
+            Results(1);
 
-            Phone.On(() => Launcher.Tap(Launcher.Descendants(page.FindByName<ListView>("lstReceipt")).OfType<Image>().Single()));
+            Phone.Do("tap Walmart/Receipt.png");
 
             var display = Phone.WaitForPage<DisplayReceipt>();
             var editor = Phone.On(() => display.FindByName<Syncfusion.SfImageEditor.XForms.SfImageEditor>("imgReceipt"));
@@ -129,6 +129,11 @@ namespace DraviMex.Tests
             Phone.Until(() => Phone.Find<Picker>("prBudget")?.SelectedItem as string == "Food", "the receipt editor");
             Phone.Do("click btnDelete");
             Phone.Until(() => Shown(page).Select(r => r.VendorName).SequenceEqual(new[] { "Target" }), "the receipt gone");
+
+            Phone.Do("tap Target");
+            Phone.Until(() => Phone.Find<Entry>("txtStoreName")?.Text == "Target", "the receipt editor");
+            Phone.Do("click btnDelete");
+            Phone.Until(() => Shown(page).Length == 0, "the last receipt gone");
         }
     }
 }

@@ -56,7 +56,7 @@ namespace DraviMex.Tests
 
             Phone.WaitFor("TOAST: Shopping list has been successfully saved.");
             var list = Phone.WaitForPage<IndividualShoppingList>();
-            Assert.Equal("Multi-Store List", Phone.On(() => list.FindByName<Label>("lblListName").Text));
+            Assert.Equal(("Multi-Store List", true), Phone.On(() => (list.FindByName<Label>("lblListName").Text, list.FindByName<View>("slStoreName").IsVisible)));
             Phone.Until(() => Items(list).Select(i => i.ItemName).OrderBy(n => n).SequenceEqual(new[] { "Bread", "Milk" }), "the list's items");
         }
 
@@ -78,14 +78,11 @@ namespace DraviMex.Tests
             Phone.Until(() => Names(page).SequenceEqual(new[] { "Alpha", "Gamma", "Beta" }) || Names(page).SequenceEqual(new[] { "Beta", "Gamma", "Alpha" }), "lists by total");
         }
 
-        static void Take(IndividualShoppingList list, string item)
+        static void Take(string item)
         {
             Phone.Until(() => Phone.On(() => Phone.Find<View>("lstShoppingList")?.IsVisible) == true, "the list shown");
-            Phone.On(() => list.FindByName<Syncfusion.ListView.XForms.SfListView>("lstShoppingList").SelectedItem = Items(list).Single(i => i.ItemName == item));
+            Phone.Do("pick lstShoppingList " + item);
         }
-
-        static void Drop(IndividualShoppingList list, string item, int index) =>
-            Phone.On(() => list.FindByName<Syncfusion.ListView.XForms.SfListView>("lstShoppingList").Drop(Items(list).Single(i => i.ItemName == item), index));
 
         [Fact]
         public void ItemsAreTakenReorderedAndTheBudgetChecked()
@@ -94,14 +91,14 @@ namespace DraviMex.Tests
             var list = Open("Weekly");
             Phone.Until(() => Items(list).Length == 3, "the items");
 
-            Take(list, "Bread");
+            Take("Bread");
             Phone.Until(() => Phone.On(() => list.FindByName<Label>("lblSelectedTotal").Text) == "2.0", "the taken item's total");
-            Take(list, "Eggs");
+            Take("Eggs");
             Phone.Until(() => Items(list).Select(i => i.ItemName).SequenceEqual(new[] { "Bread", "Eggs", "Milk" }), "the taken items first");
 
-            Drop(list, "Eggs", 2);
+            Phone.Do("drag lstShoppingList Eggs 2");
             Phone.WaitFor("TOAST: You can't drop item at this position!");
-            Drop(list, "Eggs", 0);
+            Phone.Do("drag lstShoppingList Eggs 0");
             Phone.Until(() => new UserRepo().GetShoppingListDetails(_shopper.User.UserId, Items(list)[0].ShoppingListId, _shopper.User.AccessToken).Result.Details.Select(i => i.ItemName).SequenceEqual(new[] { "Eggs", "Bread", "Milk" }), "the item moved");
 
             Phone.Do("tap Check Budget");
@@ -157,16 +154,13 @@ namespace DraviMex.Tests
             SaveList("Weekly", ("Milk", 3m));
             var page = Lists();
             Phone.Until(() => Names(page).Contains("Weekly"), "the list");
-            Phone.On(() => Launcher.Tap(Launcher.Descendants(page.FindByName<ListView>("lstShopping")).OfType<Image>().Single()));
-
-            Phone.Do("type txtListName ", "click btnSave");
+            Phone.Do("tap Weekly/Pencil.png", "type txtListName ", "click btnSave");
             Phone.WaitFor("TOAST: Please enter list name.");
             Phone.Do("type txtListName Monthly", "click btnSave");
             Phone.WaitFor("TOAST: Shopping List has been updated successfully.");
             Phone.Until(() => Names(page).SequenceEqual(new[] { "Monthly" }), "the new name");
 
-            Phone.On(() => Launcher.Tap(Launcher.Descendants(page.FindByName<ListView>("lstShopping")).OfType<Image>().Single()));
-            Phone.Do("click btnDelete");
+            Phone.Do("tap Monthly/Pencil.png", "click btnDelete");
             Phone.WaitFor("TOAST: Shopping List has been deleted successfully.");
             Assert.Empty(new UserRepo().GetShoppingList<object>(_shopper.User.UserId, "ASC").Result.Items);
         }

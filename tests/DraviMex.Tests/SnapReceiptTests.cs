@@ -99,7 +99,7 @@ namespace DraviMex.Tests
             var results = Snap("Photo Library", "Food");
 
             Assert.Equal(("", "0.0", DateTime.Today), Phone.On(() => (results.FindByName<Entry>("txtStoreName").Text ?? "", results.BudgetAmount, results.BudgetDate.Date)));
-            Phone.Do("type txtStoreName  ", "click btnOk");
+            Phone.Do("click btnOk");
             Phone.WaitFor("TOAST: Please enter store name!");
             Phone.Do("type txtStoreName Aldi", "type txtAmount 7.5", "click btnOk");
             var list = Phone.WaitForPage<ReceiptSearchResult>();

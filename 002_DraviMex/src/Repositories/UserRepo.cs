@@ -409,6 +409,7 @@ namespace DraviMex.Repositories
             model.UserId = userId;
             model.OldItemName = oldItemName;
             model.ItemName = itemName;
+            model.OldAmount = oldAmount;
             model.Amount = Convert.ToDecimal(amount);
             model.StoreName = storeName;
             model.IsAdmin = isAdmin;

@@ -592,9 +592,9 @@ namespace DraviMex.Views
                             selectedTotal = Convert.ToString(shoppingListDetails.SelectedTotal);
                             estimateTotal = Convert.ToString(shoppingListDetails.EstimatedTotal);
 
-                            // The next page receives the inverse flag as text, "True" when the
-                            // store column is visible.
-                            await this.Navigation.PushAsync(new IndividualShoppingList(listName, Convert.ToString(shoppingListId), estimateTotal, selectedTotal, slStore.IsVisible.ToString()));
+                            // The next page receives the same flag as text, "True" in the
+                            // fixed-store mode.
+                            await this.Navigation.PushAsync(new IndividualShoppingList(listName, Convert.ToString(shoppingListId), estimateTotal, selectedTotal, (!slStore.IsVisible).ToString()));
                             DependencyService.Get<IToastMessage>().DisplayMessage("Shopping list has been successfully saved.");
                         }
                         else

@@ -93,6 +93,7 @@ namespace DraviMex.Views
                 if (userId > 0)
                 {
                     await this._userRepo.UpdateUserFirstTimeLoggedIn(userId);
+                    await dataStorageService.SaveValue<string>("isFirstTimeLogin", "false");
                     this.aiLoading.IsRunning = false;
                     this.cvFixedCostInfo.IsVisible = false;
                 }
@@ -380,27 +381,10 @@ namespace DraviMex.Views
                 }
                 this.cvEditFixedCost.IsVisible = true;
             };
-            // This scans only rows already added to slbudgets, never the row being built. The
-            // first row therefore gets no rename tap, and later rows get one tap handler added for
-            // every earlier non-special child.
-            foreach (var item in this.slbudgets.Children)
+            // Every row but the take-home pay and the total opens the rename/delete popup.
+            if (name != "Monthly Take Home Pay" && name != "Total Fixed Expense")
             {
-                foreach (View children in ((StackLayout)item).Children)
-                {
-                    if (children.StyleId == "Monthly Take Home Pay")
-                    {
-                        lblName.GestureRecognizers.Clear();
-                    }
-                    else if (children.StyleId == "Total Fixed Expense")
-                    {
-                        ((Entry)children).IsEnabled = false;
-                        lblName.GestureRecognizers.Clear();
-                    }
-                    else
-                    {
-                        lblName.GestureRecognizers.Add(tgrEditFixedCost);
-                    }
-                }
+                lblName.GestureRecognizers.Add(tgrEditFixedCost);
             }
 
             StackLayout nest = new StackLayout() { Orientation = StackOrientation.Horizontal };
@@ -450,9 +434,9 @@ namespace DraviMex.Views
             {
                 DraviMex.Common.DataStorageService dataStorageService = new DraviMex.Common.DataStorageService();
                 DraviMex.Model.User user = await dataStorageService.GetValue<DraviMex.Model.User>("loggedInUser");
-                // Same case-insensitive uniqueness rule as rename. It runs before the empty-name
-                // check, so a null name throws here instead of showing the empty-name message.
-                var previousFixedCostList = (await this._userRepo.GetFixedCost(user.UserId)).Where(x => x.FixedCostName.ToLower() == budgetName.ToLower()).ToList();
+                // Same case-insensitive uniqueness rule as rename. A null name matches nothing and
+                // gets the empty-name message below.
+                var previousFixedCostList = (await this._userRepo.GetFixedCost(user.UserId)).Where(x => x.FixedCostName.ToLower() == budgetName?.ToLower()).ToList();
 
                 if (previousFixedCostList.Count > 0)
                 {
@@ -582,9 +566,8 @@ namespace DraviMex.Views
                 double monthlyTakeHome = 0;
                 if (double.TryParse(txtChangedValue, out monthlyTakeHome))
                 {
-                    // The total is read from the value captured at load time, not from the running
-                    // total, so edits made since the load are not reflected here.
-                    double totalFixedExpense = Convert.ToDouble(this.fixedCost.TotalFixedCostExpense == "" ? "0" : this.fixedCost.TotalFixedCostExpense);
+                    // The running total that AmountChanged keeps, so edits made since the load count.
+                    double totalFixedExpense = this.lastTotalFixedAmount;
                     this.fixedCost.MonthlyTakeHomeFixedCost = txtChangedValue;
                     // Only blank or unparsable input is rejected before this point. A typed 0
                     // divides by zero and gives infinity, which is displayed.
@@ -646,7 +629,8 @@ namespace DraviMex.Views
                                 {
                                     valid1 = double.TryParse((((Entry)field).Text), out monthlyTakeHome);
 
-                                    fixedCost.FixedCostValue = Convert.ToDecimal(((Entry)field).Text);
+                                    // A blank or unreadable amount is 0 here and is refused by the checks below.
+                                    fixedCost.FixedCostValue = Convert.ToDecimal(monthlyTakeHome);
                                     _txtMonthlyTakeHome = ((Entry)field).Text;
                                 }
                                 else if (field.StyleId == "Total Fixed Expense")
@@ -669,7 +653,8 @@ namespace DraviMex.Views
                                 }
                                 else if (field.StyleId == fixedCost.FixedCostName)
                                 {
-                                    fixedCost.FixedCostValue = Convert.ToDecimal(((Entry)field).Text);
+                                    // A blank cost counts as 0, as in AmountChanged.
+                                    fixedCost.FixedCostValue = Convert.ToDecimal(string.IsNullOrWhiteSpace(((Entry)field).Text) ? "0" : ((Entry)field).Text);
                                 }
                             }
                         }

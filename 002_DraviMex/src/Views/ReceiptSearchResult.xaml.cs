@@ -383,9 +383,10 @@ namespace DraviMex.Views
                     await _userRepo.DeleteReceipt(url, loggedInUser.AccessToken);
 
                     offset = 1;
-                    // A new collection, so the rows already shown are dropped once GetReceipts
-                    // sets ItemsSource.
+                    // A new collection, shown at once, so the rows already shown are dropped even
+                    // when no receipt is left.
                     receipts = new ObservableCollection<ReceiptSearchResultResponse>();
+                    lstReceipt.ItemsSource = receipts;
 
                     await GetReceipts();
                     aiLoading.IsRunning = false;

@@ -247,9 +247,7 @@ namespace DraviMex.Views
         {
             try
             {
-                // Trim is called before the null check, so a null store name throws and ends in
-                // the generic error toast.
-                if (String.IsNullOrWhiteSpace(storeName.Trim()))
+                if (String.IsNullOrWhiteSpace(storeName))
                 {
                     DependencyService.Get<IToastMessage>().DisplayMessage($"Please enter store name!");
                     return;
