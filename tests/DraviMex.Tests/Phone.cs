@@ -23,12 +23,14 @@ namespace DraviMex.Tests
     static class Phone
     {
         static readonly StringWriter Screen = new StringWriter();
+        // Its writes lock the synchronized writer itself, so reads of Screen lock it too.
+        static readonly TextWriter ScreenWriter = TextWriter.Synchronized(Screen);
         static readonly AppWork Work = new AppWork();
         static int _start;
 
         static Phone()
         {
-            Console.SetOut(TextWriter.Synchronized(Screen));
+            Console.SetOut(ScreenWriter);
             Console.SetError(Console.Out);
             var backend = Backend.Program.Create(new[] { "--urls", "http://127.0.0.1:0" });
             backend.Start();
@@ -47,7 +49,7 @@ namespace DraviMex.Tests
         public static void Start()
         {
             Settle();
-            lock (Screen)
+            lock (ScreenWriter)
             {
                 _start = Screen.GetStringBuilder().Length;
             }
@@ -68,7 +70,7 @@ namespace DraviMex.Tests
         {
             get
             {
-                lock (Screen)
+                lock (ScreenWriter)
                 {
                     return Screen.ToString().Substring(_start);
                 }
@@ -104,11 +106,12 @@ namespace DraviMex.Tests
             }
         }
 
-        /// <summary>Touches as a person does, one a line, each as the launcher takes them (Launcher.Touch).</summary>
+        /// <summary>Touches as a person does, one a line, each as the launcher takes them (Launcher.Touch), once what the page set going has ended.</summary>
         public static void Do(params string[] touches)
         {
             foreach (var touch in touches)
             {
+                Settle();
                 On(() => Launcher.Touch(touch));
             }
         }
