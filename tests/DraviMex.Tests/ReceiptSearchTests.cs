@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using AndroidHost;
 using DraviMex.Model;
 using DraviMex.Repositories;
 using DraviMex.Views;
