@@ -33,7 +33,7 @@ namespace Backend
                     store.Accounts.Add(account);
                     store.FixedCosts.Add(new FixedCost { Id = store.NextId(), UserId = account.UserId, Name = "Monthly Take Home Pay" });
                     store.FixedCosts.Add(new FixedCost { Id = store.NextId(), UserId = account.UserId, Name = "Total Fixed Expense" });
-                    return Program.Json(new { ErrorMessage = "" });
+                    return Program.Json(new { account.Email, account.ZipCode, account.NewsLetter });
                 }
             });
 

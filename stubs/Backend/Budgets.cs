@@ -69,6 +69,10 @@ namespace Backend
                 var body = await Program.Body(request);
                 lock (store)
                 {
+                    if (!store.Budgets.Any(b => b.UserId == id && b.Id == (int)body["BudgetId"]))
+                    {
+                        return Results.NotFound();
+                    }
                     var expense = new Spending
                     {
                         Id = store.NextId(),

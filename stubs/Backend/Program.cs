@@ -1,7 +1,7 @@
 // Stand-in for DraviMex's servers (they can't be had here): the routes the app calls, on both
 // hosts, routed by Host and path (api.example: the REST server; legacy.example: the older server;
 // receipts.example: the receipt pictures), held in memory by Store. The app reaches it through
-// http_proxy, so the addresses in the app stay as they are.
+// https_proxy (Tls), so the addresses in the app stay as they are.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -24,6 +25,7 @@ namespace Backend
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            builder.WebHost.ConfigureKestrel(kestrel => Tls.Use(kestrel, builder.Configuration["pem"]));
             var app = builder.Build();
             var store = new Store();
             var api = app.MapGroup("/mobilenew/api").RequireHost("api.example");
@@ -51,12 +53,11 @@ namespace Backend
             return app;
         }
 
-        /// <summary>The request's JSON body. The app sends it as a JSON string that holds the JSON, so that layer is taken off first.</summary>
+        /// <summary>The request's JSON body.</summary>
         public static async Task<JToken> Body(HttpRequest request)
         {
             var text = await new StreamReader(request.Body).ReadToEndAsync();
-            var token = string.IsNullOrWhiteSpace(text) ? JValue.CreateNull() : JToken.Parse(text);
-            return token.Type == JTokenType.String ? JToken.Parse((string)token) : token;
+            return string.IsNullOrWhiteSpace(text) ? JValue.CreateNull() : JToken.Parse(text);
         }
 
         public static IResult Json(object value) => Results.Text(JsonConvert.SerializeObject(value), "application/json");

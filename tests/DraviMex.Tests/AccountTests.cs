@@ -143,6 +143,10 @@ namespace DraviMex.Tests
             var tabs = Phone.On(() => (TabPage)((MellezaMaster)Application.Current.MainPage).Detail);
             Phone.Do("menu", "tap About Us");
             Phone.Until(() => Phone.On(() => AndroidHost.Launcher.ShownPage()) is AboutUs, "About Us");
+            Phone.Do("menu", "tap Contact Us");
+            Phone.Until(() => Phone.On(() => AndroidHost.Launcher.ShownPage()) is ContactUs, "Contact Us");
+            Phone.Do("menu", "tap Tips On How To Use MelleZa");
+            Phone.Until(() => Phone.On(() => AndroidHost.Launcher.ShownPage()) is Tips, "Tips");
             var fixedCostsTab = Phone.On(() => (NavigationPage)tabs.CurrentPage);
 
             Phone.On(() => tabs.CurrentPage = tabs.Children[0]);

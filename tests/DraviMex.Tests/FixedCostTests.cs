@@ -88,6 +88,8 @@ namespace DraviMex.Tests
 
             Phone.Do("type Rent/Entry lots");
             Phone.WaitFor("TOAST: Please enter valid amount");
+            Phone.Do("click DONE WITH FIXED COSTS");
+            Phone.WaitFor("TOAST: There was an error while processing your request. Please try again after a little bit.");
             Phone.Do("type Rent/Entry 100", "click DONE WITH FIXED COSTS");
             Phone.WaitFor("TOAST: Monthly take home amount must be greater than 0.");
             // A blank cost counts as 0; a blank take-home pay is no valid amount.

@@ -117,6 +117,25 @@ namespace DraviMex.Tests
         }
 
         [Fact]
+        public void ExpenseOnABudgetDeletedMeanwhileShowsTheErrorAndCanBeTriedAgain()
+        {
+            AddBudget("Food", "200");
+            Phone.WaitFor("TOAST: Saved!");
+            Phone.Do("tap lbAddExpense");
+            Phone.WaitForPage<AddExpense>();
+            Phone.Until(() => Phone.On(() => Phone.Find<Picker>("prBudget").Items.Contains("Food")), "the budgets to pick from");
+            Phone.Do("type txtStoreName Walmart", "type txtAmount 10", "type prBudget Food");
+            // Deleted on another phone.
+            var user = new DataStorageService().GetValue<DraviMex.Model.User>("loggedInUser").Result;
+            new UserRepo().DeleteBudget((int)new UserRepo().GetBudgetFields(user).Result.Single().Id, user.UserId).Wait();
+
+            Phone.Do("click DONE WITH EXPENSE");
+
+            Phone.WaitFor("TOAST: There was an error while processing your request. Please try again after a little bit.");
+            Phone.Until(() => Phone.On(() => Phone.Find<Button>("btnAddExpense").IsEnabled), "the button back");
+        }
+
+        [Fact]
         public void OverspendingShowsTheBudgetWarning()
         {
             AddBudget("Food", "100");
@@ -154,7 +173,7 @@ namespace DraviMex.Tests
 
             var history = Phone.WaitForPage<BudgetHistory>();
             var user = new DataStorageService().GetValue<DraviMex.Model.User>("loggedInUser").Result;
-            Assert.Equal("http://melleza.example/fitfinnew/BudgetChart/History?userId=" + user.UserId + "&budgetname=Food&isBudget=True",
+            Assert.Equal("https://melleza.example/fitfinnew/BudgetChart/History?userId=" + user.UserId + "&budgetname=Food&isBudget=True",
                 Phone.On(() => ((UrlWebViewSource)history.FindByName<WebView>("budgethistoryWebView").Source).Url));
         }
     }

@@ -102,8 +102,11 @@ namespace DraviMex.Tests
             Phone.Until(() => Rows<Model.SpendByProduct>("lstProducts").Length == 101, "the next page");
             Assert.DoesNotContain(Rows<Model.SpendByProduct>("lstProducts"), p => p.ItemName == "Eggs");
 
+            Phone.Do("type txtProductName nothing", "click SEARCH");
+            Phone.Until(() => Rows<Model.SpendByProduct>("lstProducts").Length == 0 && !Phone.Find<View>("lblLoadMore").IsVisible, "nothing found and nothing more to load");
             Phone.Do("type txtProductName milk", "tap Item Name");
             Phone.Until(() => Rows<Model.SpendByProduct>("lstProducts").Select(p => p.ItemName).SequenceEqual(new[] { "Milk" }), "the product named");
+            Assert.True(Phone.Find<View>("lblLoadMore").IsVisible);
             Phone.Do("type dtFromDate " + DateTime.Today.ToString("yyyy-MM-dd"), "click SEARCH");
             Phone.WaitFor("TOAST: To date should not be less than from date.");
         }

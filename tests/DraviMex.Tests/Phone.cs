@@ -4,6 +4,7 @@ using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Hosting;
@@ -17,7 +18,7 @@ namespace DraviMex.Tests
 {
     /// <summary>
     /// Starts the app as the launcher does, with its own empty storage, against the backend
-    /// stand-in on a free loopback port (reached through http_proxy, as README's start does), and
+    /// stand-in on a free loopback port (reached through https_proxy, as README's start does), and
     /// reads the screen (the console) from the moment of the start.
     /// </summary>
     static class Phone
@@ -32,10 +33,18 @@ namespace DraviMex.Tests
         {
             Console.SetOut(ScreenWriter);
             Console.SetError(Console.Out);
-            var backend = Backend.Program.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            // The backend's certificate is the one the app trusts, as README's start sets it. The
+            // runtime reads SSL_CERT_FILE from the process's own environment, hence setenv.
+            var pem = Path.Combine(Path.GetTempPath(), "dravimex-tests-" + Guid.NewGuid().ToString("N") + ".pem");
+            setenv("SSL_CERT_FILE", pem, 1);
+            var backend = Backend.Program.Create(new[] { "--urls", "http://127.0.0.1:0", "--pem", pem });
             backend.Start();
-            Environment.SetEnvironmentVariable("http_proxy", backend.Urls.First());
+            // Kestrel names its port https, as every connection turns to TLS after the proxy's CONNECT.
+            Environment.SetEnvironmentVariable("https_proxy", "http://" + new Uri(backend.Urls.First()).Authority);
         }
+
+        [DllImport("libc")]
+        static extern int setenv(string name, string value, int overwrite);
 
         public static void NewStorage()
         {

@@ -104,6 +104,7 @@ namespace DraviMex.Tests
 
             var display = Phone.WaitForPage<DisplayReceipt>();
             var editor = Phone.On(() => display.FindByName<Syncfusion.SfImageEditor.XForms.SfImageEditor>("imgReceipt"));
+            Phone.Until(() => Phone.On(() => editor.Source) != null, "the picture downloaded");
             var picture = Phone.On(() => new System.IO.StreamReader(((StreamImageSource)editor.Source).Stream(default).Result).ReadToEnd());
             Assert.StartsWith("Walmart\n", picture);
             Phone.Do("tap imgAddBudget");

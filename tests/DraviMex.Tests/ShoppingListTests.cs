@@ -50,6 +50,18 @@ namespace DraviMex.Tests
             Phone.Do("tap Create Shopping List");
             Phone.WaitFor("TOAST: Please select at least one item.");
             Phone.Until(() => Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().Count()) == 2, "the items to check");
+            Phone.Do("type txtItemListName Milk");
+            Phone.Until(() => Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().Count()) == 1, "the item searched");
+            Phone.Do("tap imgItemClear");
+            Phone.Until(() => Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().Count()) == 2, "the items again");
+            Assert.DoesNotContain("FATAL EXCEPTION", Phone.Printed);
+            // A box whose state was never set is checked by its first tap.
+            Assert.True(Phone.On(() =>
+            {
+                var box = new CheckboxView();
+                box.SendClicked();
+                return box.Checked;
+            }));
 
             Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().ToList().ForEach(box => box.SendClicked()));
             Phone.Do("tap Create Shopping List");
@@ -122,11 +134,19 @@ namespace DraviMex.Tests
             Phone.Do("click btnSave");
             Phone.WaitFor("TOAST: Please enter item name.");
             Phone.Until(() => Phone.On(() => Phone.Find<Picker>("prStores").Items.Contains("Walmart")), "the stores");
-            Phone.Do("type txtItemName Eggs", "type prStores Walmart", "type txtAmount 4", "type txtQty 2", "click btnSave");
+            Phone.Do("type txtItemName Eggs", "type prStores Walmart", "type txtAmount 4", "type txtQty 2");
+            // Tapped twice before the first save has ended: saved once.
+            Phone.On(() =>
+            {
+                var save = (Button)Launcher.Find(Launcher.ShownPage(), "btnSave");
+                save.SendClicked();
+                save.SendClicked();
+            });
             Phone.WaitFor("TOAST: Shopping list has been successfully saved.");
             Phone.Until(() => Items(edit).Any(i => i.ItemName == "Eggs" && i.Qty == 2 && i.VendorName == "Walmart"), "the new item");
 
             Phone.Do("tap Milk");
+            Assert.Single(Items(edit), i => i.ItemName == "Eggs");
             Phone.Until(() => Phone.Find<Entry>("txtItemName")?.Text == "Milk", "the item form");
             Phone.Do("type txtAmount a lot", "click btnSave");
             Phone.WaitFor("TOAST: Please enter valid value amount and quantity.");
@@ -149,6 +169,23 @@ namespace DraviMex.Tests
         }
 
         [Fact]
+        public void ItemsOfAListDeletedMeanwhileCannotBeDeletedAndSaySo()
+        {
+            var id = SaveList("Weekly", ("Milk", 3m));
+            Open("Weekly");
+            // Deleted on another phone.
+            new UserRepo().DeleteShoppingList(_shopper.User.UserId, id.ToString()).Wait();
+            Phone.Do("tap Edit List");
+            Phone.WaitForPage<EditShoppingListPage>();
+            Phone.WaitFor("TOAST: There was an error while processing your request. Please try again after a little bit.");
+
+            Phone.Do("tap Delete All Items");
+
+            Phone.WaitFor("ALERT: Delete: Do you really want to delete? [Yes]");
+            Phone.Until(() => Phone.Printed.Split("TOAST: There was an error").Length == 3, "the error again");
+        }
+
+        [Fact]
         public void ListIsRenamedAndDeleted()
         {
             SaveList("Weekly", ("Milk", 3m));
@@ -163,6 +200,7 @@ namespace DraviMex.Tests
             Phone.Do("tap Monthly/Pencil.png", "click btnDelete");
             Phone.WaitFor("TOAST: Shopping List has been deleted successfully.");
             Assert.Empty(new UserRepo().GetShoppingList<object>(_shopper.User.UserId, "ASC").Result.Items);
+            Phone.Until(() => Names(page).Length == 0, "no list shown");
         }
     }
 }

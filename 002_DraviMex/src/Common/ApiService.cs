@@ -18,7 +18,7 @@ namespace DraviMex.Common
         {
             try
             {
-                string baseUrl = "http://api.example/mobilenew/";
+                string baseUrl = "https://api.example/mobilenew/";
                 var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Accept", "application/json");
@@ -63,7 +63,7 @@ namespace DraviMex.Common
         {
             try
             {
-                string baseUrl = "http://api.example/mobilenew/";
+                string baseUrl = "https://api.example/mobilenew/";
                 var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Accept", "application/json");
@@ -101,7 +101,7 @@ namespace DraviMex.Common
         {
             try
             {
-                string baseUrl = "http://api.example/mobilenew/";
+                string baseUrl = "https://api.example/mobilenew/";
                 var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Accept", "application/json");
@@ -139,7 +139,7 @@ namespace DraviMex.Common
         {
             try
             {
-                string baseUrl = "http://api.example/mobilenew/";
+                string baseUrl = "https://api.example/mobilenew/";
                 var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
                 var request = new RestRequest(Method.PUT);
                 request.AddHeader("Accept", "application/json");
@@ -174,7 +174,7 @@ namespace DraviMex.Common
 
         public async Task<T> DeleteApi<T>(string url,string token = "")
         {
-            string baseUrl = "http://api.example/mobilenew/";
+            string baseUrl = "https://api.example/mobilenew/";
             var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
             var request = new RestRequest(Method.DELETE);
             request.AddHeader("Accept", "application/json");
@@ -203,7 +203,7 @@ namespace DraviMex.Common
         {
             try
             {
-                string baseUrl = "http://api.example/mobilenew/";
+                string baseUrl = "https://api.example/mobilenew/";
                 var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
                 var request = new RestRequest(Method.POST);                
                 request.AddHeader("content-type", "multipart/form-data");

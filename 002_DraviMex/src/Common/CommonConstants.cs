@@ -2,6 +2,6 @@ namespace DraviMex.Common
 {
     public static class CommonConstants
     {
-        public const string BASE_URL = "http://api.example/mobilenew";
+        public const string BASE_URL = "https://api.example/mobilenew";
     }
 }

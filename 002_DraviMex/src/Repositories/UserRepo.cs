@@ -115,7 +115,7 @@ namespace DraviMex.Repositories
                 objuser.NewsLetter = userReg.NewsLetter;
                 var apiResponse = await this.apiService.PostAPI<UserReg>("/api/register", objuser, string.Empty);
 
-                if (apiResponse != null && !string.IsNullOrEmpty(apiResponse.ErrorMessage.ToString()))
+                if (apiResponse != null && !string.IsNullOrEmpty(apiResponse.ErrorMessage))
                 {
                     return apiResponse.ErrorMessage.ToString();
                 }
@@ -190,7 +190,7 @@ namespace DraviMex.Repositories
 
         public async Task<string> GetBudgets(int userId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetBudgets/?userId=" + userId);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetBudgets/?userId=" + userId);
         }
 
         public async Task<List<BudgetList>> GetBudgets(int userId, int budgetId, string accessToken)
@@ -368,24 +368,24 @@ namespace DraviMex.Repositories
 
         public async Task<string> GetUserInfo(int id)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetUserInfo/?userId=" + id);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetUserInfo/?userId=" + id);
         }
 
      
 
         public async Task<string> GetPercentages(int userId, string date)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetPercentages/?userId=" + userId + "&Date=" + date);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetPercentages/?userId=" + userId + "&Date=" + date);
         }
 
         public async Task<string> GetUnmarkedmoney(int userId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetUnmarkedmoney/?userId=" + userId);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetUnmarkedmoney/?userId=" + userId);
         }
 
         public async Task<string> GetReportFieldNames(int userId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetReportFieldNames/?userId=" + userId);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetReportFieldNames/?userId=" + userId);
         }
 
         public async Task<int> SaveShoppingList(int userId, string listName, List<CreateNewShoppingList> listObject, bool isForStore, string accessToken)
@@ -430,14 +430,14 @@ namespace DraviMex.Repositories
 
         public async Task SaveVariableExpense(int userId, string rbText)
         {
-            await client.GetStringAsync("http://legacy.example/newusers/saveVariableField/?userId=" + userId + "&variableExpense=" + rbText);
+            await client.GetStringAsync("https://legacy.example/newusers/saveVariableField/?userId=" + userId + "&variableExpense=" + rbText);
         }
 
         public async Task<byte[]> SaveReceipt(int userId, string file)
         {
             WebClient myWebClient = new WebClient();
 
-            Uri urlLoc = new Uri("http://legacy.example/newusers/GetSnapReceipt?userId=" + userId + "&receiptpath=" + file);
+            Uri urlLoc = new Uri("https://legacy.example/newusers/GetSnapReceipt?userId=" + userId + "&receiptpath=" + file);
 
             var data = await myWebClient.UploadFileTaskAsync(urlLoc, "POST", file);
 
@@ -446,19 +446,19 @@ namespace DraviMex.Repositories
 
         public async Task<string> UpdateUserFirstTimeLoggedIn(int userId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/UpdateUserFirstTimeLoggedIn?userId=" + userId + "&isFirstTimeLoggedIn=true");
+            return await client.GetStringAsync("https://legacy.example/newusers/UpdateUserFirstTimeLoggedIn?userId=" + userId + "&isFirstTimeLoggedIn=true");
         }
 
         public async Task<string> UpdateReceipt(string receiptId, string vendor, string dateTime, string amount, string orderId, int userId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/FileUpload/?receiptId=" + receiptId + "&Vendor=" + vendor + "&DateTime=" + dateTime + "&totalAmount=" + amount + "&OrderId=" + orderId + "&UserId=" + userId);
+            return await client.GetStringAsync("https://legacy.example/newusers/FileUpload/?receiptId=" + receiptId + "&Vendor=" + vendor + "&DateTime=" + dateTime + "&totalAmount=" + amount + "&OrderId=" + orderId + "&UserId=" + userId);
         }
 
         public async Task DeleteVariableExpenseField(long userId, string filedName, string Id)
         {
             try
             {
-                await client.GetStringAsync("http://legacy.example/newusers/deleteVariableExpenseField/?FiledName=" + filedName + "&userId=" + userId + "&Id=" + Id);
+                await client.GetStringAsync("https://legacy.example/newusers/deleteVariableExpenseField/?FiledName=" + filedName + "&userId=" + userId + "&Id=" + Id);
             }
             catch (Exception)
             {
@@ -468,58 +468,58 @@ namespace DraviMex.Repositories
 
         public async Task RenameVariableExpenseField(int userId, string oldFieldName, string newFiledName, string newAmount, string budgetId)
         {
-            await client.GetStringAsync("http://legacy.example/newusers/renameVariableExpenseField/?oldFieldName=" + oldFieldName + "&newFiledName=" + newFiledName + "&newAmount=" + newAmount + "&userId=" + userId + "&Id=" + budgetId);
+            await client.GetStringAsync("https://legacy.example/newusers/renameVariableExpenseField/?oldFieldName=" + oldFieldName + "&newFiledName=" + newFiledName + "&newAmount=" + newAmount + "&userId=" + userId + "&Id=" + budgetId);
 
         }
 
         public async Task<string> GetReportFields(int userId, string budgetId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetReportFields/?userId=" + userId + "&budgetId=" + budgetId);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetReportFields/?userId=" + userId + "&budgetId=" + budgetId);
         }
 
         public async Task<string> GetReportFieldId(int userId, string name)
         {
-            return await client.GetStringAsync("http://legacy.example/staging/users/GetReportFieldId/?userId=" + userId + "&Name=" + name);
+            return await client.GetStringAsync("https://legacy.example/staging/users/GetReportFieldId/?userId=" + userId + "&Name=" + name);
         }
 
         public async Task<string> SaveField(string fieldName, int userId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/saveField/?fieldName=" + fieldName + "&userId=" + userId);
+            return await client.GetStringAsync("https://legacy.example/newusers/saveField/?fieldName=" + fieldName + "&userId=" + userId);
         }
 
         public async Task<string> GetFieldNames(int userId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetFieldNames/?userId=" + userId);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetFieldNames/?userId=" + userId);
         }
 
         public async Task<string> AddBudgets(int userId, string txtMonthlyTakeHomePay = "", string txtTotalFixedExpense = "", string txtSavingGoal = "", string txtCharityDonation = "", string txtMortgageRent = "", string txtInsurance = "", string txtMedicalPrescription = "", string txtCarPayment = "", string txtHeatingElectricity = "", string txtCabelSatelliteTv = "", string txtCreditCardPayments = "", string txtInvestments = "", string txtInternet = "", string txtMobilePhone = "", string txtWater = "", string txtTrash = "", string txtDaycare = "", string extraField1 = "", string extraField2 = "", string extraField3 = "", string extraField4 = "", string extraField5 = "", string extraField6 = "", string extraField7 = "", string extraField8 = "", string extraField9 = "", string extraField10 = "", string extraField11 = "")
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/addBudgets/?userId=" + userId + "&monthlyTakeHomePay=" + txtMonthlyTakeHomePay + "&totalFixedExpenses=" + txtTotalFixedExpense + "&savingGoal=" + txtSavingGoal + "&charityDonation=" + txtCharityDonation + "&mortgageRent=" + txtMortgageRent + "&insurance=" + txtInsurance + "&medicalPrescription=" + txtMedicalPrescription + "&carPayments=" + txtCarPayment + "&heatingElectricity=" + txtHeatingElectricity + "&cabelSatelliteTv=" + txtCabelSatelliteTv + "&creditCardPayments=" + txtCreditCardPayments + "&investments=" + txtInvestments + "&internet=" + txtInternet + "&mobilePhone=" + txtMobilePhone + "&water=" + txtWater + "&trash=" + txtTrash + "&dayCare=" + txtDaycare + "&extraField1=" + extraField1 + "&extraField2=" + extraField2 + "&extraField3=" + extraField3 + "&extraField4=" + extraField4 + "&extraField5=" + extraField5 + "&extraField6=" + extraField6 + "&extraField7=" + extraField7 + "&extraField8=" + extraField8 + "&extraField9=" + extraField9 + "&extraField10=" + extraField10 + "&extraField11=" + extraField11);
+            return await client.GetStringAsync("https://legacy.example/newusers/addBudgets/?userId=" + userId + "&monthlyTakeHomePay=" + txtMonthlyTakeHomePay + "&totalFixedExpenses=" + txtTotalFixedExpense + "&savingGoal=" + txtSavingGoal + "&charityDonation=" + txtCharityDonation + "&mortgageRent=" + txtMortgageRent + "&insurance=" + txtInsurance + "&medicalPrescription=" + txtMedicalPrescription + "&carPayments=" + txtCarPayment + "&heatingElectricity=" + txtHeatingElectricity + "&cabelSatelliteTv=" + txtCabelSatelliteTv + "&creditCardPayments=" + txtCreditCardPayments + "&investments=" + txtInvestments + "&internet=" + txtInternet + "&mobilePhone=" + txtMobilePhone + "&water=" + txtWater + "&trash=" + txtTrash + "&dayCare=" + txtDaycare + "&extraField1=" + extraField1 + "&extraField2=" + extraField2 + "&extraField3=" + extraField3 + "&extraField4=" + extraField4 + "&extraField5=" + extraField5 + "&extraField6=" + extraField6 + "&extraField7=" + extraField7 + "&extraField8=" + extraField8 + "&extraField9=" + extraField9 + "&extraField10=" + extraField10 + "&extraField11=" + extraField11);
         }
 
         public async Task UpdateFieldName(string oldField, string newField, int userId)
         {
-            await client.GetStringAsync("http://legacy.example/newusers/updateFieldName/?oldField=" + oldField + "&newField=" + newField + "&userId=" + userId);
+            await client.GetStringAsync("https://legacy.example/newusers/updateFieldName/?oldField=" + oldField + "&newField=" + newField + "&userId=" + userId);
         }
 
         public async Task DeleteField(string fieldName, int userId, string fieldValue)
         {
-            await client.GetStringAsync("http://legacy.example/newusers/deleteField?FieldName=" + fieldName + "&userId=" + userId + "&fieldValue=" + fieldValue);
+            await client.GetStringAsync("https://legacy.example/newusers/deleteField?FieldName=" + fieldName + "&userId=" + userId + "&fieldValue=" + fieldValue);
         }
 
         public async Task<string> GetReceipts(string flag, int userId, string fromDate = "", string toDate = "", string storeName = "", string keyword = "", bool isVendorNameDecending = false, bool isDateDecending = false, bool isAmountDecending = false, string column = "")
         {
-            return await client.GetStringAsync("http://legacy.example/new/api/users/GetReceipts" + "?flag=" + flag + "&userId=" + userId + "&fromDate=" + fromDate + "&toDate=" + toDate + "&storeName=" + storeName + "&keyword=" + keyword + "&isVendorNamedecending=" + isVendorNameDecending + "&isDatedecending=" + isDateDecending + "&isAmountdecending=" + isAmountDecending + "&column=" + column);
+            return await client.GetStringAsync("https://legacy.example/new/api/users/GetReceipts" + "?flag=" + flag + "&userId=" + userId + "&fromDate=" + fromDate + "&toDate=" + toDate + "&storeName=" + storeName + "&keyword=" + keyword + "&isVendorNamedecending=" + isVendorNameDecending + "&isDatedecending=" + isDateDecending + "&isAmountdecending=" + isAmountDecending + "&column=" + column);
         }
 
         public async Task UpdateReceipt(int receiptId, int userId, string storeName, string date, string amount, int budgetId)
         {
-            var d = await client.GetStringAsync("http://legacy.example/newusers/UpdateReceiptDetail/?receiptId=" + receiptId + "&userId=" + userId + "&vendorName=" + storeName + "&date=" + date + "&amount=" + amount + "&budgetId=" + budgetId);
+            var d = await client.GetStringAsync("https://legacy.example/newusers/UpdateReceiptDetail/?receiptId=" + receiptId + "&userId=" + userId + "&vendorName=" + storeName + "&date=" + date + "&amount=" + amount + "&budgetId=" + budgetId);
         }
 
         public async Task DeleteReceipt(int receiptId, int userId, string storeName, string date, string amount, int budgetId)
         {
-            await client.GetStringAsync("http://legacy.example/newusers/DeleteReceiptDetail/?receiptId=" + receiptId + "&userId=" + userId + "&vendorName=" + storeName + "&date=" + date + " &amount=" + amount);
+            await client.GetStringAsync("https://legacy.example/newusers/DeleteReceiptDetail/?receiptId=" + receiptId + "&userId=" + userId + "&vendorName=" + storeName + "&date=" + date + " &amount=" + amount);
         }
 
 
@@ -541,7 +541,7 @@ namespace DraviMex.Repositories
 
         public async Task<string> GetItemList(int userId, string encodedStoreName, string encodedItemName, bool isItemNameDecending, bool isStoreNameDecending, bool isAmountDecending, bool isDateDecending, string column, bool isAdmin = false)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetItemList/" + "?userId=" + userId + "&StoreName=" + encodedStoreName + "&ItemName=" + encodedItemName + "&isItemNamedecending=" + isItemNameDecending + "&isStoreNamedecending=" + isStoreNameDecending + "&isAmountdecending=" + isAmountDecending + "&isDatedecending=" + isDateDecending + "&column=" + column + "&isAdmin="+ isAdmin);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetItemList/" + "?userId=" + userId + "&StoreName=" + encodedStoreName + "&ItemName=" + encodedItemName + "&isItemNamedecending=" + isItemNameDecending + "&isStoreNamedecending=" + isStoreNameDecending + "&isAmountdecending=" + isAmountDecending + "&isDatedecending=" + isDateDecending + "&column=" + column + "&isAdmin="+ isAdmin);
         }
 
         public async Task<SearchedItemRes> GetAllSearchedItems(int userId, string encodedStoreName, string encodedItemName, bool isItemNameDecending, bool isStoreNameDecending, bool isAmountDecending, bool isDateDecending, string column, bool isAdmin = false, int offSet = 0, string accessToken = "")
@@ -603,7 +603,7 @@ namespace DraviMex.Repositories
 
         public async Task<string> MatchStoreName(int userId, string trimmedValue)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/MatchStoreName/?storeName=" + trimmedValue + "&userId=" + userId);
+            return await client.GetStringAsync("https://legacy.example/newusers/MatchStoreName/?storeName=" + trimmedValue + "&userId=" + userId);
         }
 
         public async Task<SpendByProductRes> GetSpendByProduct(int userId, string fromDate, string toDate, string productName, 
@@ -676,7 +676,7 @@ namespace DraviMex.Repositories
 
         public async Task<string> UserExist(string encodedEmail)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/UserExist?emailAddress=" + encodedEmail);
+            return await client.GetStringAsync("https://legacy.example/newusers/UserExist?emailAddress=" + encodedEmail);
         }
 
         public async Task<UpdateDeleteShoppingListNameResult> UpdateShoppingList(int userId, string listName, string shoppingId)
@@ -699,7 +699,7 @@ namespace DraviMex.Repositories
 
         public async Task<string> GetShoppingListDetail(int userId, int shoppingId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetShoppingListDetail/?userId=" + userId + "&ShoppingListId=" + shoppingId);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetShoppingListDetail/?userId=" + userId + "&ShoppingListId=" + shoppingId);
         }
 
         public async Task<ShoppingListDetailsResponse> GetShoppingListDetails(int userId, int shoppingId, string accessToken)
@@ -721,7 +721,7 @@ namespace DraviMex.Repositories
 
         public async Task<string> GetSingleShoppingList(int userId, int shoppingId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetSingleShoppingList/?userId=" + userId + "&ShoppingListId=" + shoppingId);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetSingleShoppingList/?userId=" + userId + "&ShoppingListId=" + shoppingId);
         }
 
         public async Task<string> DeleteShoppingListItem(int userId, int shoppingListId, int itemId, string accessToken)
@@ -761,7 +761,7 @@ namespace DraviMex.Repositories
 
         public async Task<string> GetStoreName(int userId)
         {
-            return await client.GetStringAsync("http://legacy.example/newusers/GetStoreName/?userId=" + userId);
+            return await client.GetStringAsync("https://legacy.example/newusers/GetStoreName/?userId=" + userId);
         }
 
         public async Task<List<string>> GetStores(long userId, bool isAdmin, string accessToken)
@@ -789,7 +789,7 @@ namespace DraviMex.Repositories
 
         public string GetListName(long userId)
         {
-            return client.GetStringAsync("http://legacy.example/newusers/GetListName/?userId=" + userId).Result;
+            return client.GetStringAsync("https://legacy.example/newusers/GetListName/?userId=" + userId).Result;
         }
 
         public async Task<ReceiptResult> GetReceiptsPost<T>(string flag, int userId, string fromDate = "", string toDate = "", string storeName = "", string keyword = "", bool isVendorNameDecending = false, bool isDateDecending = false, bool isAmountDecending = false, string column = "", int offset = 0)

@@ -157,33 +157,40 @@ namespace DraviMex.Views
                 // post the same expense twice. It is enabled again after every outcome of the
                 // save.
                 btnAddExpense.IsEnabled = false;
-                DataStorageService dataStorageService = new DataStorageService();
-                User loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
-                if (loggedInUser.UserId > 0)
+                try
                 {
-                    // The cast holds because ItemsSource is only ever set to a List of Field; Id
-                    // is then narrowed with Convert.ToInt32.
-                    Field selectedBudget = (Field)prBudget.SelectedItem;
-
-                    // The raw entry text is sent, not the parsed amount. The date goes out as
-                    // yyyy-MM-dd, for example 2020-03-05.
-                    var addExpense = await _userRepo.AddExpenseManually(loggedInUser.UserId, txtStoreName.Text, txtAmount.Text, Convert.ToInt32(selectedBudget.Id), dtExpenseDate.Date.ToString("yyyy-MM-dd"));
-
-                    // Only a positive Id counts as saved; any other result falls through silently
-                    // and leaves the user on this page.
-                    if (addExpense.Id > 0)
+                    DataStorageService dataStorageService = new DataStorageService();
+                    User loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
+                    if (loggedInUser.UserId > 0)
                     {
-                        await Navigation.PushAsync(new Home());
-                        DependencyService.Get<IToastMessage>().DisplayMessage("Saved!");
+                        // The cast holds because ItemsSource is only ever set to a List of Field; Id
+                        // is then narrowed with Convert.ToInt32.
+                        Field selectedBudget = (Field)prBudget.SelectedItem;
+
+                        // The raw entry text is sent, not the parsed amount. The date goes out as
+                        // yyyy-MM-dd, for example 2020-03-05.
+                        var addExpense = await _userRepo.AddExpenseManually(loggedInUser.UserId, txtStoreName.Text, txtAmount.Text, Convert.ToInt32(selectedBudget.Id), dtExpenseDate.Date.ToString("yyyy-MM-dd"));
+
+                        // Only a positive Id counts as saved; any other result falls through silently
+                        // and leaves the user on this page.
+                        if (addExpense.Id > 0)
+                        {
+                            await Navigation.PushAsync(new Home());
+                            DependencyService.Get<IToastMessage>().DisplayMessage("Saved!");
+                        }
+                    }
+                    else
+                    {
+                        Application.Current.MainPage = new NavigationPage(new MainPage())
+                        {
+                            BarBackgroundColor = Color.DarkGreen,
+                            Title = "Login"
+                        };
                     }
                 }
-                else
+                catch (Exception)
                 {
-                    Application.Current.MainPage = new NavigationPage(new MainPage())
-                    {
-                        BarBackgroundColor = Color.DarkGreen,
-                        Title = "Login"
-                    };
+                    DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
                 }
                 btnAddExpense.IsEnabled = true;
             }

@@ -21,7 +21,7 @@ namespace DraviMex.Views
             if (!isBudget)
                 budgetName = "Variable Spending Summary by month";
 
-            budgethistoryWebView.Source = "http://melleza.example/fitfinnew/BudgetChart/History?userId=" + userId + "&budgetname=" + System.Uri.EscapeDataString(budgetName ?? string.Empty) + "&isBudget=" + isBudget;
+            budgethistoryWebView.Source = "https://melleza.example/fitfinnew/BudgetChart/History?userId=" + userId + "&budgetname=" + System.Uri.EscapeDataString(budgetName ?? string.Empty) + "&isBudget=" + isBudget;
         }
     }
 }

@@ -108,8 +108,8 @@ namespace DraviMex.Views
         {
 
                 // Goes through the Checked setter so bindings, the image and CheckedChanged all
-                // update.
-                this.Checked = !Checked;
+                // update. An unset (null) box counts as unchecked, so its first tap checks it.
+                this.Checked = !(Checked ?? false);
             
         }
 

@@ -864,8 +864,8 @@ namespace DraviMex.Views
 
             offSet = 1;
 
-            // The sender here is the tapped image, not an Entry.
-            var entry = sender as Entry;
+            // The sender here is the tapped image; the search text is the item entry's, just cleared.
+            var entry = txtItemListName;
 
             searchedItemName = entry.Text;
 
@@ -876,9 +876,11 @@ namespace DraviMex.Views
 
         private void autoStoreListName_SelectedItemChanged(object sender, SelectedItemChangedEventArgs e)
         {
-            // The chosen suggestion becomes the store filter. Paging is not reset, so the search
-            // continues from the current page.
+            // The chosen suggestion becomes the store filter, and the search starts again at page 1
+            // with an empty list.
             searchedStoreName = autoStoreListName.Text;
+            offSet = 1;
+            searchedItemsCol = new ObservableCollection<SearchedItems>();
 
             GetItemSearch();
         }

@@ -20,12 +20,23 @@ namespace DraviMex.Views
             InitializeComponent();
             // Hide the editor's own toolbar so the only control on this page is the rotate button.
             imgReceipt.ToolbarSettings.IsVisible = false;
-            // Keep the downloaded bytes so the stream factory below can build each stream from
-            // them.
-            byte[] imageBytes = webClient.DownloadData(imagePath);
-            // The factory creates a new MemoryStream on every call, so the source can be read more
-            // than once.
-            imgReceipt.Source = ImageSource.FromStream(() => new MemoryStream(imageBytes));
+            // The picture downloads in the background, so the page opens at once. It is shown when
+            // its bytes arrive; a failed download shows the error message instead.
+            webClient.DownloadDataCompleted += (sender, e) =>
+            {
+                if (e.Error != null)
+                {
+                    DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
+                    return;
+                }
+                // Keep the downloaded bytes so the stream factory below can build each stream from
+                // them.
+                byte[] imageBytes = e.Result;
+                // The factory creates a new MemoryStream on every call, so the source can be read
+                // more than once.
+                imgReceipt.Source = ImageSource.FromStream(() => new MemoryStream(imageBytes));
+            };
+            webClient.DownloadDataAsync(new Uri(imagePath));
         }
 
         /// <summary>

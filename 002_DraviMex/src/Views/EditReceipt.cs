@@ -110,8 +110,9 @@ namespace DraviMex.Views
             // budgetDates comes only from the typed text or the picker. If the text is empty or
             // not yyyy-MM-dd, budgetDates is null and date is passed as null.
             string date = Convert.ToString(budgetDates?.Date.ToString("yyyy-MM-dd"));
-            // A budget must be selected in the picker before Save. The same holds for Delete.
-            string budgetName = prBudget.SelectedItem.ToString();
+            // With no budget picked, budgetName is null and the host refuses the save. Delete does
+            // the same.
+            string budgetName = prBudget.SelectedItem?.ToString();
             OnSaveClicked?.Invoke(ReceiptId, storeName, date, amount, budgetName);
         }
 
@@ -127,7 +128,7 @@ namespace DraviMex.Views
             // This uses the picker's own Date with the default culture format, not yyyy-MM-dd. So
             // the date string given to Delete differs in form from the one given to Save.
             string date = dtBudgetDate.Date.ToString();
-            string budgetName = prBudget.SelectedItem.ToString();
+            string budgetName = prBudget.SelectedItem?.ToString();
             OnDeleteClicked?.Invoke(ReceiptId, storeName, date, amount, budgetName);
 
         }

@@ -144,14 +144,13 @@ namespace DraviMex.Views
             OnCancelClicked?.Invoke();
         }
 
-        private void btnSave_Clicked(object sender, EventArgs e)
+        private async void btnSave_Clicked(object sender, EventArgs e)
         {
             try
             {
-                // Save is disabled while the input is checked and the save callback is started. It
-                // is re-enabled right after Invoke returns, without awaiting the returned Task, so
-                // a second tap can arrive before the host's save finishes. If an exception is
-                // thrown, the button stays disabled.
+                // Save is disabled while the input is checked and the host's save runs, so a
+                // second tap cannot save twice. It is enabled again once the save has finished, or
+                // failed.
                 btnSave.IsEnabled = false;
                 bool isValid = true;
                 float amount = 0;
@@ -161,14 +160,18 @@ namespace DraviMex.Views
                 int qty = 0;
                 if (!int.TryParse(txtQty.Text, out qty)) { isValid = false; }
                 if (isValid)
-                    OnSaveClicked?.Invoke(ShoppingListId, ItemId, txtItemName.Text, prStores.SelectedItem == null ? string.Empty : prStores.SelectedItem.ToString(), amount, qty);
+                    await (OnSaveClicked?.Invoke(ShoppingListId, ItemId, txtItemName.Text, prStores.SelectedItem == null ? string.Empty : prStores.SelectedItem.ToString(), amount, qty) ?? Task.CompletedTask);
                 else
                 {
                     DependencyService.Get<IToastMessage>().DisplayMessage("Please enter valid value amount and quantity.");
                 }
                 btnSave.IsEnabled = true;
             }
-            catch (Exception ex) { DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit."); }
+            catch (Exception ex)
+            {
+                btnSave.IsEnabled = true;
+                DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
+            }
 
 
         }

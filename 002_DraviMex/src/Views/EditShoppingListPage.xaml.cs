@@ -19,7 +19,7 @@ namespace DraviMex.Views
         UserRepo _userRepo;
         bool _isFromStore;
         List<string> _stores;
-        List<ShoppingListDetail> _shoppingListDeails;
+        List<ShoppingListDetail> _shoppingListDeails = new List<ShoppingListDetail>();
         bool ascItemName;
         bool ascStoreName;
         bool ascAmount;
@@ -374,11 +374,11 @@ namespace DraviMex.Views
         {
             DataStorageService _dataStorageService = new DataStorageService();
             User loggedInUser = await _dataStorageService.GetValue<User>("loggedInUser");
-            try
+            // The confirmation runs on the UI thread. The delete and reload run only if the
+            // user answers Yes, and a failure of theirs is caught there.
+            Device.BeginInvokeOnMainThread(async () =>
             {
-                // The confirmation runs on the UI thread. The delete and reload run only if the
-                // user answers Yes.
-                Device.BeginInvokeOnMainThread(async () =>
+                try
                 {
                     var success = await DisplayAlert("Delete", "Do you really want to delete?", "Yes", "No");
                     if (success)
@@ -390,12 +390,12 @@ namespace DraviMex.Views
                         DependencyService.Get<IToastMessage>().DisplayMessage("All items are removed from shopping list.");
                         await GetShoppingList(shoppingListId);
                     }
-                });
-            }
-            catch (Exception)
-            {
-                DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
-            }
+                }
+                catch (Exception)
+                {
+                    DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
+                }
+            });
         }
     }
 }

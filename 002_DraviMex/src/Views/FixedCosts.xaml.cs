@@ -710,7 +710,8 @@ namespace DraviMex.Views
             }
             catch (Exception ex)
             {
-                throw ex;
+                this.cvDoneCost.IsEnabled = true;
+                DependencyService.Get<IToastMessage>(DependencyFetchTarget.GlobalInstance).DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
             }
         }
 

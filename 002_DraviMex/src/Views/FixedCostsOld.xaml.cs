@@ -68,11 +68,12 @@ namespace DraviMex.Views
                 List<ExpenseField> fields = JsonConvert.DeserializeObject<List<ExpenseField>>(strFieldNames);
                 var strfixedCosts = await _userRepo.GetBudgets(userId);
                 Model.FixedCosts fixedCosts = JsonConvert.DeserializeObject<Model.FixedCosts>(strfixedCosts);
-                double savingPercentage = Convert.ToDouble(fixedCosts.FixedCostValue) / Convert.ToDouble(fixedCosts.FixedCostValue) * 100;
+                // The share of the take-home pay (FixedCostName, as below) that the fixed costs take.
+                double savingPercentage = Convert.ToDouble(fixedCosts.FixedCostValue) / Convert.ToDouble(fixedCosts.FixedCostName) * 100;
                 PropertyInfo[] properties = typeof(Model.FixedCosts).GetProperties();
                 slbudgets.Children.Add(GetCostLayout("Monthly Take Home Pay", fixedCosts.FixedCostName));
                 _totalTakeHome = Convert.ToInt32(fixedCosts.FixedCostName);
-                slbudgets.Children.Add(GetCostLayout("Total fixed expense (Calculates automatically from figues entred below)", fixedCosts.FixedCostName.ToString(), string.Format(" ({0}%)", Math.Round(savingPercentage, 2))));
+                slbudgets.Children.Add(GetCostLayout("Total fixed expense (Calculates automatically from figues entred below)", fixedCosts.FixedCostValue.ToString(), string.Format(" ({0}%)", Math.Round(savingPercentage, 2))));
                 // Starts at 1, so the first EXTRA slot is paired with fields[1] unless named
                 // matches have advanced the count.
                 int extraCount = 1;

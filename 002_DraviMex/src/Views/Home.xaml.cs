@@ -122,9 +122,13 @@ namespace DraviMex.Views
                         {
                             String name = strBudgetss.BudgetExpenses[i].Budget;//available budget group by month
                             // Each expense row is matched to a budget field by name, skipping
-                            // deleted fields. If no field matches, fl is null and reading fl.Id
-                            // throws into the catch, so later rows are not drawn.
+                            // deleted fields. A row that no field matches (its budget deleted or
+                            // renamed) is not drawn; the rows after it still are.
                             Field fl = fields.FirstOrDefault(t => !t.IsDeleted && t.FieldName == name);//user budget whole details
+                            if (fl == null)
+                            {
+                                continue;
+                            }
                             double precentage = Convert.ToDouble(strBudgetss.BudgetExpenses[i].Expense);
                             string valueText = strBudgetss.BudgetExpenses[i].Ratio;
 

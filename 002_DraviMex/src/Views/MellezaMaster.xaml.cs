@@ -35,9 +35,9 @@ namespace DraviMex.Views
         {
             DataStorageService _dataStorage = new DataStorageService();
             var loggedInUser = await _dataStorage.GetValue<User>("loggedInUser");
-            // The label stays empty unless the stored user has a positive UserId and a non-empty
+            // The label stays empty unless a user is stored with a positive UserId and a non-empty
             // Email.
-            if (loggedInUser.UserId > 0 && !string.IsNullOrEmpty(loggedInUser.Email))
+            if (loggedInUser != null && loggedInUser.UserId > 0 && !string.IsNullOrEmpty(loggedInUser.Email))
             {
                 lblUsername.Text = loggedInUser.Email;
             }

@@ -438,7 +438,7 @@ namespace DraviMex.Views
                 string path = ((sndr.Children)[5] as Label).Text;
                 // The picture is always fetched from this fixed folder, whatever folder the stored
                 // path names.
-                string completePath = @"http://receipts.example/Content/pictures/" + path.Split('/').Last();
+                string completePath = @"https://receipts.example/Content/pictures/" + path.Split('/').Last();
 
                 await Navigation.PushAsync(new DisplayReceipt(completePath));
 
@@ -463,10 +463,11 @@ namespace DraviMex.Views
                 sortAmountDir = "desc";
                 isStoreNameDesc = false;
                 isDateDesc = false;
-                isAmountDesc = true;
+                isAmountDesc = false;
                 column = "Amount";
 
-                // Total ascending in this branch, descending in the other.
+                // Total ascending in this branch, descending in the other, as the flags ask the
+                // server for the next pages.
                 receipts = new ObservableCollection<ReceiptSearchResultResponse>
                     (receipts.OrderBy(c => c.Total).ToList());
                 lstReceipt.ItemsSource = receipts;
@@ -476,7 +477,7 @@ namespace DraviMex.Views
                 sortAmountDir = "asc";
                 isStoreNameDesc = false;
                 isDateDesc = false;
-                isAmountDesc = false;
+                isAmountDesc = true;
                 column = "Amount";
 
                 receipts = new ObservableCollection<ReceiptSearchResultResponse>

@@ -207,6 +207,11 @@ namespace DraviMex.Views
 						// reset to 1 whenever the collection is rebuilt.
 						offset = offset + 1;
 					}
+					else
+					{
+						// An empty first page after a rebuild shows the empty list, not the old rows.
+						lstShopping.ItemsSource = shoppings;
+					}
 
 					#endregion
 				}

@@ -194,12 +194,15 @@ namespace DraviMex.Views
                     else
                     {
                         var totalSpend = await FetchProducts(cUserId, fromDate, toDate, productName, user.AccessToken);
-                        // An empty page hides LOAD MORE. It is never made visible again on this
-                        // page, so a fresh search after an empty page gives no way to page
-                        // further.
+                        // An empty page hides LOAD MORE, and a page with rows shows it again, so a
+                        // fresh search after an empty page can be paged further.
                         if (totalSpend.Count == 0)
                         {
                             lblLoadMore.IsVisible = false;
+                        }
+                        else
+                        {
+                            lblLoadMore.IsVisible = true;
                         }
                         _products.AddRange(totalSpend);
                         // Clearing ItemsSource first makes the ListView rebind. Reassigning the

@@ -54,9 +54,9 @@ namespace DraviMex.Views
                     {
                         (page as ReceiptSearch).UserId = _userId;
                     }
-                    // Pops toward the tab's first screen.
-                    navigationPage.PopAsync();
                 }
+                // Pops the whole stack at once, back to the tab's first screen.
+                navigationPage.PopToRootAsync();
             }
         }
     }
