@@ -90,7 +90,8 @@ namespace DraviMex.Tests
             Phone.WaitFor("TOAST: Please enter valid amount");
             Phone.Do("click DONE WITH FIXED COSTS");
             Phone.WaitFor("TOAST: There was an error while processing your request. Please try again after a little bit.");
-            Phone.Do("type Rent/Entry 100", "click DONE WITH FIXED COSTS");
+            // A lone minus sign left in a cost, then the cost touched again.
+            Phone.Do("type Rent/Entry -", "type 0.0 10", "type Rent/Entry 100", "type 10 0.0", "click DONE WITH FIXED COSTS");
             Phone.WaitFor("TOAST: Monthly take home amount must be greater than 0.");
             // A blank cost counts as 0; a blank take-home pay is no valid amount.
             Phone.Do("type Rent/Entry", "type 0.0", "click DONE WITH FIXED COSTS");

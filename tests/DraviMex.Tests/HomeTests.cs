@@ -136,6 +136,19 @@ namespace DraviMex.Tests
         }
 
         [Fact]
+        public void BudgetAddedOnTheExpensePageCanBePicked()
+        {
+            Phone.OpenTab<Home>(0);
+            Phone.Do("tap lbAddExpense");
+            Phone.WaitForPage<AddExpense>();
+
+            Phone.Do("tap imgAddBudget", "type txtBudgetName Fuel", "type txtBudgetAmount 80", "click btnSave");
+
+            Phone.WaitFor("TOAST: Saved!");
+            Phone.Until(() => Phone.On(() => Phone.Find<Picker>("prBudget").Items.Contains("Fuel")), "the new budget to pick");
+        }
+
+        [Fact]
         public void OverspendingShowsTheBudgetWarning()
         {
             AddBudget("Food", "100");

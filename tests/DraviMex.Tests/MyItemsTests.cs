@@ -123,8 +123,15 @@ namespace DraviMex.Tests
             Phone.WaitForPage<DraviMex.Views.SpendByStore>();
             Phone.Until(() => Rows<Model.SpendByStore>("lstStores").Length == 100, "the first page");
 
-            Phone.Do("scroll lstStores");
+            // Scrolled twice before the next page has come: it comes once.
+            Phone.On(() =>
+            {
+                AndroidHost.Launcher.Touch("scroll lstStores");
+                AndroidHost.Launcher.Touch("scroll lstStores");
+            });
             Phone.Until(() => Rows<Model.SpendByStore>("lstStores").Length == 102, "the next page");
+            Phone.Do("scroll lstStores");
+            Assert.Equal(102, Rows<Model.SpendByStore>("lstStores").Select(s => s.StoreName).Distinct().Count());
 
             Phone.Do("tap Store");
             Phone.Until(() => Rows<Model.SpendByStore>("lstStores").FirstOrDefault()?.StoreName == "Store000", "stores from A to Z");

@@ -52,9 +52,9 @@ namespace DraviMex.Tests
             Assert.Equal(new decimal?[] { 10m, 30m }, Shown(page).Select(r => r.Total));
 
             Phone.Do("tap slAmount");
-            var first = Shown(page).First().Total;
+            Phone.Until(() => Shown(page).Select(r => r.Total).SequenceEqual(new decimal?[] { 10m, 30m }), "cheapest first");
             Phone.Do("tap slAmount");
-            Assert.NotEqual(first, Shown(page).First().Total);
+            Phone.Until(() => Shown(page).Select(r => r.Total).SequenceEqual(new decimal?[] { 30m, 10m }), "dearest first");
             Phone.Do("tap slDate");
             Assert.Equal(new[] { "2", "4" }, Shown(page).Select(r => (DateTime.Today - DateTime.Parse(r.DateTimeStr)).Days.ToString()).OrderBy(d => d));
             Phone.Do("tap slStoreName");
@@ -77,19 +77,28 @@ namespace DraviMex.Tests
         }
 
         [Fact]
-        public void LoadMoreBringsThePageAfterTheFirstHundred()
+        public void LoadMoreBringsThePageAfterTheFirstHundredInTheOrderShown()
         {
             for (int i = 0; i < 101; i++)
             {
-                Upload("Store" + i, 1, "1");
+                Upload("Store" + i.ToString("000"), 1, (i + 1).ToString());
             }
             Phone.OpenTab<ReceiptSearch>(4);
             Phone.Do("click btnSearchReceipt");
-            Results(100);
+            var page = Results(100);
 
             Phone.Do("tap lblLoadMoreReceipt");
 
             Results(101);
+            // A header tap starts the list again in its order (the first tap ascending), and LOAD MORE goes on in it.
+            Phone.Do("tap slAmount");
+            Phone.Until(() => Shown(page).Select(r => r.Total).SequenceEqual(Enumerable.Range(1, 100).Select(i => (decimal?)i)), "the cheapest hundred");
+            Phone.Do("tap lblLoadMoreReceipt");
+            Phone.Until(() => Shown(page).Select(r => r.Total).SequenceEqual(Enumerable.Range(1, 101).Select(i => (decimal?)i)), "all of them by amount");
+            Phone.Do("tap slStoreName");
+            Phone.Until(() => Shown(page).Select(r => r.VendorName).SequenceEqual(Enumerable.Range(0, 100).Select(i => "Store" + i.ToString("000"))), "the first hundred stores");
+            Phone.Do("tap lblLoadMoreReceipt");
+            Phone.Until(() => Shown(page).Select(r => r.VendorName).SequenceEqual(Enumerable.Range(0, 101).Select(i => "Store" + i.ToString("000"))), "all of them by store");
         }
 
         [Fact]

@@ -44,16 +44,22 @@ namespace DraviMex.Tests
         [Fact]
         public void QuickListIsMadeOfTheCheckedItemsAndOpened()
         {
+            _shopper.Upload("Target", 2, "Milk 4.00", "TOTAL 4.00");
             Lists();
             Phone.Do("tap Universal Item List");
             var page = Phone.WaitForPage<DraviMex.Views.CreateNewShoppingList>();
             Phone.Do("tap Create Shopping List");
             Phone.WaitFor("TOAST: Please select at least one item.");
-            Phone.Until(() => Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().Count()) == 2, "the items to check");
-            Phone.Do("type txtItemListName Milk");
-            Phone.Until(() => Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().Count()) == 1, "the item searched");
+            Phone.Until(() => Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().Count()) == 3, "the items to check");
+            // The old rows come into view again while the search loads anew.
+            Phone.On(() =>
+            {
+                Launcher.Touch("type txtItemListName Milk");
+                Launcher.Touch("scroll lstCreateNewShoppingList");
+            });
+            Phone.Until(() => Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().Count()) == 2, "the item searched");
             Phone.Do("tap imgItemClear");
-            Phone.Until(() => Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().Count()) == 2, "the items again");
+            Phone.Until(() => Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().Count()) == 3, "the items again");
             Assert.DoesNotContain("FATAL EXCEPTION", Phone.Printed);
             // A box whose state was never set is checked by its first tap.
             Assert.True(Phone.On(() =>
@@ -64,12 +70,13 @@ namespace DraviMex.Tests
             }));
 
             Phone.On(() => Launcher.Descendants(page.FindByName<ListView>("lstCreateNewShoppingList")).OfType<CheckboxView>().ToList().ForEach(box => box.SendClicked()));
-            Phone.Do("tap Create Shopping List");
+            // Unchecking Walmart's milk leaves Target's.
+            Phone.Do("click 3.50/CheckboxView", "tap Create Shopping List");
 
             Phone.WaitFor("TOAST: Shopping list has been successfully saved.");
             var list = Phone.WaitForPage<IndividualShoppingList>();
             Assert.Equal(("Multi-Store List", true), Phone.On(() => (list.FindByName<Label>("lblListName").Text, list.FindByName<View>("slStoreName").IsVisible)));
-            Phone.Until(() => Items(list).Select(i => i.ItemName).OrderBy(n => n).SequenceEqual(new[] { "Bread", "Milk" }), "the list's items");
+            Phone.Until(() => Items(list).Select(i => i.ItemName + " " + i.VendorName).OrderBy(n => n).SequenceEqual(new[] { "Bread Walmart", "Milk Target" }), "the list's items");
         }
 
         [Fact]
@@ -81,8 +88,14 @@ namespace DraviMex.Tests
             var page = Lists();
             Phone.Until(() => Names(page).Length == 3, "the lists");
 
-            Phone.Do("tap List Name");
+            // The old rows come into view again while the sort loads the lists anew.
+            Phone.On(() =>
+            {
+                Launcher.Touch("tap List Name");
+                Launcher.Touch("scroll lstShopping");
+            });
             Phone.Until(() => Names(page).SequenceEqual(new[] { "Alpha", "Beta", "Gamma" }) || Names(page).SequenceEqual(new[] { "Gamma", "Beta", "Alpha" }), "lists by name");
+            Assert.DoesNotContain("FATAL EXCEPTION", Phone.Printed);
             var byName = Names(page);
             Phone.Do("tap List Name");
             Phone.Until(() => Names(page).SequenceEqual(byName.Reverse()), "lists by name the other way");
@@ -112,6 +125,10 @@ namespace DraviMex.Tests
             Phone.WaitFor("TOAST: You can't drop item at this position!");
             Phone.Do("drag lstShoppingList Eggs 0");
             Phone.Until(() => new UserRepo().GetShoppingListDetails(_shopper.User.UserId, Items(list)[0].ShoppingListId, _shopper.User.AccessToken).Result.Details.Select(i => i.ItemName).SequenceEqual(new[] { "Eggs", "Bread", "Milk" }), "the item moved");
+            Take("Bread");
+            Phone.Until(() => Items(list).Select(i => i.ItemName).SequenceEqual(new[] { "Eggs", "Milk", "Bread" }), "Bread put back");
+            Phone.Do("drag lstShoppingList Bread 1");
+            Phone.Until(() => new UserRepo().GetShoppingListDetails(_shopper.User.UserId, Items(list)[0].ShoppingListId, _shopper.User.AccessToken).Result.Details.Select(i => i.ItemName).SequenceEqual(new[] { "Eggs", "Bread", "Milk" }), "the item not taken moved");
 
             Phone.Do("tap Check Budget");
             var home = Phone.WaitForPage<Home>();
@@ -169,20 +186,24 @@ namespace DraviMex.Tests
         }
 
         [Fact]
-        public void ItemsOfAListDeletedMeanwhileCannotBeDeletedAndSaySo()
+        public void ItemsOfAListDeletedMeanwhileCannotBeTakenOrDeletedAndSaySo()
         {
             var id = SaveList("Weekly", ("Milk", 3m));
-            Open("Weekly");
+            var list = Open("Weekly");
+            Phone.Until(() => Items(list).Length == 1, "the items");
             // Deleted on another phone.
             new UserRepo().DeleteShoppingList(_shopper.User.UserId, id.ToString()).Wait();
+            Take("Milk");
+            Phone.WaitFor("TOAST: There was an error while processing your request. Please try again after a little bit.");
+            Phone.Until(() => Phone.On(() => list.FindByName<View>("lstShoppingList").IsVisible), "the list shown again");
             Phone.Do("tap Edit List");
             Phone.WaitForPage<EditShoppingListPage>();
-            Phone.WaitFor("TOAST: There was an error while processing your request. Please try again after a little bit.");
+            Phone.Until(() => Phone.Printed.Split("TOAST: There was an error").Length == 3, "the error of the edit page");
 
             Phone.Do("tap Delete All Items");
 
             Phone.WaitFor("ALERT: Delete: Do you really want to delete? [Yes]");
-            Phone.Until(() => Phone.Printed.Split("TOAST: There was an error").Length == 3, "the error again");
+            Phone.Until(() => Phone.Printed.Split("TOAST: There was an error").Length == 4, "the error again");
         }
 
         [Fact]

@@ -28,6 +28,7 @@ namespace DraviMex.Tests
 
         [Theory]
         [InlineData("ann@mail.com", true)]
+        [InlineData("ann@webmail.example.info", true)]
         [InlineData("ann.mail.com", false)]
         [InlineData(null, false)]
         public void EmailValidationTellsGoodFromBad(string email, bool valid)

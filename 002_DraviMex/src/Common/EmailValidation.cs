@@ -7,7 +7,7 @@ namespace DraviMex.Common
         {
             try
             {
-                string regex = @"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,3})+)$";
+                string regex = @"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,})+)$";
                 var checkEmail = new Regex(regex).Match(email).Success;
                 if (checkEmail == true)
                 {

@@ -85,11 +85,13 @@ namespace DraviMex.Views
                     if (loggedInUser.UserId > 0)
                     {
                         await _userRepo.AddBudget(loggedInUser, budgetName, budgetAmount);
+                        await BindBudgets();
 
                         aiLoading.IsRunning = false;
 
                         // The overlay is closed only after the budget is stored, so a failure
-                        // keeps the entered values visible. The picker list is not reloaded here.
+                        // keeps the entered values visible. The picker list is reloaded first, so
+                        // the new budget can be picked.
                         cvAddBudget.IsVisible = false;
                         DependencyService.Get<IToastMessage>().DisplayMessage("Saved!");
 

@@ -233,6 +233,7 @@ namespace DraviMex.Views
                         collectionForCheckBoxes = itemsRes.Items.ConvertAll(x => new Model.CreateNewShoppingList
                         {
                             DateTimeStr = x.DateTime.ToString("yyyy-MM-dd"),
+                            Date = x.DateTime.Date,
                             IsChecked = true,
                             ItemName = x.ItemName,
                             Amount = x.Total,
@@ -783,9 +784,10 @@ namespace DraviMex.Views
             }
             else
             {
-                // Unchecking removes every selected entry with the same item name, including ones
-                // from other stores or dates.
-                foreach (var itemToRemove in selectedItem.Where(m => m.ItemName == (views[1] as Label).Text).ToArray())
+                // Unchecking removes the entry of this row: the same item name, date and amount, at
+                // the row's store (the store column is blank when the page is locked to one store).
+                foreach (var itemToRemove in selectedItem.Where(m => m.ItemName == (views[1] as Label).Text && m.Date == DateTime.Parse((views[3] as Label).Text) && m.Amount == Convert.ToDecimal((views[4] as Label).Text)
+                    && (string.IsNullOrEmpty((views[2] as Label).Text) || m.VendorName == (views[2] as Label).Text)).Take(1).ToArray())
                     selectedItem.Remove(itemToRemove);
             }
         }
@@ -847,10 +849,12 @@ namespace DraviMex.Views
         private void GetItems(object sender, EventArgs e)
         {
             ((((autoStoreListName.Children[0] as StackLayout).Children[0]) as StackLayout).Children[0] as Entry).Text = "";
-            // This clears the store filter but does not reset offSet or the collection, so new
-            // results are appended after the current rows.
+            // This clears the store filter, and the search starts again at page 1 with an empty
+            // list.
             searchedStoreName = string.Empty;
             txtStoreListName.Text = "";
+            offSet = 1;
+            searchedItemsCol = new ObservableCollection<SearchedItems>();
             GetItemSearch();
         }
 
@@ -893,8 +897,8 @@ namespace DraviMex.Views
             {
                 // Reaching the last row asks for the next page. GetItemSearch appends to
                 // searchedItemsCol, so the row that triggered this is no longer last once new rows
-                // arrive.
-                if ((SearchedItems)e.Item == searchedItemsCol.Last())
+                // arrive. A collection that a keystroke or sort has just emptied has no last row.
+                if ((SearchedItems)e.Item == searchedItemsCol.LastOrDefault())
                 {
                     aiLoading.IsRunning = true;
 

@@ -30,7 +30,7 @@ namespace DraviMex.Views
                                                 "<label> &#x2022; Your fixed expenses (those that don't change or vary slightly " +
                                                 "month-to-month, like rent, car payment, etc.).</label><br /><br />" +
                                                 "<label> &#x2022; Your variable spending (this changes month-to-month, like groceries, " +
-                                                "going out to eat, etc.).</labrl><br/><br />" +
+                                                "going out to eat, etc.).</label><br/><br />" +
                                                 "Take a few minutes to identify your fixed expenses. This will help you establish how " +
                                                 "much you can spend on your variable expenses each " +
                                                 "month.</body></html>"} ;

@@ -599,8 +599,8 @@ namespace DraviMex.Views
         {
             var txt = sender as Entry;
             // Records the row's value before editing starts, for the subtract-then-add step in
-            // AmountChanged. A non-numeric value throws here.
-            this.lastFocusedTextboxValue = string.IsNullOrWhiteSpace(txt.Text) ? 0 : Convert.ToDouble(txt.Text);
+            // AmountChanged. Blank or unreadable text, such as a lone minus sign, counts as 0.
+            double.TryParse(txt.Text, out this.lastFocusedTextboxValue);
         }
 
         private async void DoneWithFixedCost(object sender, EventArgs e)

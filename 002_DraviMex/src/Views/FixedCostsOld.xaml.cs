@@ -196,12 +196,17 @@ namespace DraviMex.Views
         private void SetTextChangedEventHander(Entry entry, string oldAmount)
         {
 
-            // The lambda captures oldAmount and updates it each time, so every change sends the
-            // value just before it.
+            // The lambda captures oldAmount, the row's value that the total counts. It moves on
+            // only to a whole number typed, so after blank or unreadable text the next number
+            // still takes the counted value off the total.
             entry.TextChanged += (s2, e2) =>
             {
                 string previousAmount = oldAmount;
-                oldAmount = entry.Text;
+                int counted;
+                if (Int32.TryParse(entry.Text, out counted))
+                {
+                    oldAmount = entry.Text;
+                }
                 AmountChanged(previousAmount, entry.Text);
             };
 

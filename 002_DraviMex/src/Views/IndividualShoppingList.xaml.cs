@@ -29,7 +29,7 @@ namespace DraviMex.Views
         private int lastIndexOfActiveItem =0;
         private int firstIndexOfInActiveItem = 0;
 
-        public IndividualShoppingList(string listName = "", string shoppingListIdStr = "", string estimatedTotal = "", string selectedTotal = "", string isFromStore = "")
+        public IndividualShoppingList(string listName = "", string shoppingListIdStr = "0", string estimatedTotal = "", string selectedTotal = "", string isFromStore = "False")
         {
             InitializeComponent();
             _userRepo = new UserRepo();
@@ -58,6 +58,8 @@ namespace DraviMex.Views
         /// </summary>
         public IndividualShoppingList()
         {
+            InitializeComponent();
+            _userRepo = new UserRepo();
             GetShoppingList(shoppingListId);
         }
 
@@ -273,17 +275,12 @@ namespace DraviMex.Views
                 }
                 else
                 {
-                    // The order sent to the server is 1-based: NewIndex + 1. For an inactive item
-                    // the count of active items is added too. For example, with 3 active items, an
-                    // inactive item dropped at NewIndex 4 is sent as 4 + 1 + 3 = 8.
-                    int numOfElementsBeforeAnItemInDetailsList = 0;
-                    if (!droppedItem.IsActive)
-                    {
-                        numOfElementsBeforeAnItemInDetailsList = this._shoppingListDeails.Count(t => t.IsActive);
-                    }
+                    // The order sent to the server is 1-based: NewIndex + 1. NewIndex counts the
+                    // whole list, the active items ahead of an inactive one included. For example,
+                    // with 3 active items, an inactive item dropped at NewIndex 4 is sent as 5.
                     // The reorder is only sent to the server here. The local list is not reloaded
                     // after a successful drop.
-                    await _userRepo.ChangeItemOrdering(userInfo.UserId, droppedItem.Id, droppedItem.ShoppingListId, e.NewIndex + 1 + numOfElementsBeforeAnItemInDetailsList, userInfo.AccessToken);
+                    await _userRepo.ChangeItemOrdering(userInfo.UserId, droppedItem.Id, droppedItem.ShoppingListId, e.NewIndex + 1, userInfo.AccessToken);
 
                 }
             }
@@ -299,29 +296,37 @@ namespace DraviMex.Views
             lstShoppingList.IsVisible = false;
             aiLoading.IsRunning = true;
             aiLoading.IsVisible = true;
-            VisualContainer visualContainer = this.lstShoppingList.GetVisualContainer();
-            // The scroll position is taken before the reload, because replacing ItemsSource resets
-            // the view to the top.
-            int linesIndex = (int)(visualContainer).ScrollRows.ScrollLineIndex;
-            var currentItem = this.lstShoppingList.SelectedItem as ShoppingListDetail;
+            try
+            {
+                VisualContainer visualContainer = this.lstShoppingList.GetVisualContainer();
+                // The scroll position is taken before the reload, because replacing ItemsSource resets
+                // the view to the top.
+                int linesIndex = (int)(visualContainer).ScrollRows.ScrollLineIndex;
+                var currentItem = this.lstShoppingList.SelectedItem as ShoppingListDetail;
 
-            var index = this.lstShoppingList.DataSource.Items.IndexOf(e.AddedItems[0] as ShoppingListDetail);
+                var index = this.lstShoppingList.DataSource.Items.IndexOf(e.AddedItems[0] as ShoppingListDetail);
 
-            int id = currentItem.Id;
-            int shoppingListId = currentItem.ShoppingListId;
+                int id = currentItem.Id;
+                int shoppingListId = currentItem.ShoppingListId;
 
-           // Tapping an item toggles its active state on the server. The page then reloads
-           // everything, so the colours and the total come from the server's response.
-           await _userRepo.ChangeShoppingItemStatus(userInfo.UserId, id, shoppingListId, userInfo.AccessToken);
-            // The old list is dropped before the reload, so any later sort or search uses only the
-            // refreshed data.
-            _shoppingListDeails = new List<ShoppingListDetail>();
-            await GetShoppingList(shoppingListId);
+               // Tapping an item toggles its active state on the server. The page then reloads
+               // everything, so the colours and the total come from the server's response.
+               await _userRepo.ChangeShoppingItemStatus(userInfo.UserId, id, shoppingListId, userInfo.AccessToken);
+                // The old list is dropped before the reload, so any later sort or search uses only the
+                // refreshed data.
+                _shoppingListDeails = new List<ShoppingListDetail>();
+                await GetShoppingList(shoppingListId);
 
-            // The short pause gives the reloaded list time to lay out before scrolling, so the
-            // saved row index can be found.
-            await Task.Delay(20);
-            this.lstShoppingList.LayoutManager.ScrollToRowIndex(linesIndex, false);
+                // The short pause gives the reloaded list time to lay out before scrolling, so the
+                // saved row index can be found.
+                await Task.Delay(20);
+                this.lstShoppingList.LayoutManager.ScrollToRowIndex(linesIndex, false);
+            }
+            catch (Exception)
+            {
+                // A failed toggle shows the error message, and the list is shown again below.
+                DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
+            }
             aiLoading.IsRunning = false;
             aiLoading.IsVisible = false;
             lstShoppingList.IsVisible = true;

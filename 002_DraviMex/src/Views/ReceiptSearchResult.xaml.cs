@@ -450,9 +450,8 @@ namespace DraviMex.Views
         }
 
         /// <summary>
-        /// Reorders only the rows already loaded. It also sets the flags and column that the next
-        /// page request sends. The local order and the flags sent are set separately in each
-        /// branch.
+        /// Sets the flags and column that every page request sends, then loads the list again from
+        /// the first page in that order, so LOAD MORE goes on with the rows that follow.
         /// </summary>
         private async Task SortAmount()
         {
@@ -466,11 +465,9 @@ namespace DraviMex.Views
                 isAmountDesc = false;
                 column = "Amount";
 
-                // Total ascending in this branch, descending in the other, as the flags ask the
-                // server for the next pages.
-                receipts = new ObservableCollection<ReceiptSearchResultResponse>
-                    (receipts.OrderBy(c => c.Total).ToList());
-                lstReceipt.ItemsSource = receipts;
+                // Total ascending in this branch, descending in the other.
+                receipts = new ObservableCollection<ReceiptSearchResultResponse>();
+                await GetReceipts();
             }
             else
             {
@@ -480,15 +477,11 @@ namespace DraviMex.Views
                 isAmountDesc = true;
                 column = "Amount";
 
-                receipts = new ObservableCollection<ReceiptSearchResultResponse>
-                        (receipts.OrderByDescending(c => c.Total).ToList());
-                lstReceipt.ItemsSource = receipts;
+                receipts = new ObservableCollection<ReceiptSearchResultResponse>();
+                await GetReceipts();
             }
         }
 
-        /// <summary>
-        /// DateTimeStr is yyyy-MM-dd, so ordering the text also orders by date.
-        /// </summary>
         private async Task SortDate()
         {
             offset = 1;
@@ -501,9 +494,8 @@ namespace DraviMex.Views
                 isAmountDesc = false;
                 column = "Date";
 
-                receipts = new ObservableCollection<ReceiptSearchResultResponse>
-                    (receipts.OrderBy(c => c.DateTimeStr).ToList());
-                lstReceipt.ItemsSource = receipts;
+                receipts = new ObservableCollection<ReceiptSearchResultResponse>();
+                await GetReceipts();
             }
             else
             {
@@ -513,16 +505,11 @@ namespace DraviMex.Views
                 isAmountDesc = false;
                 column = "Date";
 
-                receipts = new ObservableCollection<ReceiptSearchResultResponse>
-                        (receipts.OrderByDescending(c => c.DateTimeStr).ToList());
-                lstReceipt.ItemsSource = receipts;
+                receipts = new ObservableCollection<ReceiptSearchResultResponse>();
+                await GetReceipts();
             }
         }
 
-        /// <summary>
-        /// VendorName sorts by ordinal-culture string comparison of the default comparer; null
-        /// names sort first ascending.
-        /// </summary>
         private async Task SortStore()
         {
             offset = 1;
@@ -530,26 +517,24 @@ namespace DraviMex.Views
             if (sortStoreDir.ToLower() == "asc")
             {
                 sortStoreDir = "desc";
-                isStoreNameDesc = true;
-                isDateDesc = false;
-                isAmountDesc = false;
-                column = "VendorName";
-
-                receipts = new ObservableCollection<ReceiptSearchResultResponse>
-                    (receipts.OrderBy(c => c.VendorName).ToList());
-                lstReceipt.ItemsSource = receipts;
-            }
-            else
-            {
-                sortStoreDir = "asc";
                 isStoreNameDesc = false;
                 isDateDesc = false;
                 isAmountDesc = false;
                 column = "VendorName";
 
-                receipts = new ObservableCollection<ReceiptSearchResultResponse>
-                        (receipts.OrderByDescending(c => c.VendorName).ToList());
-                lstReceipt.ItemsSource = receipts;
+                receipts = new ObservableCollection<ReceiptSearchResultResponse>();
+                await GetReceipts();
+            }
+            else
+            {
+                sortStoreDir = "asc";
+                isStoreNameDesc = true;
+                isDateDesc = false;
+                isAmountDesc = false;
+                column = "VendorName";
+
+                receipts = new ObservableCollection<ReceiptSearchResultResponse>();
+                await GetReceipts();
             }
         }
 

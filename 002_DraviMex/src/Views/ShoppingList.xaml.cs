@@ -397,9 +397,9 @@ namespace DraviMex.Views
 		async void LstShopping_ItemAppearing(object sender, ItemVisibilityEventArgs e)
 		{
 
-            // Loads the next page only when the last loaded item scrolls into view; Last() throws
-            // on an empty collection.
-            if (shoppings.Last() == (e.Item as ShoppingListResultResponse))
+            // Loads the next page only when the last loaded item scrolls into view; a collection
+            // that a sort, rename or delete has just emptied has no last item.
+            if (shoppings.LastOrDefault() == (e.Item as ShoppingListResultResponse))
 			{
 			    aiLoading.IsRunning = true;
                 await GetShoppingList();

@@ -147,8 +147,8 @@ namespace DraviMex.Views
                 aiLoading.IsRunning = true;
                 var dataStorageService = new DataStorageService();
                 var loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
-                // A stored user with UserId 0 or less skips the upload entirely, with no message,
-                // and the loading indicator keeps running.
+                // A stored user with UserId 0 or less skips the upload and is sent to the login
+                // page, as an expired session is elsewhere on this page.
                 if (loggedInUser.UserId > 0)
                 {
                     var filebuffer = StreamFile(selectedFilePath);
@@ -210,11 +210,17 @@ namespace DraviMex.Views
                     cvScanResults.IsVisible = true;
                     aiLoading.IsRunning = false;
                 }
+                else
+                {
+                    //Session expired, Please login again
+                    Application.Current.MainPage = new NavigationPage(new MainPage()) {BarBackgroundColor = Color.DarkGreen, Title = "Login"};
+                }
             }
             catch(Exception ex)
             {
                 DependencyService.Get<IToastMessage>().DisplayMessage($"There was an error while processing your request. Please try again after a little bit.");
                 aiLoading.IsRunning = false;
+                cvWaitingMessages.IsVisible = false;
                 return;
             }
         }

@@ -227,8 +227,9 @@ namespace DraviMex.Views
             try
             {
                 // An empty last page leaves _stores empty, which stops further loading until a new
-                // search or sort resets paging.
-                if (_stores.Count > 0)
+                // search or sort resets paging. While a page loads (the spinner runs), a row that
+                // appears again starts no second load of the same page.
+                if (_stores.Count > 0 && !aiLoading.IsRunning)
                 {
                     // Only the last row of the most recent page triggers a fetch, so scrolling
                     // loads one page at a time.
