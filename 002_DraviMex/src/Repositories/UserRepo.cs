@@ -45,8 +45,8 @@ namespace DraviMex.Repositories
 
                 return user;
             }
-            catch(Exception){
-                return new User() { UserId = 0 };
+            catch(Exception ex){
+                throw ex;
             }
         }
 
@@ -435,13 +435,14 @@ namespace DraviMex.Repositories
 
         public async Task<byte[]> SaveReceipt(int userId, string file)
         {
-            WebClient myWebClient = new WebClient();
+            using (WebClient myWebClient = new WebClient())
+            {
+                Uri urlLoc = new Uri("https://legacy.example/newusers/GetSnapReceipt?userId=" + userId + "&receiptpath=" + file);
 
-            Uri urlLoc = new Uri("https://legacy.example/newusers/GetSnapReceipt?userId=" + userId + "&receiptpath=" + file);
+                var data = await myWebClient.UploadFileTaskAsync(urlLoc, "POST", file);
 
-            var data = await myWebClient.UploadFileTaskAsync(urlLoc, "POST", file);
-
-            return data;
+                return data;
+            }
         }
 
         public async Task<string> UpdateUserFirstTimeLoggedIn(int userId)
@@ -458,7 +459,7 @@ namespace DraviMex.Repositories
         {
             try
             {
-                await client.GetStringAsync("https://legacy.example/newusers/deleteVariableExpenseField/?FiledName=" + filedName + "&userId=" + userId + "&Id=" + Id);
+                await client.GetStringAsync("https://legacy.example/newusers/deleteVariableExpenseField/?FiledName=" + Uri.EscapeDataString(filedName) + "&userId=" + userId + "&Id=" + Id);
             }
             catch (Exception)
             {
@@ -468,7 +469,7 @@ namespace DraviMex.Repositories
 
         public async Task RenameVariableExpenseField(int userId, string oldFieldName, string newFiledName, string newAmount, string budgetId)
         {
-            await client.GetStringAsync("https://legacy.example/newusers/renameVariableExpenseField/?oldFieldName=" + oldFieldName + "&newFiledName=" + newFiledName + "&newAmount=" + newAmount + "&userId=" + userId + "&Id=" + budgetId);
+            await client.GetStringAsync("https://legacy.example/newusers/renameVariableExpenseField/?oldFieldName=" + Uri.EscapeDataString(oldFieldName) + "&newFiledName=" + Uri.EscapeDataString(newFiledName) + "&newAmount=" + newAmount + "&userId=" + userId + "&Id=" + budgetId);
 
         }
 
@@ -484,7 +485,7 @@ namespace DraviMex.Repositories
 
         public async Task<string> SaveField(string fieldName, int userId)
         {
-            return await client.GetStringAsync("https://legacy.example/newusers/saveField/?fieldName=" + fieldName + "&userId=" + userId);
+            return await client.GetStringAsync("https://legacy.example/newusers/saveField/?fieldName=" + Uri.EscapeDataString(fieldName) + "&userId=" + userId);
         }
 
         public async Task<string> GetFieldNames(int userId)
@@ -499,12 +500,12 @@ namespace DraviMex.Repositories
 
         public async Task UpdateFieldName(string oldField, string newField, int userId)
         {
-            await client.GetStringAsync("https://legacy.example/newusers/updateFieldName/?oldField=" + oldField + "&newField=" + newField + "&userId=" + userId);
+            await client.GetStringAsync("https://legacy.example/newusers/updateFieldName/?oldField=" + Uri.EscapeDataString(oldField) + "&newField=" + Uri.EscapeDataString(newField) + "&userId=" + userId);
         }
 
         public async Task DeleteField(string fieldName, int userId, string fieldValue)
         {
-            await client.GetStringAsync("https://legacy.example/newusers/deleteField?FieldName=" + fieldName + "&userId=" + userId + "&fieldValue=" + fieldValue);
+            await client.GetStringAsync("https://legacy.example/newusers/deleteField?FieldName=" + Uri.EscapeDataString(fieldName) + "&userId=" + userId + "&fieldValue=" + fieldValue);
         }
 
         public async Task<string> GetReceipts(string flag, int userId, string fromDate = "", string toDate = "", string storeName = "", string keyword = "", bool isVendorNameDecending = false, bool isDateDecending = false, bool isAmountDecending = false, string column = "")
@@ -519,7 +520,7 @@ namespace DraviMex.Repositories
 
         public async Task DeleteReceipt(int receiptId, int userId, string storeName, string date, string amount, int budgetId)
         {
-            await client.GetStringAsync("https://legacy.example/newusers/DeleteReceiptDetail/?receiptId=" + receiptId + "&userId=" + userId + "&vendorName=" + storeName + "&date=" + date + " &amount=" + amount);
+            await client.GetStringAsync("https://legacy.example/newusers/DeleteReceiptDetail/?receiptId=" + receiptId + "&userId=" + userId + "&vendorName=" + storeName + "&date=" + date + "&amount=" + amount);
         }
 
 
@@ -840,9 +841,9 @@ namespace DraviMex.Repositories
                     return new ReceiptResult() { TotalCount = 0 };
                  return apiResponse;
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-                return new ReceiptResult() { TotalCount = 0 };
+                throw ex;
             }
         }
 

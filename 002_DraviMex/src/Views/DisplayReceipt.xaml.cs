@@ -24,6 +24,7 @@ namespace DraviMex.Views
             // its bytes arrive; a failed download shows the error message instead.
             webClient.DownloadDataCompleted += (sender, e) =>
             {
+                webClient.Dispose();
                 if (e.Error != null)
                 {
                     DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");

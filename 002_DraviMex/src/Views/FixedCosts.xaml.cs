@@ -122,10 +122,9 @@ namespace DraviMex.Views
                 DraviMex.Common.DataStorageService dataStorageService = new DraviMex.Common.DataStorageService();
                 DraviMex.Model.User user = await dataStorageService.GetValue<DraviMex.Model.User>("loggedInUser");
 
-                // Duplicate check is case-insensitive against the new name. A rename that only
-                // changes letter case therefore counts as a clash with the row itself and is
-                // rejected.
-                var previousFixedCostList = (await this._userRepo.GetFixedCost(user.UserId)).Where(x => x.FixedCostName.ToLower() == budgetName.ToLower()).ToList();
+                // Duplicate check is case-insensitive against the new name. The row being renamed
+                // is no clash, so a rename that only changes letter case is taken.
+                var previousFixedCostList = (await this._userRepo.GetFixedCost(user.UserId)).Where(x => x.FixedCostName.ToLower() == budgetName.ToLower() && x.FixedCostName.ToLower() != budgetOldName.ToLower()).ToList();
 
                 if (previousFixedCostList.Count > 0)
                 {

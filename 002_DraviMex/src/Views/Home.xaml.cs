@@ -201,11 +201,12 @@ namespace DraviMex.Views
                 if (loggedInUser.UserId > 0)
                 {
                     await Navigation.PushAsync(new AddExpense(loggedInUser.UserId));
-                    lbAddExpense.IsEnabled = true;
                 }
+                lbAddExpense.IsEnabled = true;
             }
             catch (Exception ex)
             {
+                lbAddExpense.IsEnabled = true;
                 DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
             }
         }
@@ -339,8 +340,6 @@ namespace DraviMex.Views
 
                     aiLoading.IsRunning = true;
 
-                    // Any failure here is swallowed with no message, and the spinner may be left
-                    // running.
                     await _userRepo.DeleteBudget(Convert.ToInt32(budgetId), loggedInUser.UserId);
                     await GetBudgets();
                     aiLoading.IsRunning = false;
@@ -356,7 +355,8 @@ namespace DraviMex.Views
             }
             catch (Exception ex)
             {
-
+                aiLoading.IsRunning = false;
+                DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
             }
         }
         public void EditBudgetCancelClicked(object sender, EventArgs e)

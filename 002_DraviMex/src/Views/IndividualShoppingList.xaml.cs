@@ -245,9 +245,6 @@ namespace DraviMex.Views
 
         private async void ListView_ItemDragging(object sender, ItemDraggingEventArgs e)
         {
-            var dataStorageService = new DataStorageService();
-            User userInfo = await dataStorageService.GetValue<User>("loggedInUser");
-
             if (e.Action == Syncfusion.ListView.XForms.DragAction.Drop)
             {
                 var droppedItem = e.ItemData as ShoppingListDetail;
@@ -279,7 +276,10 @@ namespace DraviMex.Views
                     // whole list, the active items ahead of an inactive one included. For example,
                     // with 3 active items, an inactive item dropped at NewIndex 4 is sent as 5.
                     // The reorder is only sent to the server here. The local list is not reloaded
-                    // after a successful drop.
+                    // after a successful drop. The user is read only now, after Cancel has been
+                    // decided while the event is still being raised.
+                    var dataStorageService = new DataStorageService();
+                    User userInfo = await dataStorageService.GetValue<User>("loggedInUser");
                     await _userRepo.ChangeItemOrdering(userInfo.UserId, droppedItem.Id, droppedItem.ShoppingListId, e.NewIndex + 1, userInfo.AccessToken);
 
                 }

@@ -123,8 +123,7 @@ namespace DraviMex.Views
                     // Tapping LOAD MORE again asks for the same page.
                     if (result.Receipts != null && result.Receipts.Count > 0)
                     {
-                        // DateTime.Value throws when a row has no date. The catch below then drops
-                        // the whole page and shows the error toast.
+                        // A row with no date shows an empty date.
                         ObservableCollection<ReceiptSearchResultResponse> newReceipts 
                             = new ObservableCollection<ReceiptSearchResultResponse>
                             (result.Receipts.Select(x => new ReceiptSearchResultResponse
@@ -132,7 +131,7 @@ namespace DraviMex.Views
                                 Address = x.Address,
                                 BankCard = x.BankCard,
                                 BudgetId = x.BudgetId,
-                                DateTimeStr = x.DateTime.Value.ToString("yyyy-MM-dd"),
+                                DateTimeStr = x.DateTime?.ToString("yyyy-MM-dd"),
                                 File = x.File,
                                 Id = x.Id,
                                 PhoneFax = x.PhoneFax,
@@ -402,6 +401,7 @@ namespace DraviMex.Views
             }
             catch (Exception ex)
             {
+                aiLoading.IsRunning = false;
                 DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
             }
         }
@@ -409,8 +409,8 @@ namespace DraviMex.Views
         public void EditReceiptCancelClicked(object sender, EventArgs e)
         {
             cvEditReceipt.IsVisible = false;
-            // Shown again even for flag "1" or "2" searches, which normally hide it.
-            lblLoadMoreReceipt.IsVisible = true;
+            // Shown again, except for flag "1" or "2" searches, which never offer it.
+            lblLoadMoreReceipt.IsVisible = _flag != "1" && _flag != "2";
         }
 
         /// <summary>

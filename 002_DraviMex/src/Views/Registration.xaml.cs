@@ -122,6 +122,7 @@ namespace DraviMex.Views
             {
                 btnregister.IsEnabled = true;
                 aiLoading.IsRunning = false;
+                DependencyService.Get<IToastMessage>().DisplayMessage("There was an error while processing your request. Please try again after a little bit.");
             }
         }
 

@@ -398,8 +398,9 @@ namespace DraviMex.Views
 		{
 
             // Loads the next page only when the last loaded item scrolls into view; a collection
-            // that a sort, rename or delete has just emptied has no last item.
-            if (shoppings.LastOrDefault() == (e.Item as ShoppingListResultResponse))
+            // that a sort, rename or delete has just emptied has no last item. While a page loads
+            // (the spinner runs), the row appearing again starts no second load of the same page.
+            if (!aiLoading.IsRunning && shoppings.LastOrDefault() == (e.Item as ShoppingListResultResponse))
 			{
 			    aiLoading.IsRunning = true;
                 await GetShoppingList();
