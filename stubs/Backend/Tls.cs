@@ -15,7 +15,7 @@ namespace Backend
 {
     static class Tls
     {
-        static readonly string[] Hosts = { "api.example", "legacy.example", "receipts.example", "melleza.example" };
+        static readonly string[] Hosts = { "api.example", "legacy.example", "receipts.example" };
 
         public static void Use(KestrelServerOptions kestrel, string pemPath)
         {

@@ -869,9 +869,7 @@ namespace DraviMex.Views
             offSet = 1;
 
             // The sender here is the tapped image; the search text is the item entry's, just cleared.
-            var entry = txtItemListName;
-
-            searchedItemName = entry.Text;
+            searchedItemName = txtItemListName.Text;
 
             searchedItemsCol = new ObservableCollection<SearchedItems>();
 

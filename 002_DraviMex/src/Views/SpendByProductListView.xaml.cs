@@ -196,14 +196,7 @@ namespace DraviMex.Views
                         var totalSpend = await FetchProducts(cUserId, fromDate, toDate, productName, user.AccessToken);
                         // An empty page hides LOAD MORE, and a page with rows shows it again, so a
                         // fresh search after an empty page can be paged further.
-                        if (totalSpend.Count == 0)
-                        {
-                            lblLoadMore.IsVisible = false;
-                        }
-                        else
-                        {
-                            lblLoadMore.IsVisible = true;
-                        }
+                        lblLoadMore.IsVisible = totalSpend.Count > 0;
                         _products.AddRange(totalSpend);
                         // Clearing ItemsSource first makes the ListView rebind. Reassigning the
                         // same list instance alone would not show the appended rows.
