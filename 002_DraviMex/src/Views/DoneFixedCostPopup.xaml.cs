@@ -12,7 +12,7 @@ namespace DraviMex.Views
         private double _amount;
         public delegate void OnClickHereClickedDelegate();
         public OnClickHereClickedDelegate OnClickHereClicked { get; set; }
-        public double Percetage
+        public double Percentage
         {
             get { return _percentage; }
             set
@@ -33,15 +33,14 @@ namespace DraviMex.Views
             InitializeComponent();
         }
         /// <summary>
-        /// Call this after setting Amount and Percetage, because their setters do not refresh the
+        /// Call this after setting Amount and Percentage, because their setters do not refresh the
         /// label.
         /// </summary>
         public void SetText()
         {
-            // Amount shows with grouping and two decimals, so 1234.5 becomes "1,234.50". Percetage
+            // Amount shows with grouping and two decimals, so 1234.5 becomes "1,234.50". Percentage
             // is inserted unformatted.
-            string Message = $"The difference between your take home pay and fixed expenses is {Amount.ToString("#,##0.00")} (this is {Percetage}% of your take home pay). This is the amount you can spend on variable expenses like groceries, dining out, entertainment, etc. HOWEVER, it is recommended that you try to save about 20% of your take home pay. MelleZa will help you track your savings percentage at the bottom of the Variable Spending Summary page.";
-            DoneInfoMessage.Text = Message;
+            DoneInfoMessage.Text = $"The difference between your take home pay and fixed expenses is {Amount.ToString("#,##0.00")} (this is {Percentage}% of your take home pay). This is the amount you can spend on variable expenses like groceries, dining out, entertainment, etc. HOWEVER, it is recommended that you try to save about 20% of your take home pay. MelleZa will help you track your savings percentage at the bottom of the Variable Spending Summary page.";
         }
         async void ClickHere(object sender, EventArgs e)
         {

@@ -19,7 +19,7 @@ namespace DraviMex.Views
         DateTime curDate = DateTime.Now;
         double lastFocusedTextboxValue = 0;
         double lastTotalFixedAmount = 0;
-        double lastCalulatedPercentage = 0;
+        double lastCalculatedPercentage = 0;
         DraviMex.Model.FixedCosts fixedCost = null;
         List<ExpenseField> fields = null;
         List<FixedCosts> fixedCostsField = null;
@@ -245,16 +245,16 @@ namespace DraviMex.Views
                     this.fixedCost.TotalFixedCostExpense = totalFixedCost.ToString();
                     this.fixedCost.MonthlyTakeHomeFixedCost = monthlyTakeHomeFixedCost.ToString();
 
-                    double savingPercentag = 0;
+                    double savingPercentage = 0;
                     if (totalFixedCost != 0 && monthlyTakeHomeFixedCost != 0)
                     {
                         // Both values are checked for zero first, so the division never runs on a
                         // zero take-home pay. Example: fixed 1500 against take-home 3000 gives 50.
-                        savingPercentag = Convert.ToDouble(this.fixedCosts[1].FixedCostValue == decimal.Zero ? 0 : this.fixedCosts[1].FixedCostValue) / Convert.ToDouble(this.fixedCosts[0].FixedCostValue == decimal.Zero ? 0 : this.fixedCosts[0].FixedCostValue) * 100;
+                        savingPercentage = Convert.ToDouble(this.fixedCosts[1].FixedCostValue == decimal.Zero ? 0 : this.fixedCosts[1].FixedCostValue) / Convert.ToDouble(this.fixedCosts[0].FixedCostValue == decimal.Zero ? 0 : this.fixedCosts[0].FixedCostValue) * 100;
                     }
                     // These cached figures are the baseline that AmountChanged adjusts step by
                     // step, so they must be reset on every reload.
-                    this.lastCalulatedPercentage = savingPercentag;
+                    this.lastCalculatedPercentage = savingPercentage;
                     this.lastTotalFixedAmount = totalFixedCost;
 
                     foreach (var fc in fixedCosts)
@@ -262,10 +262,10 @@ namespace DraviMex.Views
                         // StyleId holds the cost name, and that name is how every later pass finds
                         // the Entry again. Two rows with the same name would be confused with each
                         // other, which is why add and rename reject duplicates.
-                        this.entry = new Entry() { Text = fc.FixedCostValue.ToString(), Keyboard = Keyboard.Numeric, StyleId = fc.FixedCostName.ToString() };
+                        this.entry = new Entry() { Text = fc.FixedCostValue.ToString(), Keyboard = Keyboard.Numeric, StyleId = fc.FixedCostName };
                         if (this.entry.StyleId == "Total Fixed Expense")
                         {
-                            this.slbudgets.Children.Add(GetCostLayout(this.entry, fc.FixedCostName, $" ({Math.Round(savingPercentag, 2)}%)", fc.IsDeletable));
+                            this.slbudgets.Children.Add(GetCostLayout(this.entry, fc.FixedCostName, $" ({Math.Round(savingPercentage, 2)}%)", fc.IsDeletable));
                         }
                         else
                         {
@@ -505,20 +505,19 @@ namespace DraviMex.Views
                 string txtChangedValue = string.IsNullOrWhiteSpace(txt.Text) ? "0" : txt.Text;
                 if (!string.IsNullOrWhiteSpace(txtChangedValue))
                 {
-                    double monthlyTakeHome = 0;
-                    if (double.TryParse(txtChangedValue, out monthlyTakeHome))
+                    double amount = 0;
+                    if (double.TryParse(txtChangedValue, out amount))
                     {
-                        // Despite the variable name, this holds the take-home pay, which is the
-                        // divisor for the percentage. A take-home of 0 makes the percentage
-                        // infinite or NaN rather than throwing.
-                        double totalFixedExpense = Convert.ToDouble(this.fixedCost.MonthlyTakeHomeFixedCost == "" ? "0" : this.fixedCost.MonthlyTakeHomeFixedCost);
+                        // The take-home pay is the divisor for the percentage. A take-home of 0
+                        // makes the percentage infinite or NaN rather than throwing.
+                        double monthlyTakeHome = Convert.ToDouble(this.fixedCost.MonthlyTakeHomeFixedCost == "" ? "0" : this.fixedCost.MonthlyTakeHomeFixedCost);
                         this.lastTotalFixedAmount -= this.lastFocusedTextboxValue;
-                        this.lastTotalFixedAmount += monthlyTakeHome;
+                        this.lastTotalFixedAmount += amount;
                         // Stores the new value as the baseline, so each keystroke subtracts only
                         // the previous keystroke's value.
-                        this.lastFocusedTextboxValue = monthlyTakeHome;
-                        var savingPercentage = (this.lastTotalFixedAmount / totalFixedExpense) * 100;
-                        this.lastCalulatedPercentage = savingPercentage;
+                        this.lastFocusedTextboxValue = amount;
+                        var savingPercentage = (this.lastTotalFixedAmount / monthlyTakeHome) * 100;
+                        this.lastCalculatedPercentage = savingPercentage;
 
                         foreach (var item in this.slbudgets.Children)
                         {
@@ -536,7 +535,7 @@ namespace DraviMex.Views
                                     // - 1650 = 1350, shown as 49.5% left when fixed costs take
                                     // 50.5%.
                                     this.cvDoneCost.Amount = Convert.ToDouble(entry.Text) - (lastTotalFixedAmount);
-                                    this.cvDoneCost.Percetage = (100 - Math.Round(lastCalulatedPercentage, 2));
+                                    this.cvDoneCost.Percentage = (100 - Math.Round(lastCalculatedPercentage, 2));
                                     this.cvDoneCost.SetText();
                                 }
                             }
@@ -571,7 +570,7 @@ namespace DraviMex.Views
                     // Only blank or unparsable input is rejected before this point. A typed 0
                     // divides by zero and gives infinity, which is displayed.
                     var savingPercentage = (totalFixedExpense / monthlyTakeHome) * 100;
-                    this.lastCalulatedPercentage = savingPercentage;
+                    this.lastCalculatedPercentage = savingPercentage;
                     foreach (var item in this.slbudgets.Children)
                     {
                         foreach (View children in ((StackLayout)item).Children)
@@ -609,10 +608,10 @@ namespace DraviMex.Views
                 this.cvDoneCost.IsEnabled = false;
                 double monthlyTakeHome = 0;
                 double savingGoal = 0;
-                var valid1 = true;
-                var valid2 = true;
+                var isTakeHomeValid = true;
+                var isSavingGoalValid = true;
 
-                var _txtMonthlyTakeHome = string.Empty;
+                var monthlyTakeHomeText = string.Empty;
 
                 // Matches each model row to its Entry by name and copies the typed value into the
                 // model before saving.
@@ -626,27 +625,27 @@ namespace DraviMex.Views
                             {
                                 if (field.StyleId == "Monthly Take Home Pay")
                                 {
-                                    valid1 = double.TryParse((((Entry)field).Text), out monthlyTakeHome);
+                                    isTakeHomeValid = double.TryParse((((Entry)field).Text), out monthlyTakeHome);
 
                                     // A blank or unreadable amount is 0 here and is refused by the checks below.
                                     fixedCost.FixedCostValue = Convert.ToDecimal(monthlyTakeHome);
-                                    _txtMonthlyTakeHome = ((Entry)field).Text;
+                                    monthlyTakeHomeText = ((Entry)field).Text;
                                 }
                                 else if (field.StyleId == "Total Fixed Expense")
                                 {
                                     // The total Entry holds "amount (pct%)". The part before "("
                                     // is the amount, with a trailing space that the parse accepts.
                                     var txt = ((Entry)field).Text.Split('(', ')');
-                                    // The total shares valid2 and savingGoal with "Saving Goal".
+                                    // The total shares isSavingGoalValid and savingGoal with "Saving Goal".
                                     // Whichever of the two is visited later decides the checks
                                     // below.
-                                    valid2 = double.TryParse(txt[0], out savingGoal);
+                                    isSavingGoalValid = double.TryParse(txt[0], out savingGoal);
 
                                     fixedCost.FixedCostValue = Convert.ToDecimal(txt[0]);
                                 }
                                 else if (field.StyleId == "Saving Goal")
                                 {
-                                    valid2 = double.TryParse((((Entry)field).Text), out savingGoal);
+                                    isSavingGoalValid = double.TryParse((((Entry)field).Text), out savingGoal);
 
                                     fixedCost.FixedCostValue = Convert.ToDecimal(((Entry)field).Text);
                                 }
@@ -660,7 +659,7 @@ namespace DraviMex.Views
                     }
                 }
 
-                if (!valid1)
+                if (!isTakeHomeValid)
                 {
                     DependencyService.Get<IToastMessage>(DependencyFetchTarget.GlobalInstance).DisplayMessage("Please enter valid monthly take home amount.");
                 }
@@ -668,7 +667,7 @@ namespace DraviMex.Views
                 {
                     DependencyService.Get<IToastMessage>(DependencyFetchTarget.GlobalInstance).DisplayMessage("Monthly take home amount must be greater than 0.");
                 }
-                else if (!valid2)
+                else if (!isSavingGoalValid)
                 {
                     DependencyService.Get<IToastMessage>(DependencyFetchTarget.GlobalInstance).DisplayMessage("Please enter valid saving goal amount.");
                 }
@@ -682,14 +681,13 @@ namespace DraviMex.Views
                 }
                 else
                 {
-                    List<DraviMex.Model.FixedCosts> fixedCostsList = this.fixedCosts;
                     DraviMex.Common.DataStorageService dataStorageService = new DraviMex.Common.DataStorageService();
                     DraviMex.Model.User user = await dataStorageService.GetValue<DraviMex.Model.User>("loggedInUser");
                     if (user.UserId > 0)
                     {
-                        await _userRepo.EditFixedCostField(fixedCostsList);
-                        this.cvDoneCost.Amount = Convert.ToDouble(_txtMonthlyTakeHome) - (lastTotalFixedAmount);
-                        this.cvDoneCost.Percetage = (100 - Math.Round(lastCalulatedPercentage, 2));
+                        await _userRepo.EditFixedCostField(this.fixedCosts);
+                        this.cvDoneCost.Amount = Convert.ToDouble(monthlyTakeHomeText) - (lastTotalFixedAmount);
+                        this.cvDoneCost.Percentage = (100 - Math.Round(lastCalculatedPercentage, 2));
                         this.cvDoneCost.SetText();
                         this.cvDoneCost.IsVisible = true;
                         // Subscribes again on every successful save, so handlers accumulate. Each
