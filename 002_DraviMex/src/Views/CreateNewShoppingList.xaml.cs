@@ -118,9 +118,9 @@ namespace DraviMex.Views
             }
             else if(!string.IsNullOrWhiteSpace(productName))
             {
-                // SaveItemValues is not awaited, so the BindingContext for the auto-complete is
+                // BindListNames is not awaited, so the BindingContext for the auto-complete is
                 // set later, after the constructor returns.
-                SaveItemValues(userId);
+                BindListNames(userId);
                 autoStoreListName.SuggestionBackgroundColor = Color.FromHex("#D3D3D3");
                 autoStoreListName.Placeholder = "Enter List Name here";
                 ((((autoStoreListName.Children[0] as StackLayout).Children[0]) as StackLayout).Children[0] as Entry).Text = "Multi-Store List";
@@ -142,7 +142,7 @@ namespace DraviMex.Views
             }
             else
             {
-                SaveItemValues(userId);
+                BindListNames(userId);
                 autoStoreListName.SuggestionBackgroundColor = Color.FromHex("#D3D3D3");
                 autoStoreListName.IsVisible = true;
                 txtStoreListName.IsVisible = false;
@@ -177,12 +177,12 @@ namespace DraviMex.Views
 
         }
 
-        public async Task SaveItemValues(long userId)
+        public async Task BindListNames(long userId)
         {
-            var allStoreList = new AutoComplete(userId);
+            var listNames = new AutoComplete(userId);
 
-            await allStoreList.BindListNames();
-            this.BindingContext = allStoreList;
+            await listNames.BindListNames();
+            this.BindingContext = listNames;
         }
 
 
@@ -200,12 +200,12 @@ namespace DraviMex.Views
 
                 var storageService = new DataStorageService();
 
-                var _user = await storageService.GetValue<User>("loggedInUser");
+                var user = await storageService.GetValue<User>("loggedInUser");
 
                 // A missing stored user is treated as id 0, which sends the app back to the login
                 // page.
-                userId = _user != null ?
-                                                            _user.UserId : 0;
+                userId = user != null ?
+                                                            user.UserId : 0;
 
                 if (userId > 0)
                 {
@@ -220,9 +220,9 @@ namespace DraviMex.Views
                                                     isAmountDecending,
                                                     isDateDecending,
                                                     column,
-                                                    _user.IsAdmin, 
+                                                    user.IsAdmin, 
                                                     offSet,
-                                                    _user.AccessToken);
+                                                    user.AccessToken);
 
                     // On an empty or null result, collectionForCheckBoxes keeps its earlier
                     // contents.
@@ -269,10 +269,10 @@ namespace DraviMex.Views
 
                 var storageService = new DataStorageService();
 
-                var _user = await storageService.GetValue<User>("loggedInUser");
+                var user = await storageService.GetValue<User>("loggedInUser");
 
-                userId = _user != null ?
-                                                            _user.UserId : 0;
+                userId = user != null ?
+                                                            user.UserId : 0;
 
                 if (userId > 0)
                 {
@@ -284,9 +284,9 @@ namespace DraviMex.Views
                                                     isAmountDecending,
                                                     isDateDecending,
                                                     column,
-                                                    _user.IsAdmin, 
+                                                    user.IsAdmin, 
                                                     offSet,
-                                                    _user.AccessToken);
+                                                    user.AccessToken);
 
                     if (itemsRes != null && itemsRes.Items.Count > 0)
                     {
@@ -365,11 +365,11 @@ namespace DraviMex.Views
 
                 var storageService = new DataStorageService();
 
-                var getCredentials = await storageService.GetValue<List<string>>("Credentials");
+                var credentials = await storageService.GetValue<List<string>>("Credentials");
 
-                if (getCredentials != null && getCredentials.Count > 0)
+                if (credentials != null && credentials.Count > 0)
                 {
-                    userId = Convert.ToInt32(getCredentials[0]);
+                    userId = Convert.ToInt32(credentials[0]);
                 }
 
                 if (userId > 0)
@@ -432,12 +432,12 @@ namespace DraviMex.Views
                 int userId = 0;
 
                 var storageService = new DataStorageService();
-                var getCredentials = await storageService.GetValue<List<string>>("Credentials");
+                var credentials = await storageService.GetValue<List<string>>("Credentials");
 
-                var _user = await storageService.GetValue<User>("loggedInUser");
+                var user = await storageService.GetValue<User>("loggedInUser");
 
-                userId = _user != null ?
-                                                            _user.UserId : 0;
+                userId = user != null ?
+                                                            user.UserId : 0;
 
                 if (string.IsNullOrEmpty(itemName))
                 {
@@ -458,7 +458,7 @@ namespace DraviMex.Views
                 {
                     if (userId > 0)
                     {
-                        await _userRepo.UpdateItem(userId, oldItemName, itemName, oldAmount, amount, editSearchedStoreName, _user.IsAdmin, _user.AccessToken);
+                        await _userRepo.UpdateItem(userId, oldItemName, itemName, oldAmount, amount, editSearchedStoreName, user.IsAdmin, user.AccessToken);
                         cvEditItem.IsVisible = false;
 
                         DependencyService.Get<IToastMessage>()
@@ -498,16 +498,16 @@ namespace DraviMex.Views
                 int userId = 0;
 
                 var storageService = new DataStorageService();
-                var getCredentials = await storageService.GetValue<List<string>>("Credentials");
+                var credentials = await storageService.GetValue<List<string>>("Credentials");
 
-                var _user = await storageService.GetValue<User>("loggedInUser");
+                var user = await storageService.GetValue<User>("loggedInUser");
 
-                userId = _user != null ?
-                                                            _user.UserId : 0;
+                userId = user != null ?
+                                                            user.UserId : 0;
 
                 if(userId > 0)
                 {
-                    await _userRepo.DeleteItem(userId, oldItemName, oldAmount, editSearchedStoreName, _user.IsAdmin, _user.AccessToken);
+                    await _userRepo.DeleteItem(userId, oldItemName, oldAmount, editSearchedStoreName, user.IsAdmin, user.AccessToken);
                     cvEditItem.IsVisible = false;
 
                     DependencyService.Get<IToastMessage>()
@@ -588,7 +588,7 @@ namespace DraviMex.Views
 
                             // Totals are read back from the server after saving rather than summed
                             // on the device.
-                            var shoppingListDetails = await _userRepo.GetShoppingListDetails(userId, Convert.ToInt32(shoppingListId), loggedInUser.AccessToken);
+                            var shoppingListDetails = await _userRepo.GetShoppingListDetails(userId, shoppingListId, loggedInUser.AccessToken);
 
                             selectedTotal = Convert.ToString(shoppingListDetails.SelectedTotal);
                             estimateTotal = Convert.ToString(shoppingListDetails.EstimatedTotal);
@@ -748,17 +748,17 @@ namespace DraviMex.Views
             int userId = 0;
 
             var storageService = new DataStorageService();
-            var getCredentials = await storageService.GetValue<List<string>>("Credentials");
+            var credentials = await storageService.GetValue<List<string>>("Credentials");
 
-            var stackLayout = checkBoxItem.Parent as Grid;
+            var row = checkBoxItem.Parent as Grid;
 
-            var views = stackLayout.Children;
+            var views = row.Children;
 
             if (checkBoxItem.Checked == true)
             {
-                if (getCredentials != null && getCredentials.Count > 0)
+                if (credentials != null && credentials.Count > 0)
                 {
-                    userId = Convert.ToInt32(getCredentials[0]);
+                    userId = Convert.ToInt32(credentials[0]);
                 }
 
                 if (userId > 0)
@@ -802,10 +802,7 @@ namespace DraviMex.Views
 
             selectedItem.Clear();
 
-            var items = lstCreateNewShoppingList.ItemsSource as List<Model.CreateNewShoppingList>;
-
-            // The cast result is discarded; items is always the list fetched by GetAllItems.
-            items = collectionForCheckBoxes;
+            var items = collectionForCheckBoxes;
 
             if (checkBoxItem.Checked.HasValue && checkBoxItem.Checked == true)
             {

@@ -65,10 +65,10 @@ namespace DraviMex.Views
         #region Methods
         public async System.Threading.Tasks.Task BindItems()
         {
-            var loggedService = new DataStorageService();
+            var dataStorageService = new DataStorageService();
             // A missing stored user leaves objUser null, and the next line then throws inside this
             // un-awaited task.
-            User objUser = await loggedService.GetValue<User>("loggedInUser");
+            User objUser = await dataStorageService.GetValue<User>("loggedInUser");
             AutoComplete autoComplete = new AutoComplete(objUser.UserId);
             await autoComplete.BindItems(false);
             this.BindingContext = autoComplete;

@@ -19,7 +19,7 @@ namespace DraviMex.Views
         UserRepo _userRepo;
         bool _isFromStore;
         List<string> _stores;
-        List<ShoppingListDetail> _shoppingListDeails = new List<ShoppingListDetail>();
+        List<ShoppingListDetail> _shoppingListDetails = new List<ShoppingListDetail>();
         bool ascItemName;
         bool ascStoreName;
         bool ascAmount;
@@ -75,15 +75,15 @@ namespace DraviMex.Views
         /// </summary>
         public async Task DeleteShoppingListItem(int shoppingListId, int itemId)
         {
-            DataStorageService _dataStorageService = new DataStorageService();
-            User loggedInUser = await _dataStorageService.GetValue<User>("loggedInUser");
+            DataStorageService dataStorageService = new DataStorageService();
+            User loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
             try
             {
                 await _userRepo.DeleteShoppingListItem(loggedInUser.UserId, shoppingListId, itemId, loggedInUser.AccessToken);
 
                 DependencyService.Get<IToastMessage>().DisplayMessage("Item has been successfully deleted.");
 
-                _shoppingListDeails = new List<ShoppingListDetail>();
+                _shoppingListDetails = new List<ShoppingListDetail>();
                 await GetShoppingList(shoppingListId);
                 cvEditShoppingItem.IsVisible = false;
             }
@@ -126,8 +126,8 @@ namespace DraviMex.Views
                 }
 
                 int userId = 0;
-                DataStorageService _dataStorageService = new DataStorageService();
-                User loggedInUser = await _dataStorageService.GetValue<User>("loggedInUser");
+                DataStorageService dataStorageService = new DataStorageService();
+                User loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
                 if(loggedInUser != null)
                 {
                     userId = loggedInUser.UserId;
@@ -144,7 +144,7 @@ namespace DraviMex.Views
 
                     // The cached list is cleared before the reload so that sorting never works on
                     // stale items if the reload fails.
-                    _shoppingListDeails = new List<ShoppingListDetail>();
+                    _shoppingListDetails = new List<ShoppingListDetail>();
                     await GetShoppingList(shoppingListId);
                     cvEditShoppingItem.IsVisible = false;
                 }
@@ -165,8 +165,8 @@ namespace DraviMex.Views
             try
             {
                 int userId = 0;
-                DataStorageService _dataStorageService = new DataStorageService();
-                User loggedInUser = await _dataStorageService.GetValue<User>("loggedInUser");
+                DataStorageService dataStorageService = new DataStorageService();
+                User loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
                 if (loggedInUser != null)
                 {
                     userId = loggedInUser.UserId;
@@ -182,7 +182,7 @@ namespace DraviMex.Views
                         });
 
                         lstShoppingList.ItemsSource = listDetail.Details;
-                        _shoppingListDeails = listDetail.Details;
+                        _shoppingListDetails = listDetail.Details;
                         // Height is 35 + 50 per row, so 85 per item. For 4 items that is 340. An
                         // empty list gets a height of 0.
                         lstShoppingList.HeightRequest = 35 * listDetail.Details.Count + 10 * listDetail.Details.Count * 5;
@@ -211,11 +211,11 @@ namespace DraviMex.Views
             {
                 // Sorts the cached list from the last load. A new load resets the visible order
                 // but not the direction flags.
-                lstShoppingList.ItemsSource = _shoppingListDeails.OrderByDescending(t => t.ItemName);
+                lstShoppingList.ItemsSource = _shoppingListDetails.OrderByDescending(t => t.ItemName);
             }
             else
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.OrderBy(t => t.ItemName);
+                lstShoppingList.ItemsSource = _shoppingListDetails.OrderBy(t => t.ItemName);
             }
             ascItemName = !ascItemName;
         }
@@ -224,11 +224,11 @@ namespace DraviMex.Views
         {
             if (ascStoreName)
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.OrderByDescending(t => t.VendorName);
+                lstShoppingList.ItemsSource = _shoppingListDetails.OrderByDescending(t => t.VendorName);
             }
             else
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.OrderBy(t => t.VendorName);
+                lstShoppingList.ItemsSource = _shoppingListDetails.OrderBy(t => t.VendorName);
             }
             ascStoreName = !ascStoreName;
         }
@@ -237,11 +237,11 @@ namespace DraviMex.Views
         {
             if (ascAmount)
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.OrderByDescending(t => t.Amount);
+                lstShoppingList.ItemsSource = _shoppingListDetails.OrderByDescending(t => t.Amount);
             }
             else
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.OrderBy(t => t.Amount);
+                lstShoppingList.ItemsSource = _shoppingListDetails.OrderBy(t => t.Amount);
             }
             ascAmount = !ascAmount;
         }
@@ -250,11 +250,11 @@ namespace DraviMex.Views
         {
             if (ascQty)
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.OrderByDescending(t => t.Qty);
+                lstShoppingList.ItemsSource = _shoppingListDetails.OrderByDescending(t => t.Qty);
             }
             else
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.OrderBy(t => t.Qty);
+                lstShoppingList.ItemsSource = _shoppingListDetails.OrderBy(t => t.Qty);
             }
             ascQty = !ascQty;
         }
@@ -262,8 +262,8 @@ namespace DraviMex.Views
         private async void AddNewItem_Tapped(object sender, EventArgs e)
         {
             int userId = 0;
-            DataStorageService _dataStorageService = new DataStorageService();
-            User loggedInUser = await _dataStorageService.GetValue<User>("loggedInUser");
+            DataStorageService dataStorageService = new DataStorageService();
+            User loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
             if (loggedInUser != null)
             {
                 userId = loggedInUser.UserId;
@@ -306,8 +306,8 @@ namespace DraviMex.Views
         /// </summary>
         private async void ItemRow_Tapped(object sender, EventArgs e)
         {
-            DataStorageService _dataStorageService = new DataStorageService();
-            List<string> credentials = await _dataStorageService.GetValue<List<string>>("Credentials");
+            DataStorageService dataStorageService = new DataStorageService();
+            List<string> credentials = await dataStorageService.GetValue<List<string>>("Credentials");
             if (credentials != null && credentials.Count > 0)
             {
                 if (Convert.ToInt32(credentials[0]) > 0)
@@ -372,8 +372,8 @@ namespace DraviMex.Views
 
         private async void DeleteAllItem_Tapped(object sender, EventArgs e)
         {
-            DataStorageService _dataStorageService = new DataStorageService();
-            User loggedInUser = await _dataStorageService.GetValue<User>("loggedInUser");
+            DataStorageService dataStorageService = new DataStorageService();
+            User loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
             // The confirmation runs on the UI thread. The delete and reload run only if the
             // user answers Yes, and a failure of theirs is caught there.
             Device.BeginInvokeOnMainThread(async () =>

@@ -18,7 +18,7 @@ namespace DraviMex.Views
     {
         private readonly UserRepo _userRepo;
         private readonly bool _isFromStore;
-        private List<ShoppingListDetail> _shoppingListDeails;
+        private List<ShoppingListDetail> _shoppingListDetails;
         bool ascItemName;
         bool ascStoreName;
         bool ascAmount;
@@ -97,7 +97,7 @@ namespace DraviMex.Views
                         // the outer layouts.
                         lstShoppingList.HeightRequest = (35*shoppingListDetail.Details.Count) + 10 * shoppingListDetail.Details.Count*5;
 
-                        _shoppingListDeails = shoppingListDetail.Details; 
+                        _shoppingListDetails = shoppingListDetail.Details; 
 
                         lblSelectedTotal.Text = shoppingListDetail.SelectedTotal.ToString();
 
@@ -125,8 +125,8 @@ namespace DraviMex.Views
         private async Task GetSelectedItemsTotal(int shoppingListId, int userId)
         {
             string selectedTotalApiResponse = await _userRepo.GetSingleShoppingList(userId, shoppingListId);
-            var selectedTotalApiResponseDeserealized = JsonConvert.DeserializeObject<List<KeyValuePair<string, string>>>(selectedTotalApiResponse);
-            foreach (KeyValuePair<string, string> keyValuePair in selectedTotalApiResponseDeserealized)
+            var selectedTotalApiResponseDeserialized = JsonConvert.DeserializeObject<List<KeyValuePair<string, string>>>(selectedTotalApiResponse);
+            foreach (KeyValuePair<string, string> keyValuePair in selectedTotalApiResponseDeserialized)
             {
 
                 if (keyValuePair.Key == "SelectedTotal")
@@ -143,12 +143,12 @@ namespace DraviMex.Views
             // items.
             if (ascItemName)
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderByDescending(t => t.ItemName);
+                lstShoppingList.ItemsSource = _shoppingListDetails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderByDescending(t => t.ItemName);
 
             }
             else
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderBy(t => t.ItemName);
+                lstShoppingList.ItemsSource = _shoppingListDetails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderBy(t => t.ItemName);
             }
 
             ascItemName = !ascItemName;
@@ -158,12 +158,12 @@ namespace DraviMex.Views
         {
             if (ascStoreName)
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderByDescending(t => t.VendorName);
+                lstShoppingList.ItemsSource = _shoppingListDetails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderByDescending(t => t.VendorName);
 
             }
             else
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderBy(t => t.VendorName);
+                lstShoppingList.ItemsSource = _shoppingListDetails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderBy(t => t.VendorName);
             }
 
             ascStoreName = !ascStoreName;
@@ -173,7 +173,7 @@ namespace DraviMex.Views
         {
             // This page is expected to sit in a NavigationPage inside the TabPage. The first tab
             // must be a NavigationPage whose current page is Home.
-            var tabbedPage = (MultiPage<Page>)(Parent.Parent as TabPage);
+            var tabbedPage = Parent.Parent as TabPage;
             ((((NavigationPage)(tabbedPage.Children[0])).CurrentPage) as Home).displayLinkForBackToShopList = true;
             tabbedPage.CurrentPage = tabbedPage.Children[0];
 
@@ -183,12 +183,12 @@ namespace DraviMex.Views
         {
             if (ascAmount)
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderByDescending(t => t.Amount);
+                lstShoppingList.ItemsSource = _shoppingListDetails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderByDescending(t => t.Amount);
 
             }
             else
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderBy(t => t.Amount);
+                lstShoppingList.ItemsSource = _shoppingListDetails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderBy(t => t.Amount);
             }
 
             ascAmount = !ascAmount;
@@ -198,12 +198,12 @@ namespace DraviMex.Views
         {
             if (ascQty)
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderByDescending(t => t.Qty);
+                lstShoppingList.ItemsSource = _shoppingListDetails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderByDescending(t => t.Qty);
 
             }
             else
             {
-                lstShoppingList.ItemsSource = _shoppingListDeails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderBy(t => t.Qty);
+                lstShoppingList.ItemsSource = _shoppingListDetails.Where(t => t.ItemName.ToLower().Contains(txtSearchByItemName.Text != null ? txtSearchByItemName.Text.ToLower() : "")).OrderBy(t => t.Qty);
             }
 
             ascQty = !ascQty;
@@ -214,7 +214,7 @@ namespace DraviMex.Views
             Entry txtItemName = sender as Entry;
             // Each keystroke filters the full loaded list by case-insensitive substring on the
             // item name.
-            var filteredValue = _shoppingListDeails.Where(t => t.ItemName.ToLower().Contains(txtItemName.Text.ToLower())).ToList();
+            var filteredValue = _shoppingListDetails.Where(t => t.ItemName.ToLower().Contains(txtItemName.Text.ToLower())).ToList();
 
             lstShoppingList.ItemsSource = filteredValue;
         }
@@ -223,7 +223,7 @@ namespace DraviMex.Views
         {
             // The clear icon restores the full list first. Emptying the text then runs the search
             // handler again with an empty string, which matches everything.
-            lstShoppingList.ItemsSource = _shoppingListDeails;
+            lstShoppingList.ItemsSource = _shoppingListDetails;
             txtSearchByItemName.Text = string.Empty;
         }
 
@@ -231,12 +231,9 @@ namespace DraviMex.Views
         {
             try
             {
-                
                 // The mode is passed on as a string, the same form this page's constructor
                 // accepts.
-                string isFromStorage = Convert.ToString(this.isFromStored);
-
-                await Navigation.PushAsync(new EditShoppingListPage(this.shoppingListId.ToString(), isFromStorage, this.lblListName.Text));
+                await Navigation.PushAsync(new EditShoppingListPage(this.shoppingListId.ToString(), this.isFromStored.ToString(), this.lblListName.Text));
             }
 
             catch (Exception ex) { }
@@ -251,10 +248,10 @@ namespace DraviMex.Views
                 // Active items are meant to sit ahead of inactive ones. This finds the list
                 // position of the active item with the highest Order, which marks the end of the
                 // active block.
-                this.lastIndexOfActiveItem = this._shoppingListDeails.LastIndexOf(this._shoppingListDeails.OrderByDescending(t=>t.Order).Where(t => t.IsActive).FirstOrDefault());
+                this.lastIndexOfActiveItem = this._shoppingListDetails.LastIndexOf(this._shoppingListDetails.OrderByDescending(t=>t.Order).Where(t => t.IsActive).FirstOrDefault());
                 // This is the start of the inactive block, or -1 when every item is active. The -1
                 // case lets an active item drop anywhere.
-                this.firstIndexOfInActiveItem = this._shoppingListDeails.IndexOf(this._shoppingListDeails.Where(t => !t.IsActive).FirstOrDefault());
+                this.firstIndexOfInActiveItem = this._shoppingListDetails.IndexOf(this._shoppingListDetails.Where(t => !t.IsActive).FirstOrDefault());
                 // An active item may not land at or after the first inactive item. If it does, the
                 // drop is cancelled and the list is reloaded so the rows go back to their stored
                 // order.
@@ -314,7 +311,7 @@ namespace DraviMex.Views
                await _userRepo.ChangeShoppingItemStatus(userInfo.UserId, id, shoppingListId, userInfo.AccessToken);
                 // The old list is dropped before the reload, so any later sort or search uses only the
                 // refreshed data.
-                _shoppingListDeails = new List<ShoppingListDetail>();
+                _shoppingListDetails = new List<ShoppingListDetail>();
                 await GetShoppingList(shoppingListId);
 
                 // The short pause gives the reloaded list time to lay out before scrolling, so the

@@ -168,8 +168,8 @@ namespace DraviMex.Views
 
                     // Only the direction flag for the active column is used; with no column chosen
                     // yet it falls back to the list-name flag, which starts false, giving ASC.
-                    bool SortDirection = column == "EstimatedTotal" ? isEstimatedtDesc : isListNameDesc;
-					ShoppingListResult result = await _userRepo.GetShoppingList<ObservableCollection<ShoppingListResult>>(userId,SortDirection ? "DESC" : "ASC", offset, column);
+                    bool isDescending = column == "EstimatedTotal" ? isEstimatedDesc : isListNameDesc;
+					ShoppingListResult result = await _userRepo.GetShoppingList<ObservableCollection<ShoppingListResult>>(userId,isDescending ? "DESC" : "ASC", offset, column);
 
 					// An empty or null page leaves the list and offset unchanged, so scrolling
 					// past the last page only repeats the same request.
@@ -310,16 +310,13 @@ namespace DraviMex.Views
 
 				// The tapped label's grandparent is the row StackLayout, so children 0 to 3 are
 				// the hidden ShoppingId, EstimatedTotal, SelectedTotal and IsFromStore labels in
-				// template order.
+				// template order; the list name is the tapped label's own text.
 				string shoppingId = (((lbl.Parent.Parent as StackLayout).Children[0]) as Label).Text;
-				// Index 1 is the hidden EstimatedTotal label, not the list name, so listName here
-				// receives the estimated total text; the real name is passed separately as
-				// lbl.Text.
-				string listName = (((lbl.Parent.Parent as StackLayout).Children[1]) as Label).Text;
-				string estimatedTotal = (((lbl.Parent.Parent as StackLayout).Children[2]) as Label).Text;
-				string selectedTotal = (((lbl.Parent.Parent as StackLayout).Children[3]) as Label).Text;
+				string estimatedTotal = (((lbl.Parent.Parent as StackLayout).Children[1]) as Label).Text;
+				string selectedTotal = (((lbl.Parent.Parent as StackLayout).Children[2]) as Label).Text;
+				string isFromStore = (((lbl.Parent.Parent as StackLayout).Children[3]) as Label).Text;
 
-				await Navigation.PushAsync(new IndividualShoppingList(lbl.Text, shoppingId, listName, estimatedTotal, selectedTotal));
+				await Navigation.PushAsync(new IndividualShoppingList(lbl.Text, shoppingId, estimatedTotal, selectedTotal, isFromStore));
 
 			}
 			catch (Exception ex)
@@ -332,7 +329,7 @@ namespace DraviMex.Views
         string sortListNameDir = EnumType.SortDirection.ASC.ToString().ToLower();
         string sortEstimatedDir = EnumType.SortDirection.ASC.ToString().ToLower();
         bool isListNameDesc;
-		bool isEstimatedtDesc;
+		bool isEstimatedDesc;
 		int offset;
 		ObservableCollection<ShoppingListResultResponse> shoppings;
         string column = string.Empty;
@@ -349,7 +346,7 @@ namespace DraviMex.Views
             if (sortListNameDir == EnumType.SortDirection.ASC.ToString().ToLower())
 			{
                 sortListNameDir = EnumType.SortDirection.DESC.ToString().ToLower();
-                isEstimatedtDesc = false;
+                isEstimatedDesc = false;
                 isListNameDesc = true;
 				column = EnumType.Column.ListName.ToString();
 
@@ -359,7 +356,7 @@ namespace DraviMex.Views
 			{
                 sortListNameDir = EnumType.SortDirection.ASC.ToString().ToLower();
                 isListNameDesc = false;
-				isEstimatedtDesc = false;
+				isEstimatedDesc = false;
 				column = EnumType.Column.ListName.ToString();
 				await GetShoppingList();
 			}
@@ -376,14 +373,14 @@ namespace DraviMex.Views
 			{
                 sortEstimatedDir = EnumType.SortDirection.DESC.ToString().ToLower();
 				isListNameDesc = false;
-				isEstimatedtDesc = true;
+				isEstimatedDesc = true;
                 column = EnumType.Column.EstimatedTotal.ToString();
                 await GetShoppingList();
 			}
 			else
 			{
                 sortEstimatedDir = EnumType.SortDirection.ASC.ToString().ToLower();
-				isEstimatedtDesc = false;
+				isEstimatedDesc = false;
 				isListNameDesc = false;
                 column = EnumType.Column.EstimatedTotal.ToString();
                 await GetShoppingList();
