@@ -57,7 +57,7 @@ namespace DraviMex.Tests
             var results = Snap("Photo Library", "Food");
 
             Phone.WaitFor("PERMISSION: android.permission.READ_EXTERNAL_STORAGE allowed");
-            var waitingMessage = Phone.On(() => ((View)results.Parent).FindByName<WaitingMessages>("cvWaitingMessages").FindByName<Label>("messageWebView").Text);
+            var waitingMessage = Phone.On(() => ((View)results.Parent).FindByName<WaitingMessages>("cvWaitingMessages").FindByName<Label>("lblWaitingMessage").Text);
             Assert.StartsWith("Reading your receipt, step ", waitingMessage);
             Assert.Equal(("Walmart", "5.75", date), Phone.On(() => (results.StoreName, results.BudgetAmount, results.BudgetDate)));
             Phone.Do("click btnOk");

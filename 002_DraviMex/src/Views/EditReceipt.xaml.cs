@@ -38,7 +38,7 @@ namespace DraviMex.Views
             get { return _date; }
             // Writing the text fires txtBudgetDate_TextChanged, which parses it back into
             // budgetDates. This is how a date set by the host reaches Save.
-            set { _date = value; dtBudgetDate.Date = Date; txtBudgetDate.Text = Convert.ToString(Date.ToString("yyyy-MM-dd")); }
+            set { _date = value; dtBudgetDate.Date = Date; txtBudgetDate.Text = Date.ToString("yyyy-MM-dd"); }
         }
         public List<Model.BudgetList> Budgets
         {
@@ -99,7 +99,7 @@ namespace DraviMex.Views
             string amount = txtAmount.Text;
             // budgetDates comes only from the typed text or the picker. If the text is empty or
             // not yyyy-MM-dd, budgetDates is null and date is passed as null.
-            string date = Convert.ToString(budgetDates?.Date.ToString("yyyy-MM-dd"));
+            string date = budgetDates?.Date.ToString("yyyy-MM-dd");
             // With no budget picked, budgetName is null and the host refuses the save. Delete does
             // the same.
             string budgetName = prBudget.SelectedItem?.ToString();

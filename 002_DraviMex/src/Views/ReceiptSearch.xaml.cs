@@ -43,10 +43,10 @@ namespace DraviMex.Views
             txtKeyword.Text = string.Empty;
             // This is not awaited, so Init returns before the stores load; BindingContext is set
             // only once BindStores completes.
-            SaveValues();
+            BindStores();
             txtStoreName.SuggestionBackgroundColor = Color.FromHex("#D3D3D3");
         }
-        public async void SaveValues()
+        public async void BindStores()
         {
             AutoComplete autoComplete = new AutoComplete(UserId);
             await autoComplete.BindStores();
@@ -94,12 +94,8 @@ namespace DraviMex.Views
                 // The button stays disabled while the results page is pushed, so a second tap
                 // cannot push it again; it is re-enabled on success and in the catch.
                 btnSearchReceipt.IsEnabled = false;
-                String FromDate = txtFromDate.Text;
-                String ToDate = txtToDate.Text;
-                String StoreName = txtStoreName.Text;
-                String Keyword = txtKeyword.Text;
                 // Flag "3" sends the typed values, any of which may be empty.
-                await Navigation.PushAsync(new ReceiptSearchResult(_flag, FromDate, ToDate, StoreName, Keyword));
+                await Navigation.PushAsync(new ReceiptSearchResult(_flag, txtFromDate.Text, txtToDate.Text, txtStoreName.Text, txtKeyword.Text));
                 btnSearchReceipt.IsEnabled = true;
             }
             catch (Exception)

@@ -94,8 +94,8 @@ namespace DraviMex.Views
         {
             try
             {
-                DataStorageService ssService = new DataStorageService();
-                User loggedInUser = await ssService.GetValue<User>("loggedInUser");
+                DataStorageService dataStorageService = new DataStorageService();
+                User loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
                 int userId = loggedInUser.UserId;
 
                 if (userId > 0)
@@ -191,8 +191,8 @@ namespace DraviMex.Views
         {
             try
             {
-                DataStorageService ssService = new DataStorageService();
-                User loggedInUser = await ssService.GetValue<User>("loggedInUser");
+                DataStorageService dataStorageService = new DataStorageService();
+                User loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
                 int userId = loggedInUser.UserId;
 
                 //check if user is logged
@@ -212,18 +212,18 @@ namespace DraviMex.Views
 
                     // The budget id from the row goes to both calls. The list fills the overlay's
                     // picker and GetBudget picks the current entry.
-                    List<BudgetList> budgetsStr = await _userRepo.GetBudgets(loggedInUser.UserId, Convert.ToInt32(budgetId), loggedInUser.AccessToken);
+                    List<BudgetList> budgets = await _userRepo.GetBudgets(loggedInUser.UserId, Convert.ToInt32(budgetId), loggedInUser.AccessToken);
                     List<string> budgetStrList = new List<string>();
 
 
-                    budgetStrList = budgetsStr.Select(x => x.BudgetName).ToList();
+                    budgetStrList = budgets.Select(x => x.BudgetName).ToList();
 
                     BudgetList selectedBudget = await _userRepo.GetBudget(loggedInUser.UserId, Convert.ToInt32(budgetId), loggedInUser.AccessToken);
 
                     cvEditReceipt.StoreName = storeName;
                     // The date label holds yyyy-MM-dd text, which Convert.ToDateTime parses back.
                     cvEditReceipt.Date = Convert.ToDateTime(date);
-                    cvEditReceipt.Budgets = budgetsStr;
+                    cvEditReceipt.Budgets = budgets;
                     cvEditReceipt.SelectedBudget = selectedBudget;
                     cvEditReceipt.Amount = total;
                     cvEditReceipt.ReceiptId = Convert.ToInt32(receiptId);
@@ -257,14 +257,14 @@ namespace DraviMex.Views
             try
             {
                 int userId = 0;
-                DataStorageService ssService = new DataStorageService();
+                DataStorageService dataStorageService = new DataStorageService();
 
                 // The id used in the URL comes from the first stored Credentials entry. Budget
                 // lookup and the token come from loggedInUser.
-                List<string> cred = await ssService
+                List<string> cred = await dataStorageService
                 .GetValue<List<string>>("Credentials");
 
-                User loggedInUser = await ssService
+                User loggedInUser = await dataStorageService
                 .GetValue<User>("loggedInUser");
 
                 if (cred != null && cred.Count > 0)
@@ -366,8 +366,8 @@ namespace DraviMex.Views
         {
             try
             {
-                DataStorageService ssService = new DataStorageService();
-                User loggedInUser = await ssService.GetValue<User>("loggedInUser");
+                DataStorageService dataStorageService = new DataStorageService();
+                User loggedInUser = await dataStorageService.GetValue<User>("loggedInUser");
                 int userId = loggedInUser.UserId;
 
                 if (userId > 0)
@@ -432,10 +432,10 @@ namespace DraviMex.Views
         {
             try
             {
-                var sndr = (sender as Image).Parent as Grid;
+                var row = (sender as Image).Parent as Grid;
                 // Child 5 is the hidden ReceiptPath label in the row template. Only the file name
                 // after the last '/' is kept, e.g. "a/b/c.jpg" gives "c.jpg".
-                string path = ((sndr.Children)[5] as Label).Text;
+                string path = ((row.Children)[5] as Label).Text;
                 // The picture is always fetched from this fixed folder, whatever folder the stored
                 // path names.
                 string completePath = @"https://receipts.example/Content/pictures/" + path.Split('/').Last();
@@ -546,8 +546,6 @@ namespace DraviMex.Views
         {
             try
             {
-                aiLoading.IsRunning = true;
-
                 aiLoading.IsRunning = true;
                 await GetReceipts();
                 aiLoading.IsRunning = false;

@@ -27,7 +27,7 @@ namespace DraviMex.Views
             _userRepo = new UserRepo();
 
             cvBudgetSelection.OnOkClicked += SaveSelectedBudget;
-            cvBudgetSelection.OnCreateClicked += AddBudgetAsync;
+            cvBudgetSelection.OnCreateClicked += ShowAddBudget;
 
             cvAddBudget.OnCancelClicked += AddBudgetCancelClicked;
             cvAddBudget.OnSaveClicked += AddBudgetSaveClicked;
@@ -50,7 +50,7 @@ namespace DraviMex.Views
             cvSnapReceiptOption.IsVisible = true;
         }
 
-        private void AddBudgetAsync()
+        private void ShowAddBudget()
         {
             cvAddBudget.IsVisible = true;
             cvBudgetSelection.IsVisible = false;
@@ -75,7 +75,6 @@ namespace DraviMex.Views
             // Assumes this page sits two levels below a TabPage and that its first child is the
             // home page; any other hierarchy throws a null reference here.
             var tabbedPage = Parent.Parent as TabPage;
-            var homePage = tabbedPage.Children[0];
             tabbedPage.CurrentPage = tabbedPage.Children[0];
         }
 
@@ -155,7 +154,7 @@ namespace DraviMex.Views
                     string path = System.IO.Path.GetFileName(selectedFilePath);
                     // The upload task is not awaited here, so the wait messages can be shown while
                     // it runs; the loop below polls it every 500 ms until it finishes.
-                    var addReciept = _userRepo.AddReceipt(loggedInUser.UserId, filebuffer, path, Convert.ToInt32(budgetId),selectedFilePath);
+                    var addReceipt = _userRepo.AddReceipt(loggedInUser.UserId, filebuffer, path, Convert.ToInt32(budgetId),selectedFilePath);
                     // Fixed 3 second pause before the wait messages appear, regardless of how fast
                     // the upload is.
                     await Task.Delay(3000);
@@ -164,14 +163,14 @@ namespace DraviMex.Views
                     cvWaitingMessages.IsVisible = true;
                     // Polling instead of awaiting keeps the UI thread free; if the task faults,
                     // reading Result below throws and the catch shows the generic error toast.
-                    while (!addReciept.IsCompleted)
+                    while (!addReceipt.IsCompleted)
                     {
                         await Task.Delay(500);
                     }
                     aiLoading.IsRunning = false;
-                    var storeName = addReciept.Result.Data.VendorName;
-                    var storeDate = addReciept.Result.Data.DateTime.ToString();
-                    var storeAmount = addReciept.Result.Data.Total.ToString();
+                    var storeName = addReceipt.Result.Data.VendorName;
+                    var storeDate = addReceipt.Result.Data.DateTime.ToString();
+                    var storeAmount = addReceipt.Result.Data.Total.ToString();
                     DependencyService.Get<IToastMessage>().DisplayMessage($"Data successfully saved!");
                     cvWaitingMessages.IsVisible = false;
                     // The recognised fields are compared with the literal text "NULL", which marks
@@ -203,9 +202,9 @@ namespace DraviMex.Views
                     }
                     // These ids are carried in the results view as strings and converted back to
                     // integers when the corrected expense is saved.
-                    cvScanResults.ReceiptId = addReciept.Result.Data.ReceiptId.ToString();
-                    cvScanResults.OrderId = addReciept.Result.Data.ExpenseId.ToString();
-                    cvScanResults.BudgetId = addReciept.Result.Data.BudgetId.ToString();
+                    cvScanResults.ReceiptId = addReceipt.Result.Data.ReceiptId.ToString();
+                    cvScanResults.OrderId = addReceipt.Result.Data.ExpenseId.ToString();
+                    cvScanResults.BudgetId = addReceipt.Result.Data.BudgetId.ToString();
                     cvBudgetSelection.IsVisible = false;
                     cvScanResults.IsVisible = true;
                     aiLoading.IsRunning = false;

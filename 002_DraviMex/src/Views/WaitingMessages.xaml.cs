@@ -35,7 +35,7 @@ namespace DraviMex.Views
             }
             else
             {
-                messageWebView.Text = result.ToString();
+                lblWaitingMessage.Text = result;
             }
         }
 
