@@ -33,8 +33,8 @@ namespace DraviMex.Views
         /// </summary>
         private async void GetEmail()
         {
-            DataStorageService _dataStorage = new DataStorageService();
-            var loggedInUser = await _dataStorage.GetValue<User>("loggedInUser");
+            DataStorageService dataStorage = new DataStorageService();
+            var loggedInUser = await dataStorage.GetValue<User>("loggedInUser");
             // The label stays empty unless a user is stored with a positive UserId and a non-empty
             // Email.
             if (loggedInUser != null && loggedInUser.UserId > 0 && !string.IsNullOrEmpty(loggedInUser.Email))

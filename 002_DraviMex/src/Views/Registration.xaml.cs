@@ -91,20 +91,20 @@ namespace DraviMex.Views
                     // duplicate registration.
                     btnregister.IsEnabled = false;
                     aiLoading.IsRunning = true;
-                    UserReg c = new UserReg();
-                    c.Email = txtRegEmail.Text;
-                    c.Password = txtRegPassword.Text;
-                    c.ZipCode = txtRegZip.Text;
+                    UserReg userReg = new UserReg();
+                    userReg.Email = txtRegEmail.Text;
+                    userReg.Password = txtRegPassword.Text;
+                    userReg.ZipCode = txtRegZip.Text;
                     // Checked is read with .Value, so it must hold a value here. The XAML starts
                     // it as False.
-                    c.NewsLetter = cbSubscribe.Checked.Value;
+                    userReg.NewsLetter = cbSubscribe.Checked.Value;
 
-                    string Result = await _userRepo.UserRegistration(c);
+                    string result = await _userRepo.UserRegistration(userReg);
                     // A non-empty result from UserRegistration is shown to the user as the error.
                     // An empty or null result counts as success.
-                    if (!string.IsNullOrEmpty(Result))
+                    if (!string.IsNullOrEmpty(result))
                     {
-                        DependencyService.Get<IToastMessage>().DisplayMessage(Result);
+                        DependencyService.Get<IToastMessage>().DisplayMessage(result);
                     }
                     else
                     {
@@ -128,13 +128,12 @@ namespace DraviMex.Views
 
         void Login_Button_Clicked(object sender, EventArgs e)
         {
-            var mainPage = Application.Current;
-            var _login = new NavigationPage(new MainPage())
+            var loginPage = new NavigationPage(new MainPage())
             {
                 BarBackgroundColor = Color.DarkGreen
             };
-            _login.Title = "Login";
-            mainPage.MainPage = _login;
+            loginPage.Title = "Login";
+            Application.Current.MainPage = loginPage;
         }
 
         async Task checkboxCheckUncheck()
