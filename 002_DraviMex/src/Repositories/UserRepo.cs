@@ -362,8 +362,8 @@ namespace DraviMex.Repositories
         {
             User user = await this.storageService.GetValue<User>("loggedInUser");
 
-            var apiReponse = await this.apiService.GetApi<UnmarkedAmount>("/api/user/" + userId.ToString() + "/UnmarkedMoney/", user.AccessToken);
-            return apiReponse;
+            var apiResponse = await this.apiService.GetApi<UnmarkedAmount>("/api/user/" + userId.ToString() + "/UnmarkedMoney/", user.AccessToken);
+            return apiResponse;
         }
 
         public async Task<string> GetUserInfo(int id)
@@ -608,7 +608,7 @@ namespace DraviMex.Repositories
         }
 
         public async Task<SpendByProductRes> GetSpendByProduct(int userId, string fromDate, string toDate, string productName, 
-            int offSet = 0, string accessToken = "", bool isVendorDesc = false, bool isAmountDesc = false,bool qty = false, string column = "")
+            int offSet = 0, string accessToken = "", bool isItemNameDesc = false, bool isAmountDesc = false,bool isQtyDesc = false, string column = "")
         {
             string order = string.Empty;
             string orderbyColumn = string.Empty;
@@ -620,12 +620,12 @@ namespace DraviMex.Repositories
             }
             else if (column.ToLower() == "itemname")
             {
-                order = (isVendorDesc == false) ? "ASC" : "DESC";
+                order = (isItemNameDesc == false) ? "ASC" : "DESC";
                 orderbyColumn = column;
             }
             else if(column.ToLower() == "totalqty")
             {
-                order = (qty == false) ? "ASC" : "DESC";
+                order = (isQtyDesc == false) ? "ASC" : "DESC";
                 orderbyColumn = column;
             }
 

@@ -24,7 +24,7 @@ namespace DraviMex.Views
             InitializeComponent();
 
             _userRepo = new UserRepo();
-            SaveValues(userId);
+            BindStores(userId);
             txtStoreName.SuggestionBackgroundColor = Color.FromHex("#D3D3D3");
             
             BindBudgets();
@@ -47,12 +47,12 @@ namespace DraviMex.Views
         /// The view model becomes the binding context only after its stores are loaded, so
         /// suggestions bound in XAML appear once BindStores completes.
         /// </summary>
-        public async void SaveValues(long userId)
+        public async void BindStores(long userId)
         {
-            AutoComplete employeesViewModel = new AutoComplete(userId);
-            await employeesViewModel.BindStores();
+            AutoComplete storesViewModel = new AutoComplete(userId);
+            await storesViewModel.BindStores();
             
-            BindingContext = employeesViewModel;
+            BindingContext = storesViewModel;
         }
 
         void CreateNewBudget(Object sender, EventArgs e)

@@ -101,26 +101,26 @@ namespace DraviMex.Views
                     String mainBudgetRatio = String.Empty;
                     double mainBudgetRatioValue = 0;
 
-                    VariableExpense strBudgetss = await _userRepo.GetVariableExpenses(loggedInUser.UserId, dateNew);
+                    VariableExpense variableExpense = await _userRepo.GetVariableExpenses(loggedInUser.UserId, dateNew);
 
                     // Serialising the repository result and reading it back turns it into a
                     // List<Field>, whatever type GetBudgetFields returns.
                     List<Field> fields = JsonConvert.DeserializeObject<List<Field>>
                         (JsonConvert.SerializeObject(await _userRepo.GetBudgetFields(loggedInUser)));
 
-                    if ((strBudgetss != null) && (fields != null))
+                    if ((variableExpense != null) && (fields != null))
                     {
                         lblTitle = DateTime.Now.ToString("MMM") + " MTD";
-                        mainBudgetRatioValue = Convert.ToDouble(strBudgetss.PercentExpense);
-                        mainBudgetRatio = strBudgetss.TotalRatio;
+                        mainBudgetRatioValue = Convert.ToDouble(variableExpense.PercentExpense);
+                        mainBudgetRatio = variableExpense.TotalRatio;
 
                         // The month total row comes first, with budgetId 0 and isMonthBudget true,
                         // so it gets no edit icon and its tap opens the monthly history.
                         slMonthTotalContainer.Children.Add(GetLayoutForBudget(lblTitle, 0, mainBudgetRatioValue, mainBudgetRatio, true));
 
-                        for (int i = 0; i < strBudgetss.BudgetExpenses.Count; i++)
+                        for (int i = 0; i < variableExpense.BudgetExpenses.Count; i++)
                         {
-                            String name = strBudgetss.BudgetExpenses[i].Budget;//available budget group by month
+                            String name = variableExpense.BudgetExpenses[i].Budget;//available budget group by month
                             // Each expense row is matched to a budget field by name, skipping
                             // deleted fields. A row that no field matches (its budget deleted or
                             // renamed) is not drawn; the rows after it still are.
@@ -129,8 +129,8 @@ namespace DraviMex.Views
                             {
                                 continue;
                             }
-                            double precentage = Convert.ToDouble(strBudgetss.BudgetExpenses[i].Expense);
-                            string valueText = strBudgetss.BudgetExpenses[i].Ratio;
+                            double precentage = Convert.ToDouble(variableExpense.BudgetExpenses[i].Expense);
+                            string valueText = variableExpense.BudgetExpenses[i].Ratio;
 
                             long budgetId = fl.Id;
 
@@ -139,11 +139,11 @@ namespace DraviMex.Views
                                         );
                         }
                     }
-                    else if (strBudgetss != null)
+                    else if (variableExpense != null)
                     {
                         lblTitle = DateTime.Now.ToString("MMM") + " MTD";
-                        mainBudgetRatioValue = Convert.ToDouble(strBudgetss.PercentExpense);
-                        mainBudgetRatio = strBudgetss.TotalRatio;
+                        mainBudgetRatioValue = Convert.ToDouble(variableExpense.PercentExpense);
+                        mainBudgetRatio = variableExpense.TotalRatio;
 
                         slMonthTotalContainer.Children.Add(GetLayoutForBudget(lblTitle, 0, mainBudgetRatioValue, mainBudgetRatio, true));
                     }
@@ -422,7 +422,7 @@ namespace DraviMex.Views
             // The bar ignores input so the tap reaches the gesture recognizer on slHolderBar that
             // holds it.
             customProgressBar.InputTransparent = true;
-            customProgressBar.Progress = Convert.ToDouble(flt);
+            customProgressBar.Progress = flt;
             // These bands match the legend in the page: up to 75% green, above 75% up to 100%
             // yellow, and red above 100% or for any negative value.
             if (flt >= 0 && flt <= .75)

@@ -20,10 +20,10 @@ namespace DraviMex.Views
             _userRepo = new UserRepo();
             // BindingContext is assigned only after the stores load, so store suggestions appear
             // only once that load completes.
-            SetValues(userId);
+            BindStores(userId);
             txtFilterItemByStore.SuggestionBackgroundColor = Color.FromHex("#D3D3D3"); 
         }
-        public async Task SetValues(long userId)
+        public async Task BindStores(long userId)
         {
             // The view model gets the constructor's userId, while the search handlers read the id
             // from storage instead.

@@ -161,13 +161,13 @@ namespace DraviMex.Views
             try
             {
                 aiLoading.IsRunning = true;
-                var cUserId = 0;
+                var userId = 0;
                 var storageService = new Common.DataStorageService();
                 var getCredentials = await storageService.GetValue<List<string>>("Credentials");
                 var user = await storageService.GetValue<User>("loggedInUser");
 
-                cUserId = (user != null) ? user.UserId : 0;
-                if (cUserId > 0)
+                userId = (user != null) ? user.UserId : 0;
+                if (userId > 0)
                 {
                     var fromDate = this.fromDates;
                     var toDate = this.toDates;
@@ -193,7 +193,7 @@ namespace DraviMex.Views
                     }
                     else
                     {
-                        var totalSpend = await FetchProducts(cUserId, fromDate, toDate, productName, user.AccessToken);
+                        var totalSpend = await FetchProducts(userId, fromDate, toDate, productName, user.AccessToken);
                         // An empty page hides LOAD MORE, and a page with rows shows it again, so a
                         // fresh search after an empty page can be paged further.
                         lblLoadMore.IsVisible = totalSpend.Count > 0;

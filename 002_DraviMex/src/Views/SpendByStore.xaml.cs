@@ -32,10 +32,10 @@ namespace DraviMex.Views
             _stores = new List<Model.SpendByStore>();
             storeCol = new System.Collections.ObjectModel.ObservableCollection<Model.SpendByStore>();
             _userRepo = new UserRepo();
-            // GetStores and SetValues are not awaited, so the first page load and suggestion
+            // GetStores and BindStores are not awaited, so the first page load and suggestion
             // binding run alongside the rest of construction.
             GetStores();
-            SetValues(userId);
+            BindStores(userId);
             autoStoreName.SuggestionBackgroundColor = Color.FromHex("#D3D3D3");
 
             lbStore.GestureRecognizers.Add(new TapGestureRecognizer()
@@ -48,7 +48,7 @@ namespace DraviMex.Views
             });
         }
 
-        public async Task<AutoComplete> SetValues(long userId)
+        public async Task<AutoComplete> BindStores(long userId)
         {
             var autoViewModel = new AutoComplete(userId);
             await autoViewModel.BindStores();
@@ -106,7 +106,7 @@ namespace DraviMex.Views
                         // Rows are appended to storeCol rather than replacing it, so scroll paging
                         // keeps earlier pages; callers that want a fresh list replace storeCol
                         // before calling.
-                        var stores = new System.Collections.ObjectModel.ObservableCollection<Model.SpendByStore>(await FetchProducts(userId, fromDate, toDate, storename, currentUser.AccessToken));
+                        var stores = new System.Collections.ObjectModel.ObservableCollection<Model.SpendByStore>(await FetchStores(userId, fromDate, toDate, storename, currentUser.AccessToken));
 
                         foreach (var store in stores)
                         {
@@ -132,7 +132,7 @@ namespace DraviMex.Views
             }
         }
 
-        async Task<List<Model.SpendByStore>> FetchProducts(int userId, string fromDate, string toDate, string storeName, string accessToken = "")
+        async Task<List<Model.SpendByStore>> FetchStores(int userId, string fromDate, string toDate, string storeName, string accessToken = "")
         {
             // offSet is the page number sent to the repository and starts at 1; it is advanced
             // after every fetch, so the next call asks for the following page. Anything that
