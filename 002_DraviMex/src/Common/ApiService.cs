@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using DraviMex.Common;
 using Newtonsoft.Json;
 using RestSharp;
 using Xamarin.Forms;
@@ -19,7 +18,7 @@ namespace DraviMex.Common
             try
             {
                 string baseUrl = "https://api.example/mobilenew/";
-                var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
+                var client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Accept", "application/json");
                 if (!string.IsNullOrEmpty(token))
@@ -30,7 +29,7 @@ namespace DraviMex.Common
                 var json = JsonConvert.SerializeObject(body);
                 request.AddJsonBody(json);
 
-                var result = await _client.ExecuteTaskAsync(request);
+                var result = await client.ExecuteTaskAsync(request);
                 if (result.StatusCode == HttpStatusCode.OK)
                 {
                     if (!string.IsNullOrEmpty(result.Content))
@@ -64,7 +63,7 @@ namespace DraviMex.Common
             try
             {
                 string baseUrl = "https://api.example/mobilenew/";
-                var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
+                var client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Accept", "application/json");
                 if (!string.IsNullOrEmpty(token))
@@ -72,7 +71,7 @@ namespace DraviMex.Common
                     request.AddHeader("Authorization", string.Format("bearer {0}", token));
                 }
 
-                var result = await _client.ExecuteTaskAsync<List<T>>(request);
+                var result = await client.ExecuteTaskAsync<List<T>>(request);
 
                 if (result.StatusCode == HttpStatusCode.OK)
                 {
@@ -102,7 +101,7 @@ namespace DraviMex.Common
             try
             {
                 string baseUrl = "https://api.example/mobilenew/";
-                var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
+                var client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Accept", "application/json");
                 if (!string.IsNullOrEmpty(token))
@@ -110,7 +109,7 @@ namespace DraviMex.Common
                     request.AddHeader("Authorization", string.Format("bearer {0}", token));
                 }
 
-                var result = await _client.ExecuteTaskAsync<List<T>>(request);
+                var result = await client.ExecuteTaskAsync<List<T>>(request);
 
                 if (result.StatusCode == HttpStatusCode.OK)
                 {
@@ -140,7 +139,7 @@ namespace DraviMex.Common
             try
             {
                 string baseUrl = "https://api.example/mobilenew/";
-                var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
+                var client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
                 var request = new RestRequest(Method.PUT);
                 request.AddHeader("Accept", "application/json");
                 if (!string.IsNullOrEmpty(token))
@@ -151,7 +150,7 @@ namespace DraviMex.Common
                 var json = JsonConvert.SerializeObject(body);
                 request.AddJsonBody(json);
 
-                var result = await _client.ExecuteTaskAsync(request);
+                var result = await client.ExecuteTaskAsync(request);
                 if (result.StatusCode == HttpStatusCode.OK)
                 {
                     return JsonConvert.DeserializeObject<T>(result.Content);
@@ -175,7 +174,7 @@ namespace DraviMex.Common
         public async Task<T> DeleteApi<T>(string url,string token = "")
         {
             string baseUrl = "https://api.example/mobilenew/";
-            var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
+            var client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
             var request = new RestRequest(Method.DELETE);
             request.AddHeader("Accept", "application/json");
             if (!string.IsNullOrEmpty(token))
@@ -183,7 +182,7 @@ namespace DraviMex.Common
                 request.AddHeader("Authorization", string.Format("bearer {0}", token));
             }
             request.RequestFormat = DataFormat.Json;
-            var result = await _client.ExecuteTaskAsync(request);
+            var result = await client.ExecuteTaskAsync(request);
             if (result.StatusCode == HttpStatusCode.OK)
             {
                 return JsonConvert.DeserializeObject<T>(result.Content);
@@ -204,7 +203,7 @@ namespace DraviMex.Common
             try
             {
                 string baseUrl = "https://api.example/mobilenew/";
-                var _client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
+                var client = new RestClient(baseUrl + (url.StartsWith("/") ? url.Remove(0, 1) : url));
                 var request = new RestRequest(Method.POST);                
                 request.AddHeader("content-type", "multipart/form-data");
                 request.AddHeader("Accept", "application/json");
@@ -216,7 +215,7 @@ namespace DraviMex.Common
                     request.AddParameter(item.Key, item.Value);
                 }
 
-                var result = await _client.ExecuteTaskAsync(request);
+                var result = await client.ExecuteTaskAsync(request);
 
                 if (result.StatusCode == HttpStatusCode.OK)
                 {

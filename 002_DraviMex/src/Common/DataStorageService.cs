@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
+using System.Xml.Linq;
 using PCLStorage;
-using New = System.Xml.Linq;
 namespace DraviMex.Common
 {
     public class DataStorageService
@@ -12,7 +12,7 @@ namespace DraviMex.Common
         {
             try
             {
-                var doc = new New.XDocument();
+                var doc = new XDocument();
                 using (var writer = doc.CreateWriter())
                 {
                     var serializer =

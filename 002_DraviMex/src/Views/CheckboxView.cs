@@ -8,7 +8,7 @@ namespace DraviMex.Views
     /// </summary>
     public class CheckboxView : Button
     {
-        bool _IsEnabled = true;
+        bool _isEnabled = true;
 
 
         public CheckboxView()
@@ -74,10 +74,10 @@ namespace DraviMex.Views
         /// </summary>
         public bool IsEnabled
         {
-            get { return _IsEnabled; }
+            get { return _isEnabled; }
             set
             {
-                _IsEnabled = value;
+                _isEnabled = value;
                 OnPropertyChanged("IsEnabled");
                 // if the control is enabled then set opacity to full
                 if(value == true)
