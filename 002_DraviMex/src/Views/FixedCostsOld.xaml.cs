@@ -220,16 +220,16 @@ namespace DraviMex.Views
                 int intAmount = 0;
                 if (Int32.TryParse(amount, out intAmount))
                 {
-                    int ammountDiff = _totalFixedExpense;
+                    int runningTotal = _totalFixedExpense;
                     // Removes the old value and adds the new one, e.g. total 1200, 300 changed to
                     // 450 gives 1350; with take-home 3000 that shows 45%.
-                    ammountDiff = ammountDiff - Convert.ToInt32(oldAmount == "" ? "0" : oldAmount);
-                    ammountDiff = ammountDiff + intAmount;
-                    _totalFixedExpense = ammountDiff;
+                    runningTotal = runningTotal - Convert.ToInt32(oldAmount == "" ? "0" : oldAmount);
+                    runningTotal = runningTotal + intAmount;
+                    _totalFixedExpense = runningTotal;
                     // With take-home 0 the double division gives Infinity or NaN and does not
                     // throw.
                     double savingPercentage = Convert.ToDouble(_totalFixedExpense) / Convert.ToDouble(_totalTakeHome) * 100;
-                    txtFixedExpense.Text = string.Format("{0} ({1}%)", ammountDiff.ToString(), Math.Round(savingPercentage, 2));
+                    txtFixedExpense.Text = string.Format("{0} ({1}%)", runningTotal.ToString(), Math.Round(savingPercentage, 2));
                 }
                 else
                 {

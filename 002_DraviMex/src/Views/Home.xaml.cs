@@ -129,13 +129,13 @@ namespace DraviMex.Views
                             {
                                 continue;
                             }
-                            double precentage = Convert.ToDouble(variableExpense.BudgetExpenses[i].Expense);
+                            double percentage = Convert.ToDouble(variableExpense.BudgetExpenses[i].Expense);
                             string valueText = variableExpense.BudgetExpenses[i].Ratio;
 
                             long budgetId = fl.Id;
 
                             slMonthTotalContainer.Children.Add(
-                                        GetLayoutForBudget(name, budgetId, precentage, valueText)
+                                        GetLayoutForBudget(name, budgetId, percentage, valueText)
                                         );
                         }
                     }
@@ -383,7 +383,7 @@ namespace DraviMex.Views
             }
 
         }
-        StackLayout GetLayoutForBudget(String budgetName, long budgetId, double precentage, String budgetValueText, bool isMonthBudget = false)
+        StackLayout GetLayoutForBudget(String budgetName, long budgetId, double percentage, String budgetValueText, bool isMonthBudget = false)
         {
 
             StackLayout slHolder = new StackLayout
@@ -392,13 +392,13 @@ namespace DraviMex.Views
                 Margin = new Thickness(0, 20, 0, 0)
             };
 
-            StackLayout slHolder1 = new StackLayout
+            StackLayout slHeader = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
             };
 
-            StackLayout slHolder12 = new StackLayout
+            StackLayout slNameHolder = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -416,20 +416,20 @@ namespace DraviMex.Views
 
             // Expense arrives as a percentage, so dividing by 100 gives the 0–1 progress value.
             // For example, 80 becomes 0.8.
-            var flt = precentage / 100;
+            var progress = percentage / 100;
             customProgressBar.Margin = new Thickness(0, 10, 0, 0);
             customProgressBar.HorizontalOptions = LayoutOptions.Center;
             // The bar ignores input so the tap reaches the gesture recognizer on slHolderBar that
             // holds it.
             customProgressBar.InputTransparent = true;
-            customProgressBar.Progress = flt;
+            customProgressBar.Progress = progress;
             // These bands match the legend in the page: up to 75% green, above 75% up to 100%
             // yellow, and red above 100% or for any negative value.
-            if (flt >= 0 && flt <= .75)
+            if (progress >= 0 && progress <= .75)
             {
                 customProgressBar.ForegroundColor = Color.FromHex("#006622");
             }
-            else if (flt > .75 && flt <= 1)
+            else if (progress > .75 && progress <= 1)
             {
                 customProgressBar.ForegroundColor = Color.FromHex("#ffcc00");
             }
@@ -463,7 +463,7 @@ namespace DraviMex.Views
                 FontAttributes = FontAttributes.Bold
             };
 
-            slHolder12.Children.Add(lbl);
+            slNameHolder.Children.Add(lbl);
 
             if (!isMonthBudget)
             {
@@ -499,9 +499,9 @@ namespace DraviMex.Views
                 };
 
                 imgEdit.GestureRecognizers.Add(gEditBudget);
-                slHolder12.Children.Add(imgEdit);
+                slNameHolder.Children.Add(imgEdit);
             }
-            slHolder1.Children.Add(slHolder12);
+            slHeader.Children.Add(slNameHolder);
 
             Label lblCurrentBudgetValue = new Label
             {
@@ -510,9 +510,9 @@ namespace DraviMex.Views
                 FontAttributes = FontAttributes.Bold,
                 HorizontalOptions = LayoutOptions.EndAndExpand
             };
-            slHolder1.Children.Add(lblCurrentBudgetValue);
+            slHeader.Children.Add(lblCurrentBudgetValue);
 
-            slHolder.Children.Add(slHolder1);
+            slHolder.Children.Add(slHeader);
             slHolder.Children.Add(slHolderBar);
 
             return slHolder;
