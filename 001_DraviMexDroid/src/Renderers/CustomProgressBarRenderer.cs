@@ -18,9 +18,9 @@ namespace DraviMex.Droid.Renderers
 
         void UpdateBarColor()
         {
-            var barControl = (Element as CustomProgressBar);
+            var progressBar = Element as CustomProgressBar;
             // SrcIn keeps the drawable's shape and replaces its colour with the foreground colour.
-            Control.ProgressDrawable.SetColorFilter(barControl.ForegroundColor.ToAndroid(), PorterDuff.Mode.SrcIn);
+            Control.ProgressDrawable.SetColorFilter(progressBar.ForegroundColor.ToAndroid(), PorterDuff.Mode.SrcIn);
         }
 
         protected override void OnElementChanged(ElementChangedEventArgs<ProgressBar> e)

@@ -17,30 +17,27 @@ namespace DraviMex.Droid.Utils
             string name = Path.GetFileNameWithoutExtension(title);
             // A name with no matching field gives 0 instead of throwing, e.g. "logo.png" becomes
             // "logo".
-            int id = (int)GetId(type, name);
-            return id;
+            return GetId(type, name);
         }
         
-        private static int GetId(Type type, string propertyName)
+        private static int GetId(Type type, string fieldName)
         {
 
             // Only public fields are searched; the name match is case-sensitive.
-            FieldInfo[] fieldInfoArr = type.GetFields();
+            FieldInfo[] fields = type.GetFields();
 
-            FieldInfo requiredProperty = (from p in fieldInfoArr
+            FieldInfo requiredField = (from f in fields
 
-                                          where p.Name == propertyName
+                                       where f.Name == fieldName
 
-                                          select p).FirstOrDefault();
+                                       select f).FirstOrDefault();
 
-            if (requiredProperty != null)
+            if (requiredField != null)
 
             {
 
                 // For a static field the object argument is ignored.
-                int id = (int)requiredProperty.GetValue(type);
-
-                return id;
+                return (int)requiredField.GetValue(type);
 
             }
 
